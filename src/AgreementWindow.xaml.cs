@@ -246,7 +246,7 @@ namespace PCMigration
                         LogTools.LOGGER_WARN("appVersion load error");
                     }
                     hKey.SetValue("AppVersion", appVersion);
-                    CommonTools.SaveAgreementRecords(clickedAgree: true);
+                    CommonTools.SaveAgreementRecords(isAgree: true);
 
                     // IsChecked.Value requires a non-null state, which holds only while the toggle
                     // is not three-state.

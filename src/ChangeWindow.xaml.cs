@@ -168,7 +168,7 @@ namespace PCMigration
                         LogTools.LOGGER_WARN("appVersion load error");
                     }
                     hKey.SetValue("AppVersion", appVersion);
-                    CommonTools.SaveAgreementRecords(clickedAgree: true);
+                    CommonTools.SaveAgreementRecords(isAgree: true);
                 }
             }
 

@@ -326,7 +326,7 @@ namespace PCMigration.Tools
         /// <param name="bytes">等待转换的byte数值</param>
         /// <param name="ratio">byte转为KB的转化率 1000或者1024</param>
         /// <returns></returns>
-        public static string BytesToKbEx(float bytes, double ratio, bool rateFlag = false)
+        public static string BytesToKbEx(float bytes, double ratio = byteToKbNew, bool rateFlag = false)
         {
             double kbs = bytes;
             double mkb = 0;
