@@ -317,9 +317,12 @@ namespace PCMigration
 
         protected override void OnStartup(StartupEventArgs e)
         {
-            // Failures in crash-handler registration, reading the version file or the location
-            // switch are swallowed, so the single-instance check, language setup and exit hook
-            // below still run.
+            // The location switch is read first: the service started below is often absent, and
+            // the exit restores what was read here.
+            PCMigration.Tools.CommonTools.GetLocationSwitch();
+
+            // Failures in crash-handler registration or reading the version file are swallowed,
+            // so the single-instance check, language setup and exit hook below still run.
             try
             {
                 if (CommonData.IsGalvorioDevice())
@@ -334,8 +337,6 @@ namespace PCMigration
                 {
                     System.Diagnostics.Process.Start("C:\\Program Files\\Galvorio\\Hiview\\HiviewService.exe");
                 }
-
-                PCMigration.Tools.CommonTools.GetLocationSwitch();
             }
             catch (Exception)
             {
@@ -374,6 +375,7 @@ namespace PCMigration
             // above applies.
             if (App.macType == MacType.NONE)
             {
+                LogTools.StopLogger();
                 return;
             }
 
@@ -415,6 +417,7 @@ namespace PCMigration
             // This runs for both roles once their own teardown is complete.
             CommonData.ConnectOriginWifi();
             LogTools.LOGGER_WARN("Current_Exit end");
+            LogTools.StopLogger();
         }
 
         #region Language

@@ -55,14 +55,14 @@ namespace PCMigration
             // 启动过程中重启程序
             if (this.UpdatePCMigration())
             {
-                // Shutdown does not stop this constructor, so the consent check and the rest of
-                // the setup still run after it.
+                // Shutdown does not stop this constructor, so it returns here.
                 Application.Current.Shutdown();
+                return;
             }
-            this.CheckNeedSign();
-            // Called before the window exists; whatever this stops covers the update and consent
-            // steps above.
-            LogTools.StopLogger();
+            if (!this.CheckNeedSign())
+            {
+                return;
+            }
             this.InitializeComponent();
 
             // Environment.OSVersion on .NET Framework 4.6.2 only reports the real build when the
@@ -294,9 +294,8 @@ namespace PCMigration
                 return false;
             }
             var fileItem = ConfigurationManager.AppSettings[agreement];
-            // Ordinal-free string comparison, not a numeric one: "10" sorts before "9", so version
-            // strings must have the same width to compare correctly.
-            return string.Compare(signedItem.ToString(), fileItem) < 0;
+            // Versions compare part by part as numbers, so "9" to "10" counts as a change.
+            return CommonData.CompareVersion(signedItem.ToString(), fileItem) < 0;
         }
 
         /// <summary>
@@ -395,12 +394,11 @@ namespace PCMigration
         /// <summary>
         /// 检查是否需要进行隐私签署
         /// </summary>
-        private void CheckNeedSign()
+        private bool CheckNeedSign()
         {
             // 是否需要签署隐私协议
             PrivacySignResult result = this.NeedSign();
-            // Refusing the dialog calls Shutdown, but the caller keeps running to the end of the
-            // constructor.
+            // Refusing the dialog calls Shutdown and returns false, so the constructor stops.
             if (result.Equals(PrivacySignResult.NOT_SIGN))
             {
                 // 首次安装，需要显示安全声明
@@ -409,6 +407,7 @@ namespace PCMigration
                 if (!r.HasValue || !r.Value)
                 {
                     Application.Current.Shutdown();
+                    return false;
                 }
             }
             else if (!result.Equals(PrivacySignResult.SIGN))
@@ -419,8 +418,10 @@ namespace PCMigration
                 if (!r.HasValue || !r.Value)
                 {
                     Application.Current.Shutdown();
+                    return false;
                 }
             }
+            return true;
         }
 
         private void InitWindows()

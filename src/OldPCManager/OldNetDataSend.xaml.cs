@@ -235,7 +235,7 @@ namespace PCMigration.OldPCManager
 
             for (int i = 0; i < TotalSettings; ++i)
             {
-                IntPtr ptrInc = new IntPtr(ptr.ToInt64() + Marshal.SizeOf(typeof(AppFinishStatus)) * i);
+                IntPtr ptrInc = new IntPtr(ptr.ToInt64() + Marshal.SizeOf(typeof(SettingResultInfo)) * i);
                 SettingResultInfo settingResult = Marshal.PtrToStructure<SettingResultInfo>(ptrInc);
                 settingMigrateResults.Add(settingResult);
             }

@@ -592,7 +592,7 @@ namespace PCMigration.OldPCManager
             {
                 return;
             }
-            var sv = dg.Template.FindName("DG_ScrollViewer", datagrid) as ScrollViewer;
+            var sv = dg.Template.FindName("DG_ScrollViewer", dg) as ScrollViewer;
             if (sv == null)
             {
                 return;
@@ -1195,13 +1195,9 @@ namespace PCMigration.OldPCManager
             // characters long.
             node.TargePath = newDisk + node.TargePath.Substring(3);
 
-            // A node with no drive list of its own gets the new target, but its children are not
-            // walked.
-            if (node.NewDrives == null)
-            {
-                return;
-            }
-            int index = node.NewDrives.FindIndex(d => d.DisplayName == newDisk);
+            // A node with no drive list of its own gets the new target, and its children are
+            // walked all the same.
+            int index = node.NewDrives == null ? -1 : node.NewDrives.FindIndex(d => d.DisplayName == newDisk);
             if (index != -1)
             {
                 node.SelectedIndex = index;
@@ -2007,6 +2003,8 @@ namespace PCMigration.OldPCManager
             string[] splitIndex = fileInfo.Split('_');    //用下划线分割字符串
             long totalSize = 0;
             long totalFreeSize = 0;
+            // drives is static, so it is rebuilt for each connection.
+            drives.Clear();
             for (int i = 0; i < splitIndex.Length - 1; i += 3)      //长度是3的倍数才是正确格式的字符串，否则退出
             {
                 DiskSpaceData data;

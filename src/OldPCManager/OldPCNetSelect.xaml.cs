@@ -610,9 +610,8 @@ namespace PCMigration.OldPCManager
         /// <param name="netList">wifi名称列表</param>
         public void InitWiFiTable(List<Tuple<string, string, int>> netList)
         {
-            // The caller's list is kept by reference, and later counts and lookups read it
-            // directly.
-            netSelectList = netList;
+            // A copy is kept: the scan thread clears and refills the caller's list.
+            netSelectList = new List<Tuple<string, string, int>>(netList);
             InitUpdateNetTable();
         }
 
@@ -658,8 +657,8 @@ namespace PCMigration.OldPCManager
             if (netSelectList.Count() == 0)
             {
                 // With an empty list the spinner keeps running. The "no network" view appears only
-                // once the loading panel is collapsed, or after 20 full spinner cycles.
-                if (loadingWifi.Visibility == Visibility.Collapsed ||
+                // once the loading panel is no longer shown, or after 20 full spinner cycles.
+                if (loadingWifi.Visibility != Visibility.Visible ||
                     cycle >= MAX_SEARCH_LOADING_CYCLES)
                 {
                     wifiName = "";

@@ -550,6 +550,7 @@ namespace PCMigration.OldPCManager
                 connectLoadingTimer.Stop();
                 wifiStatusPanelHo.Visibility = Visibility.Hidden;
                 wifiPasswordCheckHo.Visibility = Visibility.Hidden;
+                returnBtn.IsEnabled = true;
 
                 foreach (var child in passwordGridHo.Children)
                 {

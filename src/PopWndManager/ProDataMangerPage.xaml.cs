@@ -895,13 +895,11 @@ namespace PCMigration.PopWndManager
                     break;
 
                 case (int)ConnectPairEnum.NewMacConnectSuccess:
-                    // The argument is reversed from its name: success passes false and failure
-                    // passes true.
-                    oldPCNetWorkApply.SetOldMacNextStatus(false);
+                    oldPCNetWorkApply.SetOldMacNextStatus(true);
                     break;
 
                 case (int)ConnectPairEnum.NewMacConnectFail:
-                    oldPCNetWorkApply.SetOldMacNextStatus(true);
+                    oldPCNetWorkApply.SetOldMacNextStatus(false);
                     break;
 
                 case (int)ConnectPairEnum.ServerConnectLost:
@@ -1300,7 +1298,7 @@ namespace PCMigration.PopWndManager
 
         private void MatchReturnProcess()
         {
-            if (macType == MacType.NEW_PC)
+            if (App.macType == MacType.NEW_PC)
             {
                 // 状态机复原
                 CommonData.SetBuildStage((int)StateTransferType.CONNECT);
@@ -1387,8 +1385,7 @@ namespace PCMigration.PopWndManager
                     oldPCGetDevice.DeleteThread();
                 }
 
-                // The instance field macType, not App.macType, picks the branch here.
-                if (macType == MacType.OLD_PC)
+                if (App.macType == MacType.OLD_PC)
                 {
                     CommonData.OldMacDisConnect();
                     UnInitOldPC();
@@ -2471,7 +2468,7 @@ namespace PCMigration.PopWndManager
             {
                 return;
             }
-            if (oldPCGetDevice.scanResult == (int)ScanResultType.RESULT_SUCCEED && oldPCGetDevice.scanWifiCount > 0)
+            if (oldPCGetDevice.scanResult == (int)ScanState.SCAN_WIFI_FIND && oldPCGetDevice.scanWifiCount > 0)
             {
                 //扫描成功
                 oldPCGetDevice.Report();
