@@ -7,12 +7,6 @@ namespace PCMigration.Common
     // Enum values and struct layouts are fixed here; stubs/engine/engine.c follows them.
     // Strings are UTF-16, calls and callbacks are cdecl, bool is one byte.
 
-    // Same value as ScanState.SCAN_WIFI_FIND: both are compared with OldPCGetDevice.scanResult.
-    public enum ScanResultType
-    {
-        RESULT_SUCCEED = 1,
-    }
-
     // NetCallbackMsgType and AppCallbackType share the msgType of AppMigrationCallback, so their
     // values do not overlap.
     public enum NetCallbackMsgType
