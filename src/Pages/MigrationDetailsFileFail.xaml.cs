@@ -1,21 +1,15 @@
 using PCMigration.Common;
 using PCMigration.Tools;
-using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using System.Windows;
-using System.Windows.Controls;
 
 namespace PCMigration.Pages
 {
     /// <summary>
     /// Files that could not be sent, with the reason for each.
     /// </summary>
-    public partial class MigrationDetailsFileFail : Page
+    public partial class MigrationDetailsFileFail : MigrationDetailsPage
     {
-        public Action returnMigrateResultPage = null;
-        public Action continueTransfer = null;
-
         public MigrationDetailsFileFail()
         {
             InitializeComponent();
@@ -42,22 +36,6 @@ namespace PCMigration.Pages
                 });
             }
             return models;
-        }
-
-        private void BackBtn(object sender, RoutedEventArgs e)
-        {
-            if (this.returnMigrateResultPage != null)
-            {
-                this.returnMigrateResultPage();
-            }
-        }
-
-        private void ContinueBtn(object sender, RoutedEventArgs e)
-        {
-            if (this.continueTransfer != null)
-            {
-                this.continueTransfer();
-            }
         }
     }
 }

@@ -1,18 +1,12 @@
-using System;
 using System.Collections.Generic;
-using System.Windows;
-using System.Windows.Controls;
 
 namespace PCMigration.Pages
 {
     /// <summary>
     /// Settings that could not be moved, with the reason for each.
     /// </summary>
-    public partial class MigrationDetailsSettingFailed : Page
+    public partial class MigrationDetailsSettingFailed : MigrationDetailsPage
     {
-        public Action returnMigrateResultPage = null;
-        public Action continueTransfer = null;
-
         public MigrationDetailsSettingFailed()
         {
             InitializeComponent();
@@ -21,21 +15,6 @@ namespace PCMigration.Pages
         public void SetDataGridByCache(List<MigrationDetailsSettingFailModel> list)
         {
             this.dataGrid.ItemsSource = list;
-        }
-        private void BackBtn(object sender, RoutedEventArgs e)
-        {
-            if (this.returnMigrateResultPage != null)
-            {
-                this.returnMigrateResultPage();
-            }
-        }
-
-        private void ContinueBtn(object sender, RoutedEventArgs e)
-        {
-            if (this.continueTransfer != null)
-            {
-                this.continueTransfer();
-            }
         }
     }
 }
