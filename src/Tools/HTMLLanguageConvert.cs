@@ -79,7 +79,7 @@ namespace PCMigration.Tools
                 {
                     PARAGRAPH_ITEM p_item = new PARAGRAPH_ITEM();
                     p_item.begin = passed_index;
-                    p_item.end = src.Length - 1;
+                    p_item.end = src.Length;
                     p_item.content = src.Substring(passed_index, src.Length - passed_index);
                     paragraph_list.Add(p_item);
                 }
