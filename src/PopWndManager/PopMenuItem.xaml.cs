@@ -5,6 +5,7 @@ namespace PCMigration.PopWndManager
 {
     /// <summary>
     /// The title bar's menu: one window, shown by MainWindow and hidden again when it loses focus.
+    /// Once closed, the next GetInstance makes a new one.
     /// </summary>
     public partial class PopMenuItem : Window
     {
@@ -13,6 +14,7 @@ namespace PCMigration.PopWndManager
         private PopMenuItem()
         {
             InitializeComponent();
+            Closed += (sender, e) => instance = null;
         }
 
         public static PopMenuItem GetInstance()

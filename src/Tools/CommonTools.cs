@@ -718,6 +718,7 @@ namespace PCMigration.Tools
         {
             // The file is opened for append before the settings check, so it is created even when
             // the method then returns without writing.
+            Directory.CreateDirectory(@"C:\ProgramData\Comms\PCMigration");
             using (StreamWriter sw = new StreamWriter(@"C:\ProgramData\Comms\PCMigration\agreement.txt", true))
             {
                 string appName = "PrivacyAgreement";
