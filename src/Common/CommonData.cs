@@ -365,6 +365,10 @@ namespace PCMigration.Common
         [DllImport(EngineDll, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
         public static extern void GetSendFileStatus(ref long total, ref long sent, ref long lastSent);
 
+        // Bytes the new PC has received so far in this transfer.
+        [DllImport(EngineDll, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+        public static extern void GetRecvFileStatus(ref long received);
+
         // leftTimeMs in milliseconds.
         [DllImport(EngineDll, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
         public static extern void GetSendFileStatusEx(ref long sent, ref long speed, ref long leftTimeMs);

@@ -7,13 +7,14 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using System.Windows.Threading;
 
 namespace PCMigration.NewPCManager
 {
     /// <summary>
-    /// Receiving counterpart of OldPCManager.OldNetDataSend. CommonData has no receive-status
-    /// call, so the file part shows the total from the status callback and jumps to 100 % when
-    /// the files are in; apps and settings report their own progress through the callbacks.
+    /// Receiving counterpart of OldPCManager.OldNetDataSend. While files arrive, a one-second
+    /// timer shows the share of the total the engine has received; apps and settings report their
+    /// own progress through the callbacks.
     /// </summary>
     public partial class NewNetDataReceiving : Page
     {
@@ -21,6 +22,8 @@ namespace PCMigration.NewPCManager
         private const int LOADING_PIC_TOTAL = 44;
         private int pointLoadingIndex = 0;
         private Timer timerLoading = new Timer();
+        private DispatcherTimer updateDataTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
+        private bool appMigrating = false;
         private long totalSize = 0;
         private int totalApps = 0;
         private long totalSettings = 0;
@@ -36,6 +39,7 @@ namespace PCMigration.NewPCManager
             // Dispatcher.
             this.timerLoading.Interval = LOADING_ANIMATION_INTERVAL;
             this.timerLoading.Elapsed += this.TimerLoadingElapsed;
+            this.updateDataTimer.Tick += this.UpdateData;
         }
 
         private void TimerLoadingElapsed(object sender, ElapsedEventArgs e)
@@ -71,6 +75,8 @@ namespace PCMigration.NewPCManager
 
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
+                    // Once app progress arrives, the file timer no longer sets the bar.
+                    this.appMigrating = true;
                     string appCount = string.Format(Application.Current.FindResource("IDS_PC_CLONE_APP_COUNT").ToString(), appDownload.index, appDownload.total);
                     this.fileName.Text = string.Format(Application.Current.FindResource("IDS_PC_CLONE_MIGRATING_APP_WITH_SPEED").ToString(), appCount, appName);
                     this.SettingProgress(appDownload.progress);
@@ -145,6 +151,7 @@ namespace PCMigration.NewPCManager
         {
             this.fileName.Text = Application.Current.FindResource("IDS_PC_CLONE_PREPARING_DATA").ToString();
             this.speed.Text = "";
+            this.appMigrating = false;
             this.SettingProgress(0);
             this.timerLoading.Start();
         }
@@ -154,6 +161,23 @@ namespace PCMigration.NewPCManager
             LogTools.LOGGER_DEBUG(string.Format("fileTotalSize = {0}", fileTotalSize));
             this.totalSize = fileTotalSize;
             this.fileName.Text = string.Format(Application.Current.FindResource("IDS_PC_CLONE_RECEIVING_DATA").ToString(), CommonTools.BytesToKb(this.totalSize));
+            this.updateDataTimer.Start();
+        }
+
+        private void UpdateData(object sender, EventArgs e)
+        {
+            // A total size of zero means there is nothing to track, so the timer stops for good.
+            if (this.totalSize == 0)
+            {
+                this.updateDataTimer.Stop();
+                return;
+            }
+            long receivedSize = 0;
+            CommonData.GetRecvFileStatus(ref receivedSize);
+            if (!this.appMigrating)
+            {
+                this.SettingProgress((int)((float)receivedSize / this.totalSize * 100));
+            }
         }
 
         public void SettingProgress(int value)
@@ -164,11 +188,11 @@ namespace PCMigration.NewPCManager
         }
 
         /// <summary>
-        /// With no receive-status call there is no polling timer on this side; ProDataMangerPage
-        /// calls this when the files are in, after setting 100 %.
+        /// ProDataMangerPage calls this when the files are in, after setting 100 %.
         /// </summary>
         public void StopUpdateDataTimer()
         {
+            this.updateDataTimer.Stop();
         }
 
         public void StopTopMiddleTimer()

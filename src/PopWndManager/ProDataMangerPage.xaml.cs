@@ -54,6 +54,7 @@ namespace PCMigration.PopWndManager
         private static TranferCompleteCallBack tranferCompleteCallBack = null;
         private static FileTotalSizeCallBack fileTotalSizeCallBack = null;
         private static FileResumeCallback fileResumeCallback = null;
+        private static ConnectSuccessCallback connectSuccessCallback = null;
         private static bool connectNewMachineStatus = false;
         private static object connectStatus = new object();
 
@@ -1699,7 +1700,8 @@ namespace PCMigration.PopWndManager
             serverSimpleDirves = SystemTools.GetDriverInfo();
             LogTools.LOGGER_WARN($"Finish get server driver info, size = {serverSimpleDirves.Count}");
 
-            CommonData.IntSocket(NewConnectSuccsessRec, appExitCallback, continueCallback, connectBreakCallback);            
+            connectSuccessCallback = NewConnectSuccsessRec;
+            CommonData.IntSocket(connectSuccessCallback, appExitCallback, continueCallback, connectBreakCallback);            
             CommonData.StartRecvFiles(recvFileStatusCallback, recvFileChangeCallback, recvFileErrorCallback, recvFileFinishCallback, recvFileCancelCallback);
             ReportDiskInfo();
             GC.KeepAlive(recvFileStatusCallback);

@@ -137,6 +137,7 @@ EXPORT bool CALL GetWlanIsShow(void) { return false; }
 
 /* Transfer, connection and state: nothing to send, no peer. */
 EXPORT void CALL GetSendFileStatus(int64_t *total, int64_t *sent, int64_t *lastSent) { *total = 0; *sent = 0; *lastSent = 0; }
+EXPORT void CALL GetRecvFileStatus(int64_t *received) { *received = 0; }
 EXPORT void CALL GetSendFileStatusEx(int64_t *sent, int64_t *speed, int64_t *leftTimeMs) { *sent = 0; *speed = 0; *leftTimeMs = 0; }
 EXPORT void CALL CancelSendEx(void) {}
 EXPORT void CALL StartSendFilesEx(bool resume) { (void)resume; }
