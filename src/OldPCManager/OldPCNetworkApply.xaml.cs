@@ -1,6 +1,9 @@
 using System;
+using System.Text.RegularExpressions;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
@@ -9,14 +12,18 @@ using PCMigration.Common;
 namespace PCMigration.OldPCManager
 {
     /// <summary>
-    /// Old PC, Windows new PC: shown once the old PC has paired with the chosen network; waits for
-    /// the new PC's answer, then goes on to file selection.
+    /// Old PC, Windows new PC: shown once the old PC has paired with the chosen network; takes the
+    /// code the new PC shows, sends it to the engine and waits for the new PC's answer, then goes on
+    /// to file selection.
     /// </summary>
     public partial class OldPCNetworkApply : Page
     {
         private const int LOADING_ANIMATION_INTERVAL = 10; // ms
 
         private const int LOADING_PIC_TOTAL = 72;
+
+        // As many digits as the code boxes of OldPCWifiPwdApply take.
+        private const int PIN_LENGTH = 8;
 
         private int loadingIndex = 1;
 
@@ -35,7 +42,62 @@ namespace PCMigration.OldPCManager
             // The spinner turns only while the page is on screen.
             Loaded += (sender, e) => this.connectLoadingTimer.IsEnabled = this.connectLoading.Visibility == Visibility.Visible;
             Unloaded += (sender, e) => this.connectLoadingTimer.Stop();
-            ShowStatus("IDS_PC_CLONE_WAIT_NET_CONNECT", true);
+            ResetCode();
+        }
+
+        /// <summary>
+        /// Empties the code box for a new code and puts the prompt on the status line; a caller
+        /// that says why shows it on wifiPasswordCheck afterwards.
+        /// </summary>
+        public void ResetCode()
+        {
+            ShowStatus("IDS_PC_CLONE_OLD_PC_PIN_TIPS", false);
+            this.nextBtn.IsEnabled = false;
+            this.pinCodeBox.IsReadOnly = false;
+            this.pinCodeBox.Text = string.Empty;
+            this.pinCodeBox.Focus();
+        }
+
+        private void PinCodeBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
+        {
+            e.Handled = !Regex.IsMatch(e.Text, "^[0-9]+$");
+        }
+
+        /// <summary>
+        /// Text with anything but digits (a paste, a space) is cleared, as on OldPCWifiPwdApply; a
+        /// complete code is locked and sent from a worker thread.
+        /// </summary>
+        private void PinCodeBox_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            string code = this.pinCodeBox.Text;
+            if (!Regex.IsMatch(code, "^[0-9]*$"))
+            {
+                this.pinCodeBox.Text = string.Empty;
+                return;
+            }
+            if (code.Length < PIN_LENGTH)
+            {
+                return;
+            }
+            this.pinCodeBox.IsReadOnly = true;
+            ShowStatus("IDS_PC_CLONE_ON_CONNECT", true);
+            Thread thread = new Thread(() => SendCode(code));
+            thread.IsBackground = true;
+            thread.Start();
+        }
+
+        /// <summary>
+        /// Runs on a worker thread. The new PC answers a code that was sent with NewMacConnectSuccess
+        /// or NewMacConnectFail; a code that could not be checked is refused here the same way.
+        /// </summary>
+        private void SendCode(string code)
+        {
+            int ret = CommonData.BeginAuth(code, code.Length);
+            CommonData.ReportAuthResult(ret);
+            if (ret != (int)AuthReturnEnum.Success)
+            {
+                SetOldMacNextStatus(false);
+            }
         }
 
         /// <summary>
@@ -57,13 +119,12 @@ namespace PCMigration.OldPCManager
         }
 
         /// <summary>
-        /// Back to the network list; the page is reset so that the next pairing starts waiting again.
+        /// Back to the network list; the page is reset so that the next pairing starts with an empty code.
         /// </summary>
         private void ReturnBtn(object sender, RoutedEventArgs e)
         {
             LogTools.LOGGER_WARN("previous step");
-            this.nextBtn.IsEnabled = false;
-            ShowStatus("IDS_PC_CLONE_WAIT_NET_CONNECT", true);
+            ResetCode();
             signalReturnMessager?.Invoke();
         }
 
@@ -80,17 +141,21 @@ namespace PCMigration.OldPCManager
         }
 
         /// <summary>
-        /// The new PC's answer, from the engine's thread: true lets the user go on, false shows why
-        /// not.
+        /// The new PC's answer to the code, from the engine's thread: true lets the user go on, false
+        /// shows why not and takes a new code.
         /// </summary>
         public void SetOldMacNextStatus(bool status)
         {
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
-                this.nextBtn.IsEnabled = status;
-                ShowStatus(status ? "IDS_PC_CLONE_CONNECT_SUCCESS" : "IDS_PC_CLONE_CONNECT_FAILED", false);
-                if (!status)
+                if (status)
                 {
+                    ShowStatus("IDS_PC_CLONE_CONNECT_SUCCESS", false);
+                    this.nextBtn.IsEnabled = true;
+                }
+                else
+                {
+                    ResetCode();
                     this.wifiPasswordCheck.Text = Application.Current.FindResource("IDS_PC_CLONE_WIFI_PASSWORD_CHECK_TIP").ToString();
                     this.wifiPasswordCheck.Visibility = Visibility.Visible;
                 }

@@ -984,6 +984,7 @@ namespace PCMigration.PopWndManager
         {
             Dispatcher.Invoke(() =>
             {
+                oldPCNetWorkApply.ResetCode();
                 oldPCNetWorkApply.wifiPasswordCheck.Text = Application.Current.FindResource("IDS_PC_CLONE_TOO_MANY_TIMES_WRONG_PIN").ToString();
                 oldPCNetWorkApply.wifiPasswordCheck.Visibility = Visibility.Visible;
             });
