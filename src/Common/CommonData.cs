@@ -354,6 +354,15 @@ namespace PCMigration.Common
         [DllImport(EngineDll, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
         public static extern void GetSystemSettings(string[] ids, int count);
 
+        // The user's choice of an app and the root of the new PC's drive it goes to, such as "C:\"
+        // (null while the new PC has reported no drives).
+        [DllImport(EngineDll, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+        public static extern void SetSelectedApp(string appName, [MarshalAs(UnmanagedType.I1)] bool selected, string targetDrive);
+
+        // The user's choice of a browser whose bookmarks are moved.
+        [DllImport(EngineDll, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+        public static extern void SetSelectedBrowser(string browserName, [MarshalAs(UnmanagedType.I1)] bool selected);
+
         [DllImport(EngineDll, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
         public static extern void SetSelectedWlanSetting([MarshalAs(UnmanagedType.I1)] bool selected);
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows.Media;
 using PCMigration.Common;
 using PCMigration.OldPCManager;
@@ -77,6 +78,7 @@ namespace PCMigration.Model
             set
             {
                 this.selectedIndex = value;
+                this.SendChoice();
                 this.OnPropertyChanged(nameof(SelectedIndex));
             }
         }
@@ -89,7 +91,8 @@ namespace PCMigration.Model
 
         /// <summary>
         /// A data row also checks the WeChat data node, which selects the data in the native tree; a
-        /// check the node refuses leaves the row unchecked.
+        /// check the node refuses leaves the row unchecked. The page's apps toggle and the row's group
+        /// header then follow the rows.
         /// </summary>
         public void SetIsChecked(bool value, bool updateChildren)
         {
@@ -106,7 +109,27 @@ namespace PCMigration.Model
                 wechatDataNode.IsChecked = value;
                 this.isChecked = wechatDataNode.IsChecked == true;
             }
+            this.SendChoice();
             this.OnPropertyChanged(nameof(IsChecked));
+            bool? appsState = this.Parent == null ? null : OldPCFileSelect.SelectedState(this.Parent.Children.Select(app => app.IsChecked));
+            OldPCFileSelect.UpdateHasFileOrAppSelectedEvent?.Invoke(appsState, null, null);
+            if (this.GroupParent != null)
+            {
+                var group = this.GroupParent.Children.Where(app => app.KiddoName == this.KiddoName);
+                OldPCFileSelect.UpdateGroupAppSelectedEvent?.Invoke(OldPCFileSelect.SelectedState(group.Select(app => app.IsChecked)), this.KiddoName);
+            }
+        }
+
+        /// <summary>
+        /// Tells the engine whether an app row is chosen and the root of the drive it goes to; app
+        /// rows are the ones whose GroupName is their AppName.
+        /// </summary>
+        private void SendChoice()
+        {
+            if (this.AppName != null && this.GroupName == this.AppName)
+            {
+                CommonData.SetSelectedApp(this.AppName, this.isChecked == true, this.NewDrives?.ElementAtOrDefault(this.selectedIndex)?.DisplayName);
+            }
         }
 
         /// <summary>

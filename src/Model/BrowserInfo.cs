@@ -1,11 +1,15 @@
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows.Media;
+using PCMigration.Common;
+using PCMigration.OldPCManager;
 
 namespace PCMigration.Model
 {
     /// <summary>
-    /// A browser whose bookmarks can be moved; the list's root holds the browsers as Children.
+    /// A browser whose bookmarks can be moved; the list's root holds the browsers as Children. A tick
+    /// goes to the engine, and the page's browsers toggle follows the rows.
     /// </summary>
     public class BrowserInfo : INotifyPropertyChanged
     {
@@ -27,7 +31,9 @@ namespace PCMigration.Model
             set
             {
                 this.isChecked = value;
+                CommonData.SetSelectedBrowser(this.AppName, value == true);
                 this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsChecked)));
+                OldPCFileSelect.UpdateHasFileOrAppSelectedEvent?.Invoke(null, null, OldPCFileSelect.SelectedState(this.Parent.Children.Select(browser => browser.IsChecked)));
             }
         }
     }

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows.Media;
+using PCMigration.OldPCManager;
 
 namespace PCMigration.Model
 {
@@ -32,7 +34,8 @@ namespace PCMigration.Model
         public List<SystemSetting> Children { get; set; }
 
         /// <summary>
-        /// Setting the root sets every setting under it.
+        /// Setting the root sets every setting under it; the page's settings toggle follows the
+        /// settings.
         /// </summary>
         public bool? Selected
         {
@@ -45,6 +48,10 @@ namespace PCMigration.Model
                     child.Selected = value;
                 }
                 this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Selected)));
+                if (this.Parent != null)
+                {
+                    OldPCFileSelect.UpdateHasFileOrAppSelectedEvent?.Invoke(null, OldPCFileSelect.SelectedState(this.Parent.Children.Select(setting => setting.Selected)), null);
+                }
             }
         }
     }

@@ -6,7 +6,8 @@
  * function src/Common/CommonData.cs imports from it, with the same names, parameters and cdecl
  * calling convention, and does the plain thing so the program's own code runs: Wi-Fi is on and not
  * connected elsewhere, no peer is found, lists and trees are empty, nothing is sent, reports are
- * accepted and dropped, callbacks are stored and never invoked, and an update package is refused
+ * accepted and dropped, callbacks are stored and never invoked, the user's choice of apps and
+ * browsers is kept, and an update package is refused
  * because its signature cannot be checked here.
  *
  * Strings are UTF-16 (uint16_t), bool is one byte, struct layouts follow src/Common/EngineTypes.cs
@@ -131,6 +132,57 @@ EXPORT void CALL FilterUnsupportFiles(void) {}
 EXPORT void CALL GetFolderMaxSelectFileSize(int64_t *size) { *size = 0; }
 EXPORT void CALL UnSelectRoot(void) {}
 EXPORT void CALL InitAppList(void) {}
+/* The user's choice of apps (with the new PC's drive each goes to) and of browsers, kept by name
+ * as a real engine keeps it for the transfer; the stand-in does nothing else with it. */
+typedef struct { wchar16 name[260]; bool selected; wchar16 targetDrive[8]; } Choice;
+static Choice appChoices[256], browserChoices[64];
+static int appChoiceCount, browserChoiceCount;
+
+static void CopyString(wchar16 *to, const wchar16 *from, int size)
+{
+    int i = 0;
+    for (; from != 0 && from[i] != 0 && i < size - 1; i++) {
+        to[i] = from[i];
+    }
+    to[i] = 0;
+}
+
+/* The entry kept for name, added when it is new; 0 when the table is full. */
+static Choice *FindChoice(Choice *choices, int *count, int max, const wchar16 *name)
+{
+    Choice probe;
+    CopyString(probe.name, name, 260);
+    for (int i = 0; i < *count; i++) {
+        int j = 0;
+        while (choices[i].name[j] == probe.name[j] && probe.name[j] != 0) {
+            j++;
+        }
+        if (choices[i].name[j] == probe.name[j]) {
+            return &choices[i];
+        }
+    }
+    if (*count == max) {
+        return 0;
+    }
+    choices[*count] = probe;
+    return &choices[(*count)++];
+}
+
+EXPORT void CALL SetSelectedApp(const wchar16 *appName, bool selected, const wchar16 *targetDrive)
+{
+    Choice *choice = FindChoice(appChoices, &appChoiceCount, 256, appName);
+    if (choice != 0) {
+        choice->selected = selected;
+        CopyString(choice->targetDrive, targetDrive, 8);
+    }
+}
+EXPORT void CALL SetSelectedBrowser(const wchar16 *browserName, bool selected)
+{
+    Choice *choice = FindChoice(browserChoices, &browserChoiceCount, 64, browserName);
+    if (choice != 0) {
+        choice->selected = selected;
+    }
+}
 EXPORT void CALL GetSystemSettings(const wchar16 **ids, int count) { (void)ids; (void)count; }
 EXPORT void CALL SetSelectedWlanSetting(bool selected) { (void)selected; }
 EXPORT bool CALL GetWlanIsShow(void) { return false; }
