@@ -7,8 +7,8 @@
  * calling convention, and does the plain thing so the program's own code runs: Wi-Fi is on and not
  * connected elsewhere, no peer is found, lists and trees are empty, nothing is sent, reports are
  * accepted and dropped, callbacks are stored and never invoked, the user's choice of apps and
- * browsers is kept, and an update package is refused
- * because its signature cannot be checked here.
+ * browsers is kept, and an update package is refused because its signature cannot be checked
+ * here.
  *
  * Strings are UTF-16 (uint16_t), bool is one byte, struct layouts follow src/Common/EngineTypes.cs
  * and NativeMethods.DeviceName.
