@@ -111,12 +111,12 @@ namespace PCMigration.Model
             }
             this.SendChoice();
             this.OnPropertyChanged(nameof(IsChecked));
-            bool? appsState = this.Parent == null ? null : OldPCFileSelect.SelectedState(this.Parent.Children.Select(app => app.IsChecked));
+            bool? appsState = this.Parent == null ? null : PropertyNodeItem.SelectedState(this.Parent.Children.Select(app => app.IsChecked));
             OldPCFileSelect.UpdateHasFileOrAppSelectedEvent?.Invoke(appsState, null, null);
             if (this.GroupParent != null)
             {
                 var group = this.GroupParent.Children.Where(app => app.KiddoName == this.KiddoName);
-                OldPCFileSelect.UpdateGroupAppSelectedEvent?.Invoke(OldPCFileSelect.SelectedState(group.Select(app => app.IsChecked)), this.KiddoName);
+                OldPCFileSelect.UpdateGroupAppSelectedEvent?.Invoke(PropertyNodeItem.SelectedState(group.Select(app => app.IsChecked)), this.KiddoName);
             }
         }
 

@@ -33,7 +33,7 @@ namespace PCMigration.Model
                 this.isChecked = value;
                 CommonData.SetSelectedBrowser(this.AppName, value == true);
                 this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsChecked)));
-                OldPCFileSelect.UpdateHasFileOrAppSelectedEvent?.Invoke(null, null, OldPCFileSelect.SelectedState(this.Parent.Children.Select(browser => browser.IsChecked)));
+                OldPCFileSelect.UpdateHasFileOrAppSelectedEvent?.Invoke(null, null, PropertyNodeItem.SelectedState(this.Parent.Children.Select(browser => browser.IsChecked)));
             }
         }
     }

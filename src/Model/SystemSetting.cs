@@ -50,7 +50,7 @@ namespace PCMigration.Model
                 this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Selected)));
                 if (this.Parent != null)
                 {
-                    OldPCFileSelect.UpdateHasFileOrAppSelectedEvent?.Invoke(null, OldPCFileSelect.SelectedState(this.Parent.Children.Select(setting => setting.Selected)), null);
+                    OldPCFileSelect.UpdateHasFileOrAppSelectedEvent?.Invoke(null, PropertyNodeItem.SelectedState(this.Parent.Children.Select(setting => setting.Selected)), null);
                 }
             }
         }

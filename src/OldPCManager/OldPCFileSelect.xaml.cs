@@ -41,19 +41,6 @@ namespace PCMigration.OldPCManager
         public static Action<bool?, string> UpdateGroupAppSelectedEvent = null;
 
         /// <summary>
-        /// The state the two hooks take for the rows of a category or group: true when all are
-        /// ticked, false when none is, null when only some are.
-        /// </summary>
-        public static bool? SelectedState(IEnumerable<bool?> ticks)
-        {
-            if (ticks.All(tick => tick == true))
-            {
-                return true;
-            }
-            return ticks.Any(tick => tick == true) ? (bool?)null : false;
-        }
-
-        /// <summary>
         /// Values are bytes per second. 83.88608E6 is 80 × 1,048,576, so each FIX_SPEED_n is n
         /// MiB/s.
         /// </summary>

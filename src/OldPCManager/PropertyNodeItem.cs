@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using PCMigration.Common;
 using PCMigration.Model;
 
@@ -235,18 +236,19 @@ namespace PCMigration.OldPCManager
             }
         }
 
+        /// <summary>
+        /// The state of a parent of rows in these states: theirs when all are the same, else null.
+        /// The file tree's folders and the app, setting and browser toggles follow this rule.
+        /// </summary>
+        public static bool? SelectedState(IEnumerable<bool?> states)
+        {
+            bool? first = states.First();
+            return states.All(state => state == first) ? first : null;
+        }
+
         private void UpdateByChildren()
         {
-            bool? state = this.Children[0].isChecked;
-            foreach (PropertyNodeItem child in this.Children)
-            {
-                if (child.isChecked != state)
-                {
-                    state = null;
-                    break;
-                }
-            }
-            this.SetState(state);
+            this.SetState(SelectedState(this.Children.Select(child => child.isChecked)));
             this.Parent?.UpdateByChildren();
         }
 
