@@ -1237,6 +1237,8 @@ namespace PCMigration.PopWndManager
             newPCWaitingSelect = null;
             newNetDataReceiving = null;
             newMigrateResult = null;
+            diskSpaceRefreshTimer?.Dispose();
+            diskSpaceRefreshTimer = null;
             // The statics are reset so the next Init rebuilds every new-machine page.
             CommonData.SetBuildStage((int)StateTransferType.UNINIT);
         }
@@ -1286,6 +1288,8 @@ namespace PCMigration.PopWndManager
             if (App.macType == MacType.NEW_PC)
             {
                 isReturnFromNewPC = true;
+                diskSpaceRefreshTimer?.Dispose();
+                diskSpaceRefreshTimer = null;
                 BackMainWindow();
             }
             else
@@ -1763,8 +1767,9 @@ namespace PCMigration.PopWndManager
 
             if (diskSpaceRefreshTimer == null)
             {
-                // Created only once; later connects reuse the same timer, so
-                // CheckNewPcDiskSpaceChange keeps comparing against the driveInfos last sent.
+                // Created on the first connect after start, a return home or UnInitNewPC; later
+                // connects reuse the same timer, so CheckNewPcDiskSpaceChange keeps comparing
+                // against the driveInfos last sent.
                 diskSpaceRefreshTimer = new System.Threading.Timer(CheckNewPcDiskSpaceChange, null, 10000, 10000);
             }
         }
@@ -1774,10 +1779,11 @@ namespace PCMigration.PopWndManager
         {
             List<SimpleDriveInfo> newDrives = SystemTools.GetDriverInfo();
             // A drive added or removed changes the count; the comparison is index-based, so
-            // mismatched lists are skipped rather than compared out of alignment, and the new list
-            // is not sent in this case.
+            // mismatched lists are not compared out of alignment: the new list is not sent in this
+            // case, but becomes the baseline for the next comparison.
             if (driveInfos.Count != newDrives.Count)
             {
+                driveInfos = newDrives;
                 return;
             }
 
@@ -2444,18 +2450,23 @@ namespace PCMigration.PopWndManager
 
             // 查询
             ObjectQuery query = new ObjectQuery("SELECT * FROM MSFT_PhysicalDisk");
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
-            ManagementObjectCollection pds = searcher.Get();
-            foreach (ManagementObject pd in pds)
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query))
+            using (ManagementObjectCollection pds = searcher.Get())
             {
-                string diskType = "";
-                // MediaType values outside the map (for example 0 is mapped, others are not) are
-                // skipped, so the list may be shorter than the disk count.
-                if (pd["MediaType"] != null && ushort.TryParse(pd["MediaType"].ToString(), out var mediaType)
-                    && mediaTypeMap.Keys.Contains(mediaType))
+                foreach (ManagementObject pd in pds)
                 {
-                    diskType = mediaTypeMap[mediaType];
-                    diskTypeList.Add(diskType);
+                    using (pd)
+                    {
+                        string diskType = "";
+                        // MediaType values outside the map (for example 0 is mapped, others are not) are
+                        // skipped, so the list may be shorter than the disk count.
+                        if (pd["MediaType"] != null && ushort.TryParse(pd["MediaType"].ToString(), out var mediaType)
+                            && mediaTypeMap.Keys.Contains(mediaType))
+                        {
+                            diskType = mediaTypeMap[mediaType];
+                            diskTypeList.Add(diskType);
+                        }
+                    }
                 }
             }
 

@@ -43,6 +43,8 @@ namespace PCMigration.PopWndManager
             this.updateProcessTimer.Interval = new TimeSpan(0, 0, 1);
             this.updateProcessTimer.Tick += UpdateProcess;
             this.updateProcessTimer.Start();
+            // A close without SetFinish (an error path) stops the timer too.
+            this.Closed += (sender, e) => this.updateProcessTimer.Stop();
 
         }
 
