@@ -53,9 +53,11 @@ namespace PCMigration
             InitializeComponent();
             InitTexts();
 
-            // The timer only gets its interval and handler here; it starts when a page is opened.
+            // The timer only gets its interval and handler here; it starts when a page is opened
+            // and is released when the window closes.
             webbrowserLoading.Interval = 10;
             webbrowserLoading.Elapsed += LoadingTimer_Tick;
+            Closed += (sender, e) => webbrowserLoading.Dispose();
         }
         #endregion
 
@@ -235,13 +237,18 @@ namespace PCMigration
                 loadingPath.Fill = new ImageBrush( new BitmapImage(uriSource));
             };
 
-            Dispatcher.BeginInvoke(action, loadingIndex);
-            loadingIndex++;
-            // Frames run 1 to 72 and then wrap back to 1, so the name never points past the last
-            // image.
-            if (loadingIndex > LOADING_PIC_TOTAL)
+            // Ticks can overlap on pool threads, so the index is read, advanced and wrapped under
+            // a lock.
+            lock (webbrowserLoading)
             {
-                loadingIndex = 1;
+                Dispatcher.BeginInvoke(action, loadingIndex);
+                loadingIndex++;
+                // Frames run 1 to 72 and then wrap back to 1, so the name never points past the
+                // last image.
+                if (loadingIndex > LOADING_PIC_TOTAL)
+                {
+                    loadingIndex = 1;
+                }
             }
         }
         #endregion

@@ -208,7 +208,7 @@ namespace PCMigration
         private string GetNewVersion()
         {
             string softPath = @"SOFTWARE\PCManager\AppInstall\PCMigration\";
-            RegistryKey currenCopyUser = Registry.LocalMachine.OpenSubKey(softPath);
+            using RegistryKey currenCopyUser = Registry.LocalMachine.OpenSubKey(softPath);
             if (currenCopyUser == null)
             {
                 return string.Empty;
@@ -322,11 +322,11 @@ namespace PCMigration
 
             string subItem = @"SOFTWARE\PCMigration\Agreement\";
             // Opened writable because LocalVersion is updated below.
-            RegistryKey currenCopyUser = Registry.CurrentUser.OpenSubKey(subItem, true);
+            using RegistryKey currenCopyUser = Registry.CurrentUser.OpenSubKey(subItem, true);
             if (currenCopyUser == null)
             {
                 // 首次安装检测（将本地文件隐私协议版本号写入注册表）
-                RegistryKey newCopyUser = Registry.CurrentUser.CreateSubKey(subItem);
+                using RegistryKey newCopyUser = Registry.CurrentUser.CreateSubKey(subItem);
                 // The first run writes AgreeFlag "0", so the user is asked to sign again until
                 // something else changes the flag.
                 newCopyUser.SetValue("AgreeFlag", "0");
@@ -695,8 +695,8 @@ namespace PCMigration
                 NegativeMsg = Application.Current.FindResource("IDS_PC_CLONE_PRIVACY_BTN_CANCEL").ToString(),
             };
             PopupDialogNoTitle popupTips = new PopupDialogNoTitle(this, msg, true);
-            // .Value throws if the dialog closes without a result.
-            return popupTips.ShowDialog().Value;
+            // A dialog closed without a choice (Alt+F4) counts as cancelling.
+            return popupTips.ShowDialog() == true;
         }
 
         /// <summary>
@@ -749,7 +749,7 @@ namespace PCMigration
         {
             // 获得应用路径
             string subItem = @"SOFTWARE\PCMigration\";
-            RegistryKey currenCopyUser = Registry.LocalMachine.OpenSubKey(subItem);
+            using RegistryKey currenCopyUser = Registry.LocalMachine.OpenSubKey(subItem);
             if (currenCopyUser == null)
             {
                 return;
@@ -762,7 +762,7 @@ namespace PCMigration
                 return;
             }
 
-            Process process = new Process();
+            using Process process = new Process();
             // Quoted so that a path with spaces launches as a single file.
             process.StartInfo.FileName = "\"" + ecoPath + "\"";
             process.StartInfo.Arguments = "";

@@ -21,7 +21,8 @@ namespace PCMigration
     public partial class WebWindow : Window
     {
         /// <summary>
-        /// Elapsed runs on a thread-pool thread; frames are applied through the Dispatcher.
+        /// Elapsed runs on a thread-pool thread; frames are applied through the Dispatcher. The
+        /// timer is disposed when the window closes.
         /// </summary>
         private Timer webbrowserLoading = new Timer();
         private string rootDir = string.Empty;
@@ -42,6 +43,7 @@ namespace PCMigration
 
             webbrowserLoading.Interval = 10;
             webbrowserLoading.Elapsed += LoadingTimer_Tick;
+            Closed += (sender, e) => webbrowserLoading.Dispose();
         }
         private void InitWeb(string hyperIndex)
         {
@@ -121,11 +123,15 @@ namespace PCMigration
                 Uri imageUriSource = new Uri("pack://application:,,,/PCMigration;component/Resource/Image/loading_24dp/loading_24dp_" + index + ".png");
                 loadingPath.Fill = new ImageBrush(new BitmapImage(imageUriSource));
             };
-            Dispatcher.BeginInvoke(elements, loadingIndex);
-            loadingIndex++;
-            if (loadingIndex > LOADING_PIC_TOTAL)
+            // Ticks can overlap on pool threads, so the index is advanced and wrapped under a lock.
+            lock (webbrowserLoading)
             {
-                loadingIndex = 1;
+                Dispatcher.BeginInvoke(elements, loadingIndex);
+                loadingIndex++;
+                if (loadingIndex > LOADING_PIC_TOTAL)
+                {
+                    loadingIndex = 1;
+                }
             }
         }
 
