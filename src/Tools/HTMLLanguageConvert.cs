@@ -75,7 +75,7 @@ namespace PCMigration.Tools
                         passed_index = loc_begin;
                     }
                 }
-                else if((loc_begin == -1) && (loc_end == -1)&&(src.Length>passed_index))
+                else if(src.Length>passed_index)
                 {
                     PARAGRAPH_ITEM p_item = new PARAGRAPH_ITEM();
                     p_item.begin = passed_index;
@@ -84,8 +84,8 @@ namespace PCMigration.Tools
                     paragraph_list.Add(p_item);
                 }
                 
-                // Stops on no more tags, or on a '<' with no closing '>' after it; the text from
-                // such a '<' onward is then dropped from the runs.
+                // Stops on no more tags, or on a '<' with no closing '>' after it; the text left
+                // after the last tag, '<' and '>' included, is then the last run.
                 if ((loc_begin == -1)||(loc_end == -1)||((loc_end <= loc_begin)))
                 {
                     break;
@@ -152,9 +152,9 @@ namespace PCMigration.Tools
                         string content = tag_list[i].content.ToLowerInvariant().Replace('<', ' ');
                         content = content.Replace('>', ' ');
                         content = content.Replace('#', ' ');
-                        content = content.Replace('c', ' ').Trim();
-                        // The colour is read as hex, e.g. "<c#0A59F7>" gives 0x0A59F7. The '#' is
-                        // optional.
+                        content = content.Remove(content.IndexOf('c'), 1).Trim();
+                        // Only the tag's own 'c' is removed, so the colour is read as hex with its
+                        // digits intact, e.g. "<c#0C59F7>" gives 0x0C59F7. The '#' is optional.
                         item.para = Convert.ToInt32(content, 16);
                     }
                     else if(tag_list[i].content.ToLowerInvariant().IndexOf("<b") >= 0)
@@ -179,7 +179,6 @@ namespace PCMigration.Tools
             }
 
             List<HTML_FONT_STYLE> out_list = new List<HTML_FONT_STYLE>();
-            int hipelink_index = 0;
             for (int i = 0; i < paragraph_list.Count(); i++)
             {
                 HTML_FONT_STYLE item = new HTML_FONT_STYLE();
@@ -222,11 +221,10 @@ namespace PCMigration.Tools
                             break;
                         case FONT_STYLE.FONT_STYLE_HYPELINK:
                             item.hypelink = true;
-                            // Link indexes are numbered in the order links are met. Callers read
-                            // this index back from the Hyperlink's Tag to tell which link was
-                            // clicked.
-                            item.hypelink_index = hipelink_index;
-                            hipelink_index += 1;
+                            // A link's index is the number of links that begin before it, so every
+                            // run of one link shares it. Callers read this index back from the
+                            // Hyperlink's Tag to tell which link was clicked.
+                            item.hypelink_index = analyse_list.Count(a => (a.style == FONT_STYLE.FONT_STYLE_HYPELINK) && (a.begin < analyse_list[j].begin));
                             break;
                     }
                 }

@@ -18,5 +18,27 @@ namespace PCMigration.Tests
             Assert.Equal(new[] { 0, 1 }, links.Select(link => link.hypelink_index));
             Assert.True(links[1].bold);
         }
+
+        [Fact]
+        public void EveryRunOfOneLinkTakesThatLinksIndex()
+        {
+            List<HTML_FONT_STYLE> links = HTMLLanguageConvert.GetHTMLFromString("<a>Read <b>this</b></a> or <a>that</a>").Where(run => run.hypelink).ToList();
+
+            Assert.Equal(new[] { "Read ", "this", "that" }, links.Select(link => link.content));
+            Assert.Equal(new[] { 0, 0, 1 }, links.Select(link => link.hypelink_index));
+        }
+
+        [Fact]
+        public void ColourValuesKeepTheirHexDigitC()
+        {
+            Assert.Equal(0x0C0C0C, HTMLLanguageConvert.GetHTMLFromString("<c#0C0C0C>grey</c>").Single().color);
+        }
+
+        [Fact]
+        public void TextWithAGreaterThanSignIsKept()
+        {
+            Assert.Equal("a > b", HTMLLanguageConvert.GetHTMLFromString("a > b").Single().content);
+            Assert.Equal("Size: 1 MB > 0", string.Concat(HTMLLanguageConvert.GetHTMLFromString("Size: <b>1 MB</b> > 0").Select(run => run.content)));
+        }
     }
 }
