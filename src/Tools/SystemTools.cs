@@ -41,9 +41,8 @@ namespace PCMigration.Tools
             {
                 return false;
             }
-            // The subkey is opened writable even for a read, so keys the process may read but not
-            // write cause an exception instead of a false result.
-            using (RegistryKey registry = registryType.OpenSubKey(path, true))
+            // Opened read-only, so keys the process may read but not write give a result too.
+            using (RegistryKey registry = registryType.OpenSubKey(path, false))
             {
                 if (registry == null)
                 {
@@ -72,8 +71,8 @@ namespace PCMigration.Tools
             {
                 return objResult;
             }
-            // Opened with write access, so the lookup fails on keys the process cannot write.
-            using (RegistryKey registry = registryType.OpenSubKey(path, true))
+            // Opened read-only, so the lookup works on keys the process cannot write.
+            using (RegistryKey registry = registryType.OpenSubKey(path, false))
             {
                 if (registry == null)
                 {
