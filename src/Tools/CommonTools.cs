@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
@@ -158,6 +159,10 @@ namespace PCMigration.Tools
             }
         }
 
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+        [DllImport("user32.dll")]
+        private static extern bool DestroyIcon(IntPtr hIcon);
 
         static ImageSource GetIconFromExe(string exePath)
         {
@@ -166,15 +171,21 @@ namespace PCMigration.Tools
 
             // Asks only for the first large icon (index 0).
             uint icon_count = Common.CommonData.ExtractIconEx(exePath, 0, large, small, 1);
+            // The small icon is extracted too but not used.
+            DestroyIcon(small[0]);
 
             if (icon_count > 0 && large[0] != IntPtr.Zero)
             {
                 System.Drawing.Icon getImage = (System.Drawing.Icon)System.Drawing.Icon.FromHandle(large[0]).Clone();
                 System.Drawing.Bitmap bmp = getImage.ToBitmap();
                 IntPtr hBitmap = bmp.GetHbitmap();
-                // The HBITMAP from GetHbitmap is not freed here, and neither are the extracted
-                // icon handles.
+                // The image source copies the pixels, so the HBITMAP, the bitmap, the cloned icon
+                // and the extracted icon handle are freed once it is made.
                 ImageSource imgData = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                DeleteObject(hBitmap);
+                bmp.Dispose();
+                getImage.Dispose();
+                DestroyIcon(large[0]);
 
                 return imgData;
             }
@@ -234,6 +245,7 @@ namespace PCMigration.Tools
                             g.DrawImage(bitmap, 0, 0, pixel, pixel);
                         }
                         newBitmap.Save(pngFilePath, System.Drawing.Imaging.ImageFormat.Png);
+                        newBitmap.Dispose();
                     }
                 }
             }
@@ -256,16 +268,18 @@ namespace PCMigration.Tools
             // 将png格式转换为bitmap格式
             System.Drawing.Image img = System.Drawing.Image.FromFile(@file);
             // The resize is written to a "_bak" file and then swapped in, because the source file
-            // stays locked while img is open. When the size is already 512, img is never disposed.
+            // stays locked while img is open.
             if (img.Width != 512 || img.Height != 512)
             {
                 // drawing reduction size 512 pixal
                 System.Drawing.Bitmap t = new System.Drawing.Bitmap(img, 512, 512);
                 t.Save(ireconFileBackPath);
+                t.Dispose();
                 img.Dispose();
                 System.IO.File.Delete(@file);
                 System.IO.File.Move(ireconFileBackPath, @file);
             }
+            img.Dispose();
         }
         /// <summary>
         /// Returns the png file name under "images" relative to the app folder, or "" for a path
