@@ -161,8 +161,6 @@ namespace PCMigration.Tools
 
         [DllImport("gdi32.dll")]
         private static extern bool DeleteObject(IntPtr hObject);
-        [DllImport("user32.dll")]
-        private static extern bool DestroyIcon(IntPtr hIcon);
 
         static ImageSource GetIconFromExe(string exePath)
         {
@@ -172,7 +170,7 @@ namespace PCMigration.Tools
             // Asks only for the first large icon (index 0).
             uint icon_count = Common.CommonData.ExtractIconEx(exePath, 0, large, small, 1);
             // The small icon is extracted too but not used.
-            DestroyIcon(small[0]);
+            IconHelper.DestroyIcon(small[0]);
 
             if (icon_count > 0 && large[0] != IntPtr.Zero)
             {
@@ -185,7 +183,7 @@ namespace PCMigration.Tools
                 DeleteObject(hBitmap);
                 bmp.Dispose();
                 getImage.Dispose();
-                DestroyIcon(large[0]);
+                IconHelper.DestroyIcon(large[0]);
 
                 return imgData;
             }

@@ -23,7 +23,7 @@ public static class IconHelper
                 int flags //Specifies flags that control this function.
             );
         [DllImport("user32.dll", CharSet = CharSet.Auto)]
-        private static extern bool DestroyIcon(IntPtr hIcon);
+        internal static extern bool DestroyIcon(IntPtr hIcon);
         /// <summary>
         /// 获得最大最清晰的图片内容
         /// </summary>
