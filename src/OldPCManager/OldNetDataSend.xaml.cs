@@ -165,7 +165,7 @@ namespace PCMigration.OldPCManager
                 TotalApps = appDownload.total;
                 AppDownloadInfo downloadInfo = new AppDownloadInfo
                 {
-                    AppName = new string(Marshal.PtrToStringUni(appDownload.appName).ToCharArray()),
+                    AppName = new string(Marshal.PtrToStringUni(appDownload.appName)?.ToCharArray()),
                     Index = appDownload.index,
                     Total = appDownload.total,
                     Progress = appDownload.progress,
@@ -195,7 +195,7 @@ namespace PCMigration.OldPCManager
                 {
                     IntPtr ptrInc = new IntPtr(ptr.ToInt64() + Marshal.SizeOf(typeof(AppFinishStatus)) * i);
                     AppFinishStatus finishedStatus = Marshal.PtrToStructure<AppFinishStatus>(ptrInc);
-                    string appNameStr = new string(Marshal.PtrToStringUni(finishedStatus.appName).ToCharArray());
+                    string appNameStr = new string(Marshal.PtrToStringUni(finishedStatus.appName)?.ToCharArray());
                     AppFinishInfo appfinishedInfo = new AppFinishInfo();
                     appfinishedInfo.AppName = appNameStr;
                     appfinishedInfo.DownloadStatus = finishedStatus.downloadStatus;

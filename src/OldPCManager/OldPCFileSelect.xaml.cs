@@ -114,7 +114,7 @@ namespace PCMigration.OldPCManager
         /// </summary>
         private long lastClickTime = DateTime.Now.Ticks / 10000;
         private ToggleButton lastClickNode = null;
-        private Semaphore semaphore = new Semaphore(1, 1);
+        private Semaphore semaphore = new Semaphore(0, 1);
         private bool isDoubleClick = false;
         private bool hasFileOrAppSelected = false;
         public bool scansResult = false;
@@ -184,6 +184,7 @@ namespace PCMigration.OldPCManager
         private static bool isHaveShowPowerTips = false;
         public double topRatio = 0.9;
         private int loadingIndex = 1;
+        private object loadingIndexLock = new object();
         /// <summary>
         /// Frames are numbered 1 to 72. With the 10 ms timer, one pass takes about 720 ms.
         /// </summary>
@@ -1304,9 +1305,10 @@ namespace PCMigration.OldPCManager
             _treeCheckBoxClick = false;
             lastClickTime = clickTime;
             lastClickNode = nodeToggButton;
-            // The single-click toggle is delayed on a worker thread. The worker waits up to
-            // interval ms for a second click on the same toggle to set isDoubleClick. If that
-            // happened the toggle is dropped; otherwise it flips on the UI thread.
+            // The single-click toggle is delayed on a worker thread. The semaphore starts empty, so
+            // the worker waits interval ms for a second click on the same toggle to set
+            // isDoubleClick. If that happened this toggle is dropped and the Release wakes the
+            // second click's worker, which flips it once; otherwise it flips on the UI thread.
             var thread = new Thread(() =>
             {
                 semaphore.WaitOne(interval);
@@ -1792,7 +1794,7 @@ namespace PCMigration.OldPCManager
 
         /// <summary>
         /// System.Timers.Timer raises Elapsed on a pool thread, so each frame is drawn through the
-        /// dispatcher. The index wraps from 72 back to 1.
+        /// dispatcher. The index wraps from 72 back to 1, under a lock because ticks can overlap.
         /// </summary>
         private void LoadingTimer_Tick(object sender, ElapsedEventArgs e)
         {
@@ -1801,11 +1803,14 @@ namespace PCMigration.OldPCManager
                 Uri uri = new Uri("pack://application:,,,/PCMigration;component/Resource/Image/loading_24dp/loading_24dp_" + index.ToString() + ".png");
                 loadingPath.Fill = new ImageBrush(new BitmapImage(uri));
             };
-            this.Dispatcher.BeginInvoke(showFrame, loadingIndex);
-            loadingIndex++;
-            if (loadingIndex > LOADING_PIC_TOTAL)
+            lock (loadingIndexLock)
             {
-                loadingIndex = 1;
+                this.Dispatcher.BeginInvoke(showFrame, loadingIndex);
+                loadingIndex++;
+                if (loadingIndex > LOADING_PIC_TOTAL)
+                {
+                    loadingIndex = 1;
+                }
             }
         }
 
@@ -2005,8 +2010,10 @@ namespace PCMigration.OldPCManager
             string[] splitIndex = fileInfo.Split('_');    //用下划线分割字符串
             long totalSize = 0;
             long totalFreeSize = 0;
-            // drives is static, so it is rebuilt for each connection.
+            // drives (static) and disks are rebuilt for each connection, so a second disk info
+            // adds no duplicates.
             drives.Clear();
+            disks.Clear();
             for (int i = 0; i < splitIndex.Length - 1; i += 3)      //长度是3的倍数才是正确格式的字符串，否则退出
             {
                 DiskSpaceData data;
@@ -2433,8 +2440,8 @@ namespace PCMigration.OldPCManager
 
         /// <summary>
         /// Builds the tree path down to the WeChat files. It starts at the drive node, or at a
-        /// user-data root when the path equals that root or its parent folder contains it. Missing
-        /// levels are then loaded one at a time.
+        /// user-data root when the path equals that root or its parent folder is that root or lies
+        /// inside it. Missing levels are then loaded one at a time.
         /// </summary>
         private void AutoBuildWechatNode(string wechatFiles)
         {
@@ -2447,7 +2454,7 @@ namespace PCMigration.OldPCManager
             foreach (var item in UserDataService.UserDataRoot.RootNode.Children)
             {
                 string filesDir = Path.GetDirectoryName(wechatFiles); //微信文件路径的上级文件夹
-                if (item.Path == wechatFiles || (!string.IsNullOrEmpty(filesDir) && filesDir.Contains(item.Path)))
+                if (item.Path == wechatFiles || (!string.IsNullOrEmpty(filesDir) && (filesDir + "\\").Contains(item.Path + "\\")))
                 {
                     node = item;
                     break;
@@ -2571,6 +2578,8 @@ namespace PCMigration.OldPCManager
         {
             DiskSpaceData diskSpaceData = new DiskSpaceData() { diskTotalSize = totalSize, diskTotalFreeSize = totalFreeSize, diskName = "DISK" };
             diskDictionary["DISK"] = diskSpaceData;
+            newMachineTotalSize = totalSize;
+            newMachineFreeSize = totalFreeSize;
         }
 
         private void RefreshDisks()

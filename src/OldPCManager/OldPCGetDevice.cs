@@ -29,40 +29,43 @@ namespace PCMigration.OldPCManager
 
         private bool IsWifiListChanged()
         {
-            // Two empty lists count as a change, so the listener gets the empty list on every pass
-            // while nothing is found.
-            if (netNewList.Count == 0 && netSelectList.Count == 0)
+            lock (netSelectList)
             {
-                return true;
-            }
-            else if (netNewList.Count == 0 && netSelectList.Count != 0 && !refresh)
-            {
-                return false;
-            }
-
-            if (netNewList.Count != netSelectList.Count)
-            {
-                LogTools.LOGGER_INFO("netNewList.Count: " + netNewList.Count + " netSelectList.Count: " + netSelectList.Count);
-
-                netSelectList.Clear();
-
-                netNewList.ForEach((i) => netSelectList.Add(i));
-                return true;
-            }
-            // Entries are compared by position and by wifiName only. A change in devName or pcPlat
-            // alone is not reported.
-            for (int index = 0; index < netSelectList.Count(); index++)
-            {
-                if (netSelectList[index].Item1 != netNewList[index].Item1)
+                // Two empty lists count as a change, so the listener gets the empty list on every
+                // pass while nothing is found.
+                if (netNewList.Count == 0 && netSelectList.Count == 0)
                 {
-                    LogTools.LOGGER_INFO("netSelectList[index] != netNewList[index], index= " + index);
+                    return true;
+                }
+                else if (netNewList.Count == 0 && netSelectList.Count != 0 && !refresh)
+                {
+                    return false;
+                }
+
+                if (netNewList.Count != netSelectList.Count)
+                {
+                    LogTools.LOGGER_INFO("netNewList.Count: " + netNewList.Count + " netSelectList.Count: " + netSelectList.Count);
+
                     netSelectList.Clear();
+
                     netNewList.ForEach((i) => netSelectList.Add(i));
                     return true;
                 }
-            }
+                // Entries are compared by position and by wifiName only. A change in devName or
+                // pcPlat alone is not reported.
+                for (int index = 0; index < netSelectList.Count(); index++)
+                {
+                    if (netSelectList[index].Item1 != netNewList[index].Item1)
+                    {
+                        LogTools.LOGGER_INFO("netSelectList[index] != netNewList[index], index= " + index);
+                        netSelectList.Clear();
+                        netNewList.ForEach((i) => netSelectList.Add(i));
+                        return true;
+                    }
+                }
 
-            return false;
+                return false;
+            }
         }
 
         private void UpdateNetVector(List<Tuple<string, string, int>> netUpdateList)
@@ -184,10 +187,14 @@ namespace PCMigration.OldPCManager
 
         /// <summary>
         /// After this, the next non-empty scan differs in count, so the listener is notified again.
+        /// The caller's thread takes the same lock as the scan thread's comparison.
         /// </summary>
         public void ClearSelectWifiList()
         {
-            netSelectList.Clear();
+            lock (netSelectList)
+            {
+                netSelectList.Clear();
+            }
         }
     }
 }

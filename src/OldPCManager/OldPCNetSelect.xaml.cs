@@ -54,6 +54,12 @@ namespace PCMigration.OldPCManager
         int loadingIndex = 1;
 
         /// <summary>
+        /// Both spinners' timers tick on pool threads and can overlap; each advances loadingIndex
+        /// (and cycle) under this lock.
+        /// </summary>
+        private object loadingIndexLock = new object();
+
+        /// <summary>
         /// This field is static, so the scroll position is shared by all instances of the page.
         /// InitUpdateNetTable resets it to 0 on every rebuild.
         /// </summary>
@@ -278,15 +284,18 @@ namespace PCMigration.OldPCManager
 
             // The timer fires on a pool thread, so the frame index is passed by value into a UI
             // dispatcher call. The shared loadingIndex is then advanced here, off the UI thread.
-            this.Dispatcher.BeginInvoke(action, loadingIndex);
-
-            loadingIndex++;
-            // One cycle is 72 frames. At the nominal 10 ms interval that is about 0.72 s, so 20
-            // cycles come to roughly 14 s before an empty result is shown as "not found".
-            if (loadingIndex > LOADING_PIC_TOTAL)
+            lock (loadingIndexLock)
             {
-                loadingIndex = 1;
-                cycle++;
+                this.Dispatcher.BeginInvoke(action, loadingIndex);
+
+                loadingIndex++;
+                // One cycle is 72 frames. At the nominal 10 ms interval that is about 0.72 s, so 20
+                // cycles come to roughly 14 s before an empty result is shown as "not found".
+                if (loadingIndex > LOADING_PIC_TOTAL)
+                {
+                    loadingIndex = 1;
+                    cycle++;
+                }
             }
         }
 
@@ -305,11 +314,14 @@ namespace PCMigration.OldPCManager
 
             // This uses the same loadingIndex as the search spinner. EndNextLoading resets it to
             // 1.
-            this.Dispatcher.BeginInvoke(action, loadingIndex);
-            loadingIndex++;
-            if (loadingIndex > LOADING_PIC_TOTAL)
+            lock (loadingIndexLock)
             {
-                loadingIndex = 1;
+                this.Dispatcher.BeginInvoke(action, loadingIndex);
+                loadingIndex++;
+                if (loadingIndex > LOADING_PIC_TOTAL)
+                {
+                    loadingIndex = 1;
+                }
             }
         }
         #endregion
@@ -631,6 +643,12 @@ namespace PCMigration.OldPCManager
 
         private void InitUpdateNetTable()
         {
+            // The old buttons' names leave the name scope with them.
+            foreach (UIElement widget in canvasShow.Children)
+            {
+                if (widget is Button)
+                    canvasShow.UnregisterName(((Button)widget).Name);
+            }
             canvasShow.Children.Clear();
             leftBtnIndex = 0;
             distance = 0;
@@ -647,9 +665,9 @@ namespace PCMigration.OldPCManager
                 string ssid = item.Item1;
                 string ssidDevName = item.Item2;
                 int number = item.Item3;
-                // A fresh GUID keeps each name unique. Names registered on the canvas are never
-                // unregistered when its children are cleared, and RegisterName throws on a
-                // duplicate. The trailing "_" + number is what NetBtnClick later reads back.
+                // A fresh GUID keeps each name unique, as RegisterName throws on a duplicate and
+                // two entries can share a number. The trailing "_" + number is what NetBtnClick
+                // later reads back.
                 string netWifiName = "netWifiName_" + Guid.NewGuid().ToString("N") + "_" + number;
                 onlyOneBtn = CreateButton(netWifiName, ssid, ssidDevName);
             }

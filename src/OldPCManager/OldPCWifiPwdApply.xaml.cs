@@ -29,6 +29,7 @@ namespace PCMigration.OldPCManager
 
         private const int LOADING_PIC_TOTAL = 72;
         private int loadingIndex = 1;
+        private Object loadingIndexLock = new Object();
         private DispatcherTimer threadTime = new DispatcherTimer();
         private System.Timers.Timer connectLoadingTimer = new System.Timers.Timer();
         private DispatcherTimer visibleTime = new DispatcherTimer { Interval = new TimeSpan(0, 0, 1), IsEnabled = true };
@@ -145,10 +146,11 @@ namespace PCMigration.OldPCManager
                 e.Handled = true;
                 return;
             }
-            if (e.Key == Key.Back)
+            if (e.Key == Key.Back && (txtBox.CaretIndex > 0 || txtBox.SelectionLength > 0))
             {
-                // Any Backspace disables Next at once; TextChanged enables it again only after
-                // every box is filled.
+                // A Backspace that erases a digit disables Next at once; TextChanged enables it
+                // again only after every box is filled. One at the start of a box with nothing
+                // selected erases nothing here, so it leaves Next as it is.
                 nextBtn.IsEnabled = false;
             }
 
@@ -404,19 +406,23 @@ namespace PCMigration.OldPCManager
         {
             getWifiName(ref wifiName);
             setWifiCode(pinCode);
-            // With no Wi-Fi name nothing is attempted, and the loading animation keeps running
-            // until a callback arrives.
+            // With no Wi-Fi name nothing is attempted, and the page is reset as after a failed
+            // connection, so the user can go back and pick the network again.
             if (wifiName != string.Empty)
             {
                 CommonData.ReportAuthResult(-1); // 连接过程中需要设置为未完成状态
                 CommonData.ConnectService(wifiName, pinCode);
+            }
+            else
+            {
+                OldMacConnectFailed("IDS_PC_CLONE_CONNECT_WIFI_FAIL");
             }
         }
 
         /// <summary>
         /// Fires on a thread-pool thread every 10 ms, so the image change is posted to the
         /// dispatcher; the frame number is captured before the increment, cycling through frames 1
-        /// to 72.
+        /// to 72. Ticks can overlap, so the read, increment and wrap are done under a lock.
         /// </summary>
         private void TimerLoadingElapsed(object sender, ElapsedEventArgs e)
         {
@@ -426,14 +432,16 @@ namespace PCMigration.OldPCManager
                 connectLoadingHo.Fill = new ImageBrush(new BitmapImage(uri));
             };
 
-            this.Dispatcher.BeginInvoke(action, loadingIndex);
-            // loadingIndex is changed only on the timer thread, and the value passed in is a copy,
-            // so queued frames keep their own number.
-            loadingIndex++;
-
-            if (loadingIndex > LOADING_PIC_TOTAL)
+            lock (loadingIndexLock)
             {
-                loadingIndex = 1;
+                this.Dispatcher.BeginInvoke(action, loadingIndex);
+                // The value passed in is a copy, so queued frames keep their own number.
+                loadingIndex++;
+
+                if (loadingIndex > LOADING_PIC_TOTAL)
+                {
+                    loadingIndex = 1;
+                }
             }
         }
 
