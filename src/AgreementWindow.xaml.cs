@@ -38,7 +38,7 @@ namespace PCMigration
         private const int USER_LINK_WIDTH = 150;
         /// <summary>
         /// System.Timers.Timer raises Elapsed on a thread-pool thread, so the tick handler must not
-        /// touch controls directly.
+        /// touch controls directly. The timer is disposed when the window closes.
         /// </summary>
         private Timer webbrowserLoading = new Timer();
         private int loadingIndex = 1;
@@ -56,6 +56,7 @@ namespace PCMigration
             webbrowser.NewWindow += WebBrowser_NewWindow;
             webbrowserLoading.Interval = 10;
             webbrowserLoading.Elapsed += LoadingTimer_Tick;
+            Closed += (sender, e) => webbrowserLoading.Dispose();
 
             FormattedText formatTo = null;
 
@@ -94,11 +95,15 @@ namespace PCMigration
                 Uri imageUriSource = new Uri("pack://application:,,,/PCMigration;component/Resource/Image/loading_24dp/loading_24dp_" + index + ".png");
                 loadingPath.Fill = new ImageBrush(new BitmapImage(imageUriSource));
             };
-            Dispatcher.BeginInvoke(elements, loadingIndex);
-            loadingIndex++;
-            if (loadingIndex > LOADING_PIC_TOTAL)
+            // Ticks can overlap on pool threads, so the index is advanced and wrapped under a lock.
+            lock (webbrowserLoading)
             {
-                loadingIndex = 1;
+                Dispatcher.BeginInvoke(elements, loadingIndex);
+                loadingIndex++;
+                if (loadingIndex > LOADING_PIC_TOTAL)
+                {
+                    loadingIndex = 1;
+                }
             }
         }
         /// <summary>

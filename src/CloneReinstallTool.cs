@@ -49,13 +49,17 @@ namespace PCMigration
             // The timer fires on a thread-pool thread, so the brush has to be set through the
             // Dispatcher. The index is passed as an argument, so the increment below cannot change
             // the frame a queued call draws.
-            this.Dispatcher.BeginInvoke(action, this.loadingIndex);
-            this.loadingIndex++;
-            // Frames run from 1 to 72 and then wrap to 1. At a 10 ms interval, one full cycle
-            // takes about 0.72 s.
-            if (this.loadingIndex > LOADING_PIC_TOTAL)
+            // Ticks can overlap on pool threads, so the index is advanced and wrapped under a lock.
+            lock (this.timerLoading)
             {
-                this.loadingIndex = 1;
+                this.Dispatcher.BeginInvoke(action, this.loadingIndex);
+                this.loadingIndex++;
+                // Frames run from 1 to 72 and then wrap to 1. At a 10 ms interval, one full cycle
+                // takes about 0.72 s.
+                if (this.loadingIndex > LOADING_PIC_TOTAL)
+                {
+                    this.loadingIndex = 1;
+                }
             }
         }
 

@@ -43,11 +43,15 @@ namespace PCMigration.NewPCManager
                 Uri uri = new Uri("pack://application:,,,/PCMigration;component/Resource/Image/loading_24dp/loading_24dp_" + index.ToString() + ".png");
                 this.waitingLoading.Fill = new ImageBrush(new BitmapImage(uri));
             };
-            this.Dispatcher.BeginInvoke(action, this.loadingIndex);
-            this.loadingIndex++;
-            if (this.loadingIndex > LOADING_PIC_TOTAL)
+            // Ticks can overlap on pool threads, so the index is advanced and wrapped under a lock.
+            lock (this.waitingLoadingTimer)
             {
-                this.loadingIndex = 1;
+                this.Dispatcher.BeginInvoke(action, this.loadingIndex);
+                this.loadingIndex++;
+                if (this.loadingIndex > LOADING_PIC_TOTAL)
+                {
+                    this.loadingIndex = 1;
+                }
             }
         }
     }
