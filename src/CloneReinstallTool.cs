@@ -140,8 +140,8 @@ namespace PCMigration
             // per page, however often the old PC is chosen again.
             this.hasCheckApp = true;
 
-            Thread threadC;
-            threadC = new Thread((ThreadStart)delegate ()
+            Thread checkAppThread;
+            checkAppThread = new Thread((ThreadStart)delegate ()
             {
                 // A null e means the call came from Page_Loaded rather than a real click, so the
                 // check waits 1500 ms before running on the UI thread, letting the page finish
@@ -152,8 +152,8 @@ namespace PCMigration
                 }
                 this.Dispatcher.Invoke(new Action(() => { CheckOtherProgram(); }));
             });
-            threadC.IsBackground = true;
-            threadC.Start();
+            checkAppThread.IsBackground = true;
+            checkAppThread.Start();
         }
 
         private void CheckOtherProgram()
@@ -162,8 +162,8 @@ namespace PCMigration
             IntPtr ptrAppName = IntPtr.Zero;
             ptrAppName = Marshal.AllocHGlobal(iAppNameLength);
 
-            bool flag = CommonData.CheckAppIsRunning(ptrAppName);
-            LogTools.LOGGER_WARN(string.Format("check app running is {0}", flag));
+            bool isAppRunning = CommonData.CheckAppIsRunning(ptrAppName);
+            LogTools.LOGGER_WARN(string.Format("check app running is {0}", isAppRunning));
 
             // The structure is copied out of the unmanaged buffer before the buffer is freed.
             // Reading it after FreeHGlobal would touch released memory.
@@ -174,7 +174,7 @@ namespace PCMigration
             // pointer inside the structure.
             string strAppName = new string(Marshal.PtrToStringUni(runningAppName.appName).ToCharArray());
 
-            if (flag)
+            if (isAppRunning)
             {
                 PopupMsg msg = default(PopupMsg);
                 msg.Title = Application.Current.FindResource("IDS_PC_CLONE_APP_RUNNING_TIPS").ToString();
@@ -430,14 +430,14 @@ namespace PCMigration
         {
             // Unsupported locales fall back to en_US. The file name then uses a hyphen and upper
             // case, so "zh_CN" loads /Language/ZH-CN.xaml.
-            string fliteLangauge = FormatLanguage(language);
-            if (!IsSupportLanguage(fliteLangauge))
+            string filterLanguage = FormatLanguage(language);
+            if (!IsSupportLanguage(filterLanguage))
             {
-                fliteLangauge = "en_US";
+                filterLanguage = "en_US";
             }
 
-            fliteLangauge = fliteLangauge.Replace('_', '-').ToUpper();
-            ResourceDictionary dic = App.LoadComponent(new Uri("/Language/" + fliteLangauge + ".xaml", UriKind.Relative)) as ResourceDictionary;
+            filterLanguage = filterLanguage.Replace('_', '-').ToUpper();
+            ResourceDictionary dic = App.LoadComponent(new Uri("/Language/" + filterLanguage + ".xaml", UriKind.Relative)) as ResourceDictionary;
             Application.Current.Resources.MergedDictionaries.Add(dic);
         }
 
