@@ -141,14 +141,14 @@ namespace PCMigration
             this.hasCheckApp = true;
 
             Thread checkAppThread;
-            checkAppThread = new Thread((ThreadStart)delegate ()
+            checkAppThread = new Thread(delegate ()
             {
                 // A null e means the call came from Page_Loaded rather than a real click, so the
                 // check waits 1500 ms before running on the UI thread, letting the page finish
                 // appearing before any dialog shows.
                 if (null == e)
                 {
-                    Thread.Sleep(1500);
+                    Thread.Sleep(SLEEP_TIME);
                 }
                 this.Dispatcher.Invoke(new Action(() => { CheckOtherProgram(); }));
             });
@@ -234,7 +234,7 @@ namespace PCMigration
 
         private void InitTexts()
         {
-            this.txtBlockForSearch.Text = string.Format(Application.Current.FindResource("IDS_PC_CLONE_HOW_INSTALL_PCCLONE_FIRST").ToString(), 1.ToString());
+            this.txtBlockForSearch.Text = string.Format(Application.Current.FindResource("IDS_PC_CLONE_HOW_INSTALL_PCCLONE_FIRST").ToString(), POPUP_STEP_ONE.ToString());
 
             XmlDocument Configxml = new XmlDocument();
             Configxml.Load(AppDomain.CurrentDomain.BaseDirectory + "config\\hw_pc_app_migration_config.xml");
@@ -253,7 +253,7 @@ namespace PCMigration
 
             FormattedText fText = null;
             string str = Application.Current.FindResource("IDS_PC_CLONE_HOW_INSTALL_PCCLONE_SECOND").ToString();
-            str = string.Format(str, 2.ToString(), pcCloneUrl);
+            str = string.Format(str, POPUP_STEP_TWO.ToString(), pcCloneUrl);
 
             CommonTools.SetHTMLLanguage(this.txtBlockForDownload, str, this.RoutedEventHandler, 672, out fText);
         }
