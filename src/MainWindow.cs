@@ -87,7 +87,7 @@ namespace PCMigration
             }
             // Every mouse move over the title strip calls DragAndMove, which acts only while the
             // left button is held.
-            this.panel.MouseMove += (a, c) =>
+            this.panel.MouseMove += (sender, e) =>
             {
                 this.DragAndMove(isSupportAcrylic);
             };
@@ -208,13 +208,13 @@ namespace PCMigration
         private string GetNewVersion()
         {
             string softPath = @"SOFTWARE\PCManager\AppInstall\PCMigration\";
-            using RegistryKey currenCopyUser = Registry.LocalMachine.OpenSubKey(softPath);
-            if (currenCopyUser == null)
+            using RegistryKey installKey = Registry.LocalMachine.OpenSubKey(softPath);
+            if (installKey == null)
             {
                 return string.Empty;
             }
             // Throws if the key exists but has no "version" value.
-            return currenCopyUser.GetValue("version").ToString();
+            return installKey.GetValue("version").ToString();
         }
 
         /// <summary>
@@ -628,11 +628,11 @@ namespace PCMigration
                     NegativeMsg = Application.Current.FindResource("IDS_PC_CLONE_PRIVACY_BTN_CANCEL").ToString(),
                 };
                 PopupDialogNoTitle popupTips = new PopupDialogNoTitle(this, msg, true);
-                var needSign = popupTips.ShowDialog();
+                var exitConfirmed = popupTips.ShowDialog();
                 // A dialog closed without a choice counts as staying.
-                if (needSign.HasValue)
+                if (exitConfirmed.HasValue)
                 {
-                    return needSign.Value;
+                    return exitConfirmed.Value;
                 }
 
                 return false;
@@ -657,9 +657,9 @@ namespace PCMigration
                 NegativeMsg = Application.Current.FindResource("IDS_PC_CLONE_PRIVACY_BTN_CANCEL").ToString(),
             };
             var window = new PopupDialog(this, msg);
-            var wifiDisconnectDialog = window.ShowDialog();
+            var wifiDisconnectResult = window.ShowDialog();
             // Only an explicit confirm counts as agreement.
-            bool isDisConnect = (wifiDisconnectDialog.HasValue && wifiDisconnectDialog.Value);
+            bool isDisConnect = (wifiDisconnectResult.HasValue && wifiDisconnectResult.Value);
             LogTools.LOGGER_WARN($"disconnect current prompt, agreed={isDisConnect}");
             return isDisConnect;
         }
@@ -677,8 +677,8 @@ namespace PCMigration
                 NegativeMsg = Application.Current.FindResource("IDS_PC_CLONE_PRIVACY_BTN_CANCEL").ToString(),
             };
             var window = new PopupDialog(this, msg);
-            var wifiDisconnectDialog = window.ShowDialog();
-            bool isDisConnect = (wifiDisconnectDialog.HasValue && wifiDisconnectDialog.Value);
+            var wifiDisconnectResult = window.ShowDialog();
+            bool isDisConnect = (wifiDisconnectResult.HasValue && wifiDisconnectResult.Value);
             LogTools.LOGGER_WARN($"disconnect current prompt, agreed={isDisConnect}");
             return isDisConnect;
         }
@@ -749,14 +749,14 @@ namespace PCMigration
         {
             // 获得应用路径
             string subItem = @"SOFTWARE\PCMigration\";
-            using RegistryKey currenCopyUser = Registry.LocalMachine.OpenSubKey(subItem);
-            if (currenCopyUser == null)
+            using RegistryKey migrationKey = Registry.LocalMachine.OpenSubKey(subItem);
+            if (migrationKey == null)
             {
                 return;
             }
 
             // Throws if the key exists but has no AppPath value.
-            string ecoPath = currenCopyUser.GetValue("AppPath").ToString() + @"\HarmonyEcology.exe";
+            string ecoPath = migrationKey.GetValue("AppPath").ToString() + @"\HarmonyEcology.exe";
             if (!File.Exists(ecoPath))
             {
                 return;
