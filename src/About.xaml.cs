@@ -77,7 +77,7 @@ namespace PCMigration
             // Only the first version element is read; a missing file or element makes the
             // constructor throw.
             string nodeValue = xmldFile.GetElementsByTagName("version")[0].InnerText;
-            this.tbVersion.Text = nodeValue.ToString();//获取版本号
+            this.tbVersion.Text = nodeValue;//获取版本号
             string strCopyright = Application.Current.FindResource("IDS_PC_CLONE_MIGRATION_COPYRIGHT_NEW").ToString();
             this.tbCopyright.Text = string.Format(strCopyright, PCCLONE_START_YEAR, PCCLONE_CURRENT_YEAR);
             if (CommonData.IsGalvorioDevice() && CommonData.IsConsumerTypeToB())

@@ -74,8 +74,7 @@ namespace PCMigration
             // Without this check, plain hovering would start a move.
             if (Mouse.LeftButton == MouseButtonState.Pressed)
             {
-                var windowHandle = new WindowInteropHelper(window).Handle;
-                DragAndMoveInner(windowHandle, window, isSupportAcrylic);
+                DragAndMoveInner(new WindowInteropHelper(window).Handle, window, isSupportAcrylic);
             }
         }
     }

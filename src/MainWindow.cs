@@ -158,8 +158,7 @@ namespace PCMigration
             {
                 // The package is unzipped and checked only when its version is newer than the
                 // installed one.
-                var checkAndUnzipResult = CommonData.UnzipFileAndCheckSignature(zipPath);
-                if (checkAndUnzipResult)
+                if (CommonData.UnzipFileAndCheckSignature(zipPath))
                 {
                     return this.IsUserSelectUpdate();
                 }
@@ -228,8 +227,7 @@ namespace PCMigration
                 Title = Application.Current.FindResource("IDS_PC_CLONE_CHECK_UPDATE_TITLE").ToString(),
             };
             var msgTemp = Application.Current.FindResource("IDS_PC_CLONE_CHECK_UPDATE_TIPS").ToString();
-            string msgString = string.Format(msgTemp, PCManagerNewVersion);
-            msg.Content = msgString;
+            msg.Content = string.Format(msgTemp, PCManagerNewVersion);
             msg.PositiveMsg = Application.Current.FindResource("IDS_PC_CLONE_CONFIRM").ToString();
             msg.NegativeMsg = Application.Current.FindResource("IDS_PC_CLONE_PRIVACY_BTN_CANCEL").ToString();
 
@@ -267,8 +265,7 @@ namespace PCMigration
                     // stay.
                     if (i is DirectoryInfo && i.Name.StartsWith("PCMigration_"))
                     {
-                        DirectoryInfo subdir = new DirectoryInfo(i.FullName);
-                        subdir.Delete(true);
+                        new DirectoryInfo(i.FullName).Delete(true);
                     }
                 }
             }

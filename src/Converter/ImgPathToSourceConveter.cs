@@ -39,8 +39,7 @@ namespace PCMigration.Converter
         }
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            string imgPath = value as string;
-            return GetImage(imgPath);
+            return GetImage(value as string);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
