@@ -41,7 +41,7 @@ namespace PCMigration
         /// <summary>
         /// 机器类型
         /// </summary>
-        public static MacType MachinType = MacType.NONE;
+        public static MacType MachineType = MacType.NONE;
 
         // 顶部高度占总高度的比例
         public double topRatio = 0.725;
@@ -433,9 +433,9 @@ namespace PCMigration
             compositor.IsEnabled = true;
 
             // Wires the callbacks between the pages: proDataMangerPage returns home through
-            // ReciverProDataManager, and cloneHomePage reports the chosen side through
+            // ReceiverProDataManager, and cloneHomePage reports the chosen side through
             // ReceiverCloneHome.
-            this.proDataMangerPage.signalReturn = new SignalReturnToCloneHome(this.ReciverProDataManager);
+            this.proDataMangerPage.signalReturn = new SignalReturnToCloneHome(this.ReceiverProDataManager);
             this.cloneHomePage.messageSender = new SignalChangeMainPage(this.ReceiverCloneHome);
             this.mainUnderForm.Content = new Frame() { Content = this.cloneHomePage };
 
@@ -463,7 +463,7 @@ namespace PCMigration
         {
             // Stored before any early return, so CloseBtnClick sees the chosen side even if Wi-Fi
             // setup is cancelled.
-            MachinType = macType;
+            MachineType = macType;
             if (!CommonData.IsWifiOn())
             {
                 // 没有wifi模组的机器需要提示
@@ -547,7 +547,7 @@ namespace PCMigration
         /// <summary>
         /// PC克隆主页面重置
         /// </summary>
-        public void ReciverProDataManager()
+        public void ReceiverProDataManager()
         {
             this.mainUnderForm.Content = new Frame() { Content = this.cloneHomePage };
         }
@@ -578,7 +578,7 @@ namespace PCMigration
                 }
             }
 
-            if (MachinType == MacType.NEW_PC)
+            if (MachineType == MacType.NEW_PC)
             {
                 // 新机出二维码页面仍需退出提示
                 if (isNavigationPage && page.Title != "NewPCNetNameShow" && page.Title != "NewNetworkDisplay")
@@ -591,7 +591,7 @@ namespace PCMigration
 
                 LogTools.LOGGER_WARN("close new pc");
             }
-            else if (MachinType == MacType.OLD_PC)
+            else if (MachineType == MacType.OLD_PC)
             {
                 // 旧机连接wifi后仍需退出提示
                 if (isNavigationPage && page.Title != "OldPCNetSelect" && page.Title != "OldPCNetworkApply")
