@@ -140,20 +140,20 @@ namespace PCMigration
             // per page, however often the old PC is chosen again.
             this.hasCheckApp = true;
 
-            Thread threadC;
-            threadC = new Thread((ThreadStart)delegate ()
+            Thread checkAppThread;
+            checkAppThread = new Thread(delegate ()
             {
                 // A null e means the call came from Page_Loaded rather than a real click, so the
                 // check waits 1500 ms before running on the UI thread, letting the page finish
                 // appearing before any dialog shows.
                 if (null == e)
                 {
-                    Thread.Sleep(1500);
+                    Thread.Sleep(SLEEP_TIME);
                 }
                 this.Dispatcher.Invoke(new Action(() => { CheckOtherProgram(); }));
             });
-            threadC.IsBackground = true;
-            threadC.Start();
+            checkAppThread.IsBackground = true;
+            checkAppThread.Start();
         }
 
         private void CheckOtherProgram()
@@ -162,8 +162,8 @@ namespace PCMigration
             IntPtr ptrAppName = IntPtr.Zero;
             ptrAppName = Marshal.AllocHGlobal(iAppNameLength);
 
-            bool flag = CommonData.CheckAppIsRunning(ptrAppName);
-            LogTools.LOGGER_WARN(string.Format("check app running is {0}", flag));
+            bool isAppRunning = CommonData.CheckAppIsRunning(ptrAppName);
+            LogTools.LOGGER_WARN(string.Format("check app running is {0}", isAppRunning));
 
             // The structure is copied out of the unmanaged buffer before the buffer is freed.
             // Reading it after FreeHGlobal would touch released memory.
@@ -174,7 +174,7 @@ namespace PCMigration
             // pointer inside the structure.
             string strAppName = new string(Marshal.PtrToStringUni(runningAppName.appName).ToCharArray());
 
-            if (flag)
+            if (isAppRunning)
             {
                 PopupMsg msg = default(PopupMsg);
                 msg.Title = Application.Current.FindResource("IDS_PC_CLONE_APP_RUNNING_TIPS").ToString();
@@ -234,7 +234,7 @@ namespace PCMigration
 
         private void InitTexts()
         {
-            this.txtBlockForSearch.Text = string.Format(Application.Current.FindResource("IDS_PC_CLONE_HOW_INSTALL_PCCLONE_FIRST").ToString(), 1.ToString());
+            this.txtBlockForSearch.Text = string.Format(Application.Current.FindResource("IDS_PC_CLONE_HOW_INSTALL_PCCLONE_FIRST").ToString(), POPUP_STEP_ONE.ToString());
 
             XmlDocument Configxml = new XmlDocument();
             Configxml.Load(AppDomain.CurrentDomain.BaseDirectory + "config\\hw_pc_app_migration_config.xml");
@@ -253,7 +253,7 @@ namespace PCMigration
 
             FormattedText fText = null;
             string str = Application.Current.FindResource("IDS_PC_CLONE_HOW_INSTALL_PCCLONE_SECOND").ToString();
-            str = string.Format(str, 2.ToString(), pcCloneUrl);
+            str = string.Format(str, POPUP_STEP_TWO.ToString(), pcCloneUrl);
 
             CommonTools.SetHTMLLanguage(this.txtBlockForDownload, str, this.RoutedEventHandler, 672, out fText);
         }
@@ -430,14 +430,14 @@ namespace PCMigration
         {
             // Unsupported locales fall back to en_US. The file name then uses a hyphen and upper
             // case, so "zh_CN" loads /Language/ZH-CN.xaml.
-            string fliteLangauge = FormatLanguage(language);
-            if (!IsSupportLanguage(fliteLangauge))
+            string filterLanguage = FormatLanguage(language);
+            if (!IsSupportLanguage(filterLanguage))
             {
-                fliteLangauge = "en_US";
+                filterLanguage = "en_US";
             }
 
-            fliteLangauge = fliteLangauge.Replace('_', '-').ToUpper();
-            ResourceDictionary dic = App.LoadComponent(new Uri("/Language/" + fliteLangauge + ".xaml", UriKind.Relative)) as ResourceDictionary;
+            filterLanguage = filterLanguage.Replace('_', '-').ToUpper();
+            ResourceDictionary dic = App.LoadComponent(new Uri("/Language/" + filterLanguage + ".xaml", UriKind.Relative)) as ResourceDictionary;
             Application.Current.Resources.MergedDictionaries.Add(dic);
         }
 

@@ -41,7 +41,7 @@ namespace PCMigration
         /// <summary>
         /// 机器类型
         /// </summary>
-        public static MacType MachinType = MacType.NONE;
+        public static MacType MachineType = MacType.NONE;
 
         // 顶部高度占总高度的比例
         public double topRatio = 0.725;
@@ -87,7 +87,7 @@ namespace PCMigration
             }
             // Every mouse move over the title strip calls DragAndMove, which acts only while the
             // left button is held.
-            this.panel.MouseMove += (a, c) =>
+            this.panel.MouseMove += (sender, e) =>
             {
                 this.DragAndMove(isSupportAcrylic);
             };
@@ -158,8 +158,7 @@ namespace PCMigration
             {
                 // The package is unzipped and checked only when its version is newer than the
                 // installed one.
-                var checkAndUnzipResult = CommonData.UnzipFileAndCheckSignature(zipPath);
-                if (checkAndUnzipResult)
+                if (CommonData.UnzipFileAndCheckSignature(zipPath))
                 {
                     return this.IsUserSelectUpdate();
                 }
@@ -208,13 +207,13 @@ namespace PCMigration
         private string GetNewVersion()
         {
             string softPath = @"SOFTWARE\PCManager\AppInstall\PCMigration\";
-            using RegistryKey currenCopyUser = Registry.LocalMachine.OpenSubKey(softPath);
-            if (currenCopyUser == null)
+            using RegistryKey installKey = Registry.LocalMachine.OpenSubKey(softPath);
+            if (installKey == null)
             {
                 return string.Empty;
             }
             // Throws if the key exists but has no "version" value.
-            return currenCopyUser.GetValue("version").ToString();
+            return installKey.GetValue("version").ToString();
         }
 
         /// <summary>
@@ -228,8 +227,7 @@ namespace PCMigration
                 Title = Application.Current.FindResource("IDS_PC_CLONE_CHECK_UPDATE_TITLE").ToString(),
             };
             var msgTemp = Application.Current.FindResource("IDS_PC_CLONE_CHECK_UPDATE_TIPS").ToString();
-            string msgString = string.Format(msgTemp, PCManagerNewVersion);
-            msg.Content = msgString;
+            msg.Content = string.Format(msgTemp, PCManagerNewVersion);
             msg.PositiveMsg = Application.Current.FindResource("IDS_PC_CLONE_CONFIRM").ToString();
             msg.NegativeMsg = Application.Current.FindResource("IDS_PC_CLONE_PRIVACY_BTN_CANCEL").ToString();
 
@@ -267,8 +265,7 @@ namespace PCMigration
                     // stay.
                     if (i is DirectoryInfo && i.Name.StartsWith("PCMigration_"))
                     {
-                        DirectoryInfo subdir = new DirectoryInfo(i.FullName);
-                        subdir.Delete(true);
+                        new DirectoryInfo(i.FullName).Delete(true);
                     }
                 }
             }
@@ -436,9 +433,9 @@ namespace PCMigration
             compositor.IsEnabled = true;
 
             // Wires the callbacks between the pages: proDataMangerPage returns home through
-            // ReciverProDataManager, and cloneHomePage reports the chosen side through
+            // ReceiverProDataManager, and cloneHomePage reports the chosen side through
             // ReceiverCloneHome.
-            this.proDataMangerPage.signalReturn = new SignalReturnToCloneHome(this.ReciverProDataManager);
+            this.proDataMangerPage.signalReturn = new SignalReturnToCloneHome(this.ReceiverProDataManager);
             this.cloneHomePage.messageSender = new SignalChangeMainPage(this.ReceiverCloneHome);
             this.mainUnderForm.Content = new Frame() { Content = this.cloneHomePage };
 
@@ -466,7 +463,7 @@ namespace PCMigration
         {
             // Stored before any early return, so CloseBtnClick sees the chosen side even if Wi-Fi
             // setup is cancelled.
-            MachinType = macType;
+            MachineType = macType;
             if (!CommonData.IsWifiOn())
             {
                 // 没有wifi模组的机器需要提示
@@ -550,7 +547,7 @@ namespace PCMigration
         /// <summary>
         /// PC克隆主页面重置
         /// </summary>
-        public void ReciverProDataManager()
+        public void ReceiverProDataManager()
         {
             this.mainUnderForm.Content = new Frame() { Content = this.cloneHomePage };
         }
@@ -581,7 +578,7 @@ namespace PCMigration
                 }
             }
 
-            if (MachinType == MacType.NEW_PC)
+            if (MachineType == MacType.NEW_PC)
             {
                 // 新机出二维码页面仍需退出提示
                 if (isNavigationPage && page.Title != "NewPCNetNameShow" && page.Title != "NewNetworkDisplay")
@@ -594,7 +591,7 @@ namespace PCMigration
 
                 LogTools.LOGGER_WARN("close new pc");
             }
-            else if (MachinType == MacType.OLD_PC)
+            else if (MachineType == MacType.OLD_PC)
             {
                 // 旧机连接wifi后仍需退出提示
                 if (isNavigationPage && page.Title != "OldPCNetSelect" && page.Title != "OldPCNetworkApply")
@@ -628,11 +625,11 @@ namespace PCMigration
                     NegativeMsg = Application.Current.FindResource("IDS_PC_CLONE_PRIVACY_BTN_CANCEL").ToString(),
                 };
                 PopupDialogNoTitle popupTips = new PopupDialogNoTitle(this, msg, true);
-                var needSign = popupTips.ShowDialog();
+                var exitConfirmed = popupTips.ShowDialog();
                 // A dialog closed without a choice counts as staying.
-                if (needSign.HasValue)
+                if (exitConfirmed.HasValue)
                 {
-                    return needSign.Value;
+                    return exitConfirmed.Value;
                 }
 
                 return false;
@@ -657,9 +654,9 @@ namespace PCMigration
                 NegativeMsg = Application.Current.FindResource("IDS_PC_CLONE_PRIVACY_BTN_CANCEL").ToString(),
             };
             var window = new PopupDialog(this, msg);
-            var wifiDisconnectDialog = window.ShowDialog();
+            var wifiDisconnectResult = window.ShowDialog();
             // Only an explicit confirm counts as agreement.
-            bool isDisConnect = (wifiDisconnectDialog.HasValue && wifiDisconnectDialog.Value);
+            bool isDisConnect = (wifiDisconnectResult.HasValue && wifiDisconnectResult.Value);
             LogTools.LOGGER_WARN($"disconnect current prompt, agreed={isDisConnect}");
             return isDisConnect;
         }
@@ -677,8 +674,8 @@ namespace PCMigration
                 NegativeMsg = Application.Current.FindResource("IDS_PC_CLONE_PRIVACY_BTN_CANCEL").ToString(),
             };
             var window = new PopupDialog(this, msg);
-            var wifiDisconnectDialog = window.ShowDialog();
-            bool isDisConnect = (wifiDisconnectDialog.HasValue && wifiDisconnectDialog.Value);
+            var wifiDisconnectResult = window.ShowDialog();
+            bool isDisConnect = (wifiDisconnectResult.HasValue && wifiDisconnectResult.Value);
             LogTools.LOGGER_WARN($"disconnect current prompt, agreed={isDisConnect}");
             return isDisConnect;
         }
@@ -749,14 +746,14 @@ namespace PCMigration
         {
             // 获得应用路径
             string subItem = @"SOFTWARE\PCMigration\";
-            using RegistryKey currenCopyUser = Registry.LocalMachine.OpenSubKey(subItem);
-            if (currenCopyUser == null)
+            using RegistryKey migrationKey = Registry.LocalMachine.OpenSubKey(subItem);
+            if (migrationKey == null)
             {
                 return;
             }
 
             // Throws if the key exists but has no AppPath value.
-            string ecoPath = currenCopyUser.GetValue("AppPath").ToString() + @"\HarmonyEcology.exe";
+            string ecoPath = migrationKey.GetValue("AppPath").ToString() + @"\HarmonyEcology.exe";
             if (!File.Exists(ecoPath))
             {
                 return;
