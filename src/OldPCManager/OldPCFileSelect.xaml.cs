@@ -1124,9 +1124,9 @@ namespace PCMigration.OldPCManager
 
                 // hasFolder == 1 marks a folder that has subfolders.
                 PropertyNodeItem item = new PropertyNodeItem(pmapKey, ppariKey, MapPariNodeDlgs[i].value, true, MapPariNodeDlgs[i].hasFolder == 1?true : false, CommonData.cloneMode);
-                item.sinalUpdateChild = new SinalUpdateChild(ExpandUpdateChild);
-                item.slotsPath = new SinalPath(CheckBoxSignal);
-                item.changeIscheck = new SinalChangeIscheck(CanChangeIscheck);
+                item.signalUpdateChild = new SignalUpdateChild(ExpandUpdateChild);
+                item.slotsPath = new SignalPath(CheckBoxSignal);
+                item.changeIscheck = new SignalChangeIscheck(CanChangeIscheck);
                 // The child's target is its source path with the parent's source prefix replaced
                 // by the parent's target. Example: a parent mapped from C:\A to D:\A maps C:\A\b
                 // to D:\A\b.
@@ -1151,9 +1151,9 @@ namespace PCMigration.OldPCManager
                 string pmapKey = new string(Marshal.PtrToStringUni(MapPariNode_dlFiles[i].mapKey).ToCharArray());
                 string ppariKey = new string(Marshal.PtrToStringUni(MapPariNode_dlFiles[i].pariKey).ToCharArray());
                 PropertyNodeItem item_file = new PropertyNodeItem(pmapKey, ppariKey, MapPariNode_dlFiles[i].value, false, false, CommonData.cloneMode);
-                item_file.sinalUpdateChild = new SinalUpdateChild(ExpandUpdateChild);
-                item_file.slotsPath = new SinalPath(CheckBoxSignal);
-                item_file.changeIscheck = new SinalChangeIscheck(CanChangeIscheck);
+                item_file.signalUpdateChild = new SignalUpdateChild(ExpandUpdateChild);
+                item_file.slotsPath = new SignalPath(CheckBoxSignal);
+                item_file.changeIscheck = new SignalChangeIscheck(CanChangeIscheck);
                 item_file.TargePath = item_file.Path.Replace(node.Path, node.TargePath);
                 if (node.isAllCheck)
                 {
@@ -1706,8 +1706,8 @@ namespace PCMigration.OldPCManager
                 PropertyNodeItem node = new PropertyNodeItem(item.Name, item.Name, 0, true, true, CommonData.cloneMode);
                 node.Name = string.Format(Application.Current.FindResource("IDS_PC_CLONE_LOCATION_DISK").ToString(), item.Name);
                 node.imageSourceIcon = "../Resource/Image/normal/ic_systemDisk.png";
-                node.slotsPath = new SinalPath(CheckBoxSignal);
-                node.changeIscheck = new SinalChangeIscheck(CanChangeIscheck);
+                node.slotsPath = new SignalPath(CheckBoxSignal);
+                node.changeIscheck = new SignalChangeIscheck(CanChangeIscheck);
                 InitDiskItemFolder(node);
                 this.Dispatcher.Invoke(new Action(() =>
                 {
@@ -1878,7 +1878,7 @@ namespace PCMigration.OldPCManager
             InitTree();
 
             //加载用户文件树
-            InitUserData(new SinalPath(CheckBoxSignal), new SinalChangeIscheck(CanChangeIscheck));
+            InitUserData(new SignalPath(CheckBoxSignal), new SignalChangeIscheck(CanChangeIscheck));
             InitTexts();
             descriptionLink.Visibility = Visibility.Collapsed;
 
@@ -1898,7 +1898,7 @@ namespace PCMigration.OldPCManager
             sysSettingRoot.MyFontSize = minFontSize;
         }
 
-        private void InitUserData(SinalPath selectCb, SinalChangeIscheck canSelectCb)
+        private void InitUserData(SignalPath selectCb, SignalChangeIscheck canSelectCb)
         {
             UserDataService.InitUserData(selectCb, canSelectCb, drives, IsSpaceNotSufficient);
             UserDataService.BingdingUserDataCheckClick(UserDatas_MouseLeftBtnDown);

@@ -10,17 +10,17 @@ namespace PCMigration.OldPCManager
     /// <summary>
     /// Selection change of a node: its path, the state the toggle reported and the node.
     /// </summary>
-    public delegate void SinalPath(string path, bool isChecked, PropertyNodeItem node);
+    public delegate void SignalPath(string path, bool isChecked, PropertyNodeItem node);
 
     /// <summary>
     /// A check that may be refused: the handler clears node.canChangeIscheck to refuse it.
     /// </summary>
-    public delegate void SinalChangeIscheck(string path, bool isChecked, PropertyNodeItem node);
+    public delegate void SignalChangeIscheck(string path, bool isChecked, PropertyNodeItem node);
 
     /// <summary>
     /// Asks for the children of a node (isLoad false) or of its children (isLoad true) to be loaded.
     /// </summary>
-    public delegate void SinalUpdateChild(string path, bool isExpanded, bool isLoad, PropertyNodeItem node);
+    public delegate void SignalUpdateChild(string path, bool isExpanded, bool isLoad, PropertyNodeItem node);
 
     /// <summary>
     /// A drive, folder or file of the old PC's file tree. IsChecked is true, false or null (some
@@ -52,9 +52,9 @@ namespace PCMigration.OldPCManager
         public bool canChangeIscheck = true;
 
         public string imageSourceIcon;
-        public SinalUpdateChild sinalUpdateChild;
-        public SinalPath slotsPath;
-        public SinalChangeIscheck changeIscheck;
+        public SignalUpdateChild signalUpdateChild;
+        public SignalPath slotsPath;
+        public SignalChangeIscheck changeIscheck;
 
         /// <summary>
         /// Called when the node ends up unchecked by a click (the WeChat data node).
@@ -168,7 +168,7 @@ namespace PCMigration.OldPCManager
                 this.isExpanded = value;
                 if (value)
                 {
-                    this.sinalUpdateChild?.Invoke(this.Path, true, this.isLoad, this);
+                    this.signalUpdateChild?.Invoke(this.Path, true, this.isLoad, this);
                 }
                 this.OnPropertyChanged(nameof(IsExpanded));
             }

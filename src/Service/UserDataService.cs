@@ -33,7 +33,7 @@ namespace PCMigration.Service
         /// nodes report their clicks to the page through selectCb and canSelectCb; checking the root
         /// checks them all when isSpaceNotSufficient allows it. Needs the language dictionaries.
         /// </summary>
-        public void InitUserData(SinalPath selectCb, SinalChangeIscheck canSelectCb, List<TargetDrive> drives, Func<bool> isSpaceNotSufficient)
+        public void InitUserData(SignalPath selectCb, SignalChangeIscheck canSelectCb, List<TargetDrive> drives, Func<bool> isSpaceNotSufficient)
         {
             this.isSpaceNotSufficient = isSpaceNotSufficient;
             PropertyNodeItem root = new PropertyNodeItem();
