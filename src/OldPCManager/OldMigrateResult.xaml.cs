@@ -34,7 +34,7 @@ namespace PCMigration.OldPCManager
         /// <summary>
         /// Files sent and failed. Called from the engine's callback thread.
         /// </summary>
-        public void RlushInfo(int successNum, int failNum)
+        public void FlushInfo(int successNum, int failNum)
         {
             this.Dispatcher.BeginInvoke(new Action(() =>
             {

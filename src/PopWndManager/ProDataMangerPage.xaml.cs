@@ -1983,7 +1983,7 @@ namespace PCMigration.PopWndManager
             // If the start time was never set, timeNow is still MinValue and the elapsed time
             // covers the whole range since then.
             timeSpan = DateTime.Now.Subtract(timeNow);
-            oldMigrateResult.RlushInfo(successNum, failNum);
+            oldMigrateResult.FlushInfo(successNum, failNum);
             _migrationRecords = MigrationDetailsFileFail.ModelToViewModel(failedFileRecords);
 
             Dispatcher.BeginInvoke((Action)delegate
