@@ -140,7 +140,7 @@ namespace PCMigration.OldPCManager
         /// Bytes the new PC would hold: its used space at connect plus the current selection. The
         /// ring percentages are taken from this value.
         /// </summary>
-        private double allFilesSise = 0;
+        private double allFilesSize = 0;
         private long newMachineTotalSize = 0;
         private long newMachineFreeSize = 0;
         /// <summary>
@@ -427,7 +427,7 @@ namespace PCMigration.OldPCManager
             }
             // The ring percentage is based on bytes, not on fileNum. Example: 250 GB counted on a
             // 500 GB PC gives 50.
-            int percentage = Convert.ToInt32((double)allFilesSise / newMachineTotalSize * MAX_PERCENTAGE);
+            int percentage = Convert.ToInt32((double)allFilesSize / newMachineTotalSize * MAX_PERCENTAGE);
             circleProgressBar.ChangeDiskLabelFirst(percentage);
         }
 
@@ -490,11 +490,11 @@ namespace PCMigration.OldPCManager
             // target.
             if (node.IsChecked == true)
             {
-                List<DiskSize> beforeDiskSizeList = GetDiskSelectSise(node);
+                List<DiskSize> beforeDiskSizeList = GetDiskSelectSize(node);
 
                 CommonData.SetTargetPathChange(objFileFolder, root, node.Path, node.TargePath);
 
-                List<DiskSize> afterDiskSizeList = GetDiskSelectSise(node);
+                List<DiskSize> afterDiskSizeList = GetDiskSelectSize(node);
                 // The two lists are paired by index. If their lengths differ, the pairing would
                 // charge the wrong drives, so the ring is left unchanged.
                 if (beforeDiskSizeList.Count != afterDiskSizeList.Count)
@@ -562,7 +562,7 @@ namespace PCMigration.OldPCManager
                     node.IsExpanded = true;
                     if (node.IsFolders)
                     {
-                        SetFoldersNodeSelectSise(ref node);
+                        SetFoldersNodeSelectSize(ref node);
                         datagrid.ItemsSource = node.Children;
                     }
                 }
@@ -657,7 +657,7 @@ namespace PCMigration.OldPCManager
                 return;
             }
             string root = pathInfo[0];
-            long totalSise = 0;
+            long totalSize = 0;
             int fileNum = 0;
             long selectSize = 0;
             long childSelectSize = 0;
@@ -671,10 +671,10 @@ namespace PCMigration.OldPCManager
             // Sizes per target drive are read here, before the native selection changes, and again
             // after it. The two lists are paired by index to get each drive's change for the ring,
             // so the first read has to come first.
-            List<DiskSize> beforeDiskSizeList = GetDiskSelectSise(node);
+            List<DiskSize> beforeDiskSizeList = GetDiskSelectSize(node);
             // This first read captures what was already selected under the path. selectSize and
             // childSelectSize are the baseline that the deltas below are measured against.
-            CommonData.GetFolderInfo(objFileFolder, root, path, ref totalSise, ref fileNum, ref selectSize, ref childSelectSize, ref selectedDirNum);
+            CommonData.GetFolderInfo(objFileFolder, root, path, ref totalSize, ref fileNum, ref selectSize, ref childSelectSize, ref selectedDirNum);
 
             //获得选中的子目录名和文件名
             if (node.IsChecked == true)
@@ -685,15 +685,15 @@ namespace PCMigration.OldPCManager
                     // This is the second read, taken after selecting. The sixth and seventh out
                     // values now land in selectedSizeAll and rightAllSize, so subtracting the
                     // first read leaves what this click added.
-                    CommonData.GetFolderInfo(objFileFolder, root, path, ref totalSise, ref fileNum, ref selectedSizeAll, ref rightAllSize, ref selectedDirNum);
+                    CommonData.GetFolderInfo(objFileFolder, root, path, ref totalSize, ref fileNum, ref selectedSizeAll, ref rightAllSize, ref selectedDirNum);
                     selectedFileNum = (int)(rightAllSize - childSelectSize); //右数组里选中的文件数量和子目录不相同
                     selectedSizeAt = selectedSizeAll - selectSize;
                 }
                 else
                 {
-                    // A single file always counts as one file of node.Sise bytes.
+                    // A single file always counts as one file of node.Size bytes.
                     selectedFileNum = 1;
-                    selectedSizeAt = node.Sise;
+                    selectedSizeAt = node.Size;
                 }
             }
             else
@@ -701,7 +701,7 @@ namespace PCMigration.OldPCManager
                 SetSelectOrUnSelectDirs(filesList, node, false);
                 if (node.IsFolders)
                 {
-                    CommonData.GetFolderInfo(objFileFolder, root, path, ref totalSise, ref fileNum, ref selectedSizeAll, ref rightAllSize, ref selectedDirNum);
+                    CommonData.GetFolderInfo(objFileFolder, root, path, ref totalSize, ref fileNum, ref selectedSizeAll, ref rightAllSize, ref selectedDirNum);
                     // Unchecking takes off exactly what the first read reported as selected, as
                     // negative deltas.
                     selectedFileNum = -(int)childSelectSize;
@@ -710,11 +710,11 @@ namespace PCMigration.OldPCManager
                 else
                 {
                     selectedFileNum = -1;
-                    selectedSizeAt = -node.Sise;
+                    selectedSizeAt = -node.Size;
                 }
             }
 
-            List<DiskSize> afterDiskSizeList = GetDiskSelectSise(node);
+            List<DiskSize> afterDiskSizeList = GetDiskSelectSize(node);
             if (beforeDiskSizeList.Count != afterDiskSizeList.Count)
             {
                 LogTools.LOGGER_ERROR("beforeDiskSizeList.Count != afterDiskSizeList.Count");
@@ -724,10 +724,10 @@ namespace PCMigration.OldPCManager
             // count would pass the new PC's total, canChangeIscheck goes false and the counters
             // below stay as they were; CanChangeIscheck then unselects the node again. Example: a
             // 500 GB total with 480 GB counted, plus a 30 GB folder, gives an ExceedSize of 10 GB.
-            if (allFilesSise + selectedSizeAt > newMachineTotalSize)
+            if (allFilesSize + selectedSizeAt > newMachineTotalSize)
             {
                 node.canChangeIscheck = false;
-                node.ExceedSize = (long)allFilesSise + selectedSizeAt - newMachineTotalSize;
+                node.ExceedSize = (long)allFilesSize + selectedSizeAt - newMachineTotalSize;
 
             }
             if (node.canChangeIscheck)
@@ -740,13 +740,13 @@ namespace PCMigration.OldPCManager
                     LogTools.LOGGER_WARN("after, disk:" + after.disk + ", size:" + CommonTools.BytesToKb(after.size));
                     ChangeCircleProgressBar(before, after, node, true);
                 }
-                // allFilesSise already holds the new PC's used space from InitCircleProgressBar,
+                // allFilesSize already holds the new PC's used space from InitCircleProgressBar,
                 // so only this click's delta is added.
                 allFileNum += selectedFileNum;
-                allFilesSise += selectedSizeAt;
+                allFilesSize += selectedSizeAt;
 
                 // The grid's current rows are gathered under a throwaway parent.
-                // SetFoldersNodeSelectSise can then refresh their sizes and targets without
+                // SetFoldersNodeSelectSize can then refresh their sizes and targets without
                 // touching the real tree.
                 PropertyNodeItem temp = new PropertyNodeItem();
                 if (datagrid.ItemsSource != null)
@@ -755,11 +755,11 @@ namespace PCMigration.OldPCManager
                     {
                         temp.Children.Add(item);
                     }
-                    SetFoldersNodeSelectSise(ref temp);
+                    SetFoldersNodeSelectSize(ref temp);
                 }
                 else
                 {
-                    SetFoldersNodeSelectSise(ref node);
+                    SetFoldersNodeSelectSize(ref node);
                 }
                 // isChecked is the state the toggle reported. Only a check moves the list view to
                 // the node; an uncheck does not.
@@ -788,7 +788,7 @@ namespace PCMigration.OldPCManager
 
         private void UpdateUIFileSize(bool isRefreshFirstCircle = false)
         {
-            ChangeFilesNumSise();
+            ChangeFilesNumSize();
             // Same zero-total guard as in InitCircleProgressBar, for both ring labels.
             if (newMachineTotalSize == 0)
             {
@@ -801,7 +801,7 @@ namespace PCMigration.OldPCManager
                 int initpercentage = Convert.ToInt32((double)newMachineInitialUsedSize / newMachineTotalSize * MAX_PERCENTAGE);
                 circleProgressBar.ChangeDiskLabelFirst(initpercentage);
             }
-            int percentage = Convert.ToInt32((double)allFilesSise / newMachineTotalSize * MAX_PERCENTAGE);
+            int percentage = Convert.ToInt32((double)allFilesSize / newMachineTotalSize * MAX_PERCENTAGE);
             circleProgressBar.ChangeDiskLabelLater(percentage);
         }
 
@@ -884,7 +884,7 @@ namespace PCMigration.OldPCManager
         /// count goes in as the buffer length and comes back as the number of entries filled; the
         /// read loop uses the returned value.
         /// </summary>
-        public List<DiskSize> GetDiskSelectSise(PropertyNodeItem node)
+        public List<DiskSize> GetDiskSelectSize(PropertyNodeItem node)
         {
             List<DiskSize> selectedSizes = new List<DiskSize>();
             string[] pathInfo = node.Path.Split('\\');
@@ -931,12 +931,12 @@ namespace PCMigration.OldPCManager
             return selectedSizes;
         }
 
-        private void ChangeFilesNumSise()
+        private void ChangeFilesNumSize()
         {
-            // allFilesSise starts as the new PC's used space, so subtracting the initial used size
+            // allFilesSize starts as the new PC's used space, so subtracting the initial used size
             // leaves only the selection. Example: 600 GB used and 650 GB counted gives 50 GB
             // selected.
-            double allFileSize1 = allFilesSise - newMachineInitialUsedSize;
+            double allFileSize1 = allFilesSize - newMachineInitialUsedSize;
 
             // Invoked without a null check, so getCurrentSelectedSize must be set before any size
             // update.
@@ -945,11 +945,11 @@ namespace PCMigration.OldPCManager
             // A positive selection switches the label to the expected-usage text.
             if (allFileSize1 > 0)
             {
-                lblNewPCHaveUsedSize.Content = string.Format(Application.Current.FindResource("IDS_PC_CLONE_NEW_PC_EXP_USED_DATA").ToString(), CommonTools.BytesToKb((float)allFilesSise), CommonTools.BytesToKb(newMachineTotalSize));
+                lblNewPCHaveUsedSize.Content = string.Format(Application.Current.FindResource("IDS_PC_CLONE_NEW_PC_EXP_USED_DATA").ToString(), CommonTools.BytesToKb((float)allFilesSize), CommonTools.BytesToKb(newMachineTotalSize));
             }
             else
             {
-                lblNewPCHaveUsedSize.Content = string.Format(Application.Current.FindResource("IDS_PC_CLONE_NEW_PC_USED_DATA").ToString(), CommonTools.BytesToKb((float)allFilesSise), CommonTools.BytesToKb(newMachineTotalSize));
+                lblNewPCHaveUsedSize.Content = string.Format(Application.Current.FindResource("IDS_PC_CLONE_NEW_PC_USED_DATA").ToString(), CommonTools.BytesToKb((float)allFilesSize), CommonTools.BytesToKb(newMachineTotalSize));
             }
             FormattedText formattedText = null;
 
@@ -1263,7 +1263,7 @@ namespace PCMigration.OldPCManager
                 appDataGrid.Visibility = Visibility.Collapsed;
                 browserDataGrid.Visibility = Visibility.Collapsed;
                 sysSettingDataGrid.Visibility = Visibility.Collapsed;
-                SetFoldersNodeSelectSise(ref node);
+                SetFoldersNodeSelectSize(ref node);
                 datagrid.ItemsSource = node.Children;
             }
         }
@@ -1351,7 +1351,7 @@ namespace PCMigration.OldPCManager
             }
             if (node.IsFolders)
             {
-                SetFoldersNodeSelectSise(ref node);
+                SetFoldersNodeSelectSize(ref node);
             }
         }
 
@@ -1359,7 +1359,7 @@ namespace PCMigration.OldPCManager
         /// 对文件夹进行目标磁盘筛选
         /// </summary>
         /// <param name="node">文件夹节点</param>
-        private void SetFoldersNodeSelectSise(ref PropertyNodeItem node)
+        private void SetFoldersNodeSelectSize(ref PropertyNodeItem node)
         {
             // Picks the default drive for rows with no target yet. That is the new-PC drive with
             // the same root as the folder's target, or failing that the drive with the most free
@@ -1389,16 +1389,16 @@ namespace PCMigration.OldPCManager
                         return;
                     }
                     string remark = pathInfo[0];
-                    long totalSise = 0;
+                    long totalSize = 0;
                     int fileNum = 0;
                     long selectSize = 0;
                     long childSelectSize = 0;
                     int selectedFileNum = 0;
                     // Folder rows get their selected-file status and selected bytes from the
                     // native tree.
-                    CommonData.GetFolderInfo(objFileFolder, remark, item.Path, ref totalSise, ref fileNum, ref selectSize, ref childSelectSize, ref selectedFileNum);
+                    CommonData.GetFolderInfo(objFileFolder, remark, item.Path, ref totalSize, ref fileNum, ref selectSize, ref childSelectSize, ref selectedFileNum);
                     item.SelectStatus = selectedFileNum;
-                    item.Sise = selectSize;
+                    item.Size = selectSize;
                 }
                 if (item.SelectedIndex == -1 && item.Path.Count() > 0)
                 {
@@ -1518,9 +1518,9 @@ namespace PCMigration.OldPCManager
                 // added on top of the count.
                 CommonData.GetFolderMaxSelectFileSize(ref extSize);
                 LogTools.LOGGER_DEBUG($"extSize={extSize}");
-                if ((long)allFilesSise + extSize > newMachineTotalSize)
+                if ((long)allFilesSize + extSize > newMachineTotalSize)
                 {
-                    long exceedSize = (long)allFilesSise + extSize - newMachineTotalSize;
+                    long exceedSize = (long)allFilesSize + extSize - newMachineTotalSize;
                     ShowNewPCInsufficientStorageDialog(exceedSize, "IDS_PC_CLONE_FILES_SELECT_PC_SUBTRACT", "IDS_PC_CLONE_FILES_SELECT_PC_SUBTRACT_CONTENT");
                     return;
                 }
@@ -1673,15 +1673,15 @@ namespace PCMigration.OldPCManager
                         }
                         string root = pathInfo[0];
 
-                        long totalSise = 0;
+                        long totalSize = 0;
                         int fileNum = 0;
                         long selectSize = 0;
                         long childSelectSize = 0;
                         int selectedDirNum = 0;
-                        CommonData.GetFolderInfo(objFileFolder, root, item.Path, ref totalSise, ref fileNum, ref selectSize, ref childSelectSize, ref selectedDirNum);
+                        CommonData.GetFolderInfo(objFileFolder, root, item.Path, ref totalSize, ref fileNum, ref selectSize, ref childSelectSize, ref selectedDirNum);
                         // Adds each top-level user-data folder's full size, whatever is selected
                         // in it; IsSpaceNotSufficient uses the sum.
-                        usrDataSize += totalSise;
+                        usrDataSize += totalSize;
                     }
                 }
             }
@@ -1905,7 +1905,7 @@ namespace PCMigration.OldPCManager
         }
 
         /// <summary>
-        /// Runs once; a non-empty AllCycleValue stops it. allFilesSise starts at the used space, so
+        /// Runs once; a non-empty AllCycleValue stops it. allFilesSize starts at the used space, so
         /// the ring shows existing usage plus the selection. Example: 1000 GB total with 400 GB
         /// free gives 600 GB used, or 60 %.
         /// </summary>
@@ -1951,16 +1951,16 @@ namespace PCMigration.OldPCManager
             }
             allDiskName = allDiskName.TrimEnd(new char[] { '|' });
             newMachineInitialUsedSize = selectSize;
-            allFilesSise = selectSize;
+            allFilesSize = selectSize;
             int percentage = 0;
             // A zero total would make the ratio infinite or NaN, which Convert.ToInt32 rejects
             // with an exception, so the ring shows 0 instead.
             if (newMachineTotalSize != 0)
             {
-                percentage = Convert.ToInt32((double)allFilesSise / newMachineTotalSize * MAX_PERCENTAGE);
+                percentage = Convert.ToInt32((double)allFilesSize / newMachineTotalSize * MAX_PERCENTAGE);
             }
             circleProgressBar.ChangeDiskLabelFirst(percentage);
-            ChangeFilesNumSise();
+            ChangeFilesNumSize();
         }
 
         public void SettingTotalSize(string fileInfo, string usrId)
@@ -2129,7 +2129,7 @@ namespace PCMigration.OldPCManager
                 {
                     temp.Children.Add(item);
                 }
-                SetFoldersNodeSelectSise(ref temp);
+                SetFoldersNodeSelectSize(ref temp);
             }
         }
 
@@ -2542,7 +2542,7 @@ namespace PCMigration.OldPCManager
                 if (node.IsFolders)
                 {
                     SetSelectNode(node);
-                    SetFoldersNodeSelectSise(ref node);
+                    SetFoldersNodeSelectSize(ref node);
                     datagrid.ItemsSource = node.Children;
                 }
             }
@@ -2594,7 +2594,7 @@ namespace PCMigration.OldPCManager
                 // A rise in free space is a fall in used space. The difference is taken off start,
                 // value and the totals, so the selection's own bytes stay the same. Example: free
                 // space dropping from 200 GB to 180 GB gives a difference of −20 GB, so value and
-                // allFilesSise each grow by 20 GB.
+                // allFilesSize each grow by 20 GB.
                 long diskFreeSizeDiff = newDiskSpaceDatas[i].diskTotalFreeSize - disks[i].initTotalFreeSize;
                 totalUsedSizeReduce += diskFreeSizeDiff;
                 disks[i].initTotalFreeSize = newDiskSpaceDatas[i].diskTotalFreeSize;
@@ -2603,7 +2603,7 @@ namespace PCMigration.OldPCManager
                 disks[i].initSize = newDiskSpaceDatas[i].diskTotalSize - newDiskSpaceDatas[i].diskTotalFreeSize;
                 disks[i].value -= diskFreeSizeDiff;
             }
-            allFilesSise -= totalUsedSizeReduce;
+            allFilesSize -= totalUsedSizeReduce;
             newMachineInitialUsedSize -= totalUsedSizeReduce;
             // This may run off the UI thread, so the labels and both ring values are redrawn
             // through the dispatcher.
@@ -2620,9 +2620,9 @@ namespace PCMigration.OldPCManager
         /// </summary>
         public bool IsSpaceNotSufficient()
         {
-            if (allFilesSise + usrDataSize > newMachineTotalSize)
+            if (allFilesSize + usrDataSize > newMachineTotalSize)
             {
-                long exceedSize = (long)allFilesSise + usrDataSize - newMachineTotalSize;
+                long exceedSize = (long)allFilesSize + usrDataSize - newMachineTotalSize;
                 ShowNewPCInsufficientStorageDialog(exceedSize, "IDS_PC_CLONE_FILES_SELECT_PC_NO_STORAGE", "IDS_PC_CLONE_FILES_SELECT_UNSELECT_FILES");
                 return true;
             }

@@ -349,14 +349,14 @@ namespace PCMigration.OldPCManager
             // 360. With three or more they sit at 0, 216, 432 and onward.
             if (netSelectList.Count == 1)
             {
-                distance += preSise;
+                distance += preSize;
             }
             else if (netSelectList.Count == 2)
             {
                 distance += 72;
             }
             btn.SetValue(Canvas.LeftProperty, distance);
-            distance += preSise;
+            distance += preSize;
             return btn;
         }
 
@@ -806,7 +806,7 @@ namespace PCMigration.OldPCManager
 
         private bool isLeft = true;
 
-        private double preSise = 216;
+        private double preSize = 216;
         private double backMoveSize = 0;
         private TimeSpan refreshTimeSpan = new TimeSpan(0, 0, 0, 0, 1000);
         private DateTime preRefreshTimer = DateTime.Now;
@@ -827,18 +827,18 @@ namespace PCMigration.OldPCManager
             }
             if (isLeft)
             {
-                distance -= preSise;
+                distance -= preSize;
             }
             else
             {
-                distance += preSise;
+                distance += preSize;
             }
 
             // The steps at either end use a longer 0.6 s animation and add backMoveSize. Middle
             // steps move exactly one 216-wide slot in 0.5 s.
             if (leftBtnIndex == 0 || leftBtnIndex == (netSelectList.Count - maxBtnCount))
             {
-                double move = preSise + Math.Abs(backMoveSize);
+                double move = preSize + Math.Abs(backMoveSize);
                 if (isLeft)
                 {
                     move = -move;
@@ -847,7 +847,7 @@ namespace PCMigration.OldPCManager
             }
             else
             {
-                double move = preSise;
+                double move = preSize;
                 if (isLeft)
                 {
                     move = -move;
@@ -857,10 +857,10 @@ namespace PCMigration.OldPCManager
             ControlLeftRightArrowVisibility();
         }
 
-        private void WifiBtnMove(double movdSise, bool isBack, bool nextMove, double timeSpan = 0.2)
+        private void WifiBtnMove(double moveSize, bool isBack, bool nextMove, double timeSpan = 0.2)
         {
             // Each animation starts from the current Canvas.Left of its button, so the buttons
-            // move by movdSise relative to wherever they are now.
+            // move by moveSize relative to wherever they are now.
             Storyboard fadeStoryboard = new System.Windows.Media.Animation.Storyboard();
             foreach (UIElement widget in canvasShow.Children)
             {
@@ -869,7 +869,7 @@ namespace PCMigration.OldPCManager
                     DoubleAnimation verticalAnimation = new DoubleAnimation
                     {
                         From = Canvas.GetLeft(widget),
-                        To = Canvas.GetLeft(widget) + movdSise,
+                        To = Canvas.GetLeft(widget) + moveSize,
                         Duration = System.TimeSpan.FromSeconds(timeSpan),
                         AccelerationRatio = 0.8,
                         DecelerationRatio = 0.2
@@ -908,7 +908,7 @@ namespace PCMigration.OldPCManager
         /// <param name="e"></param>
         private void NextMove(object sender, EventArgs e)
         {
-            double nextSpace = 216 - preSise;
+            double nextSpace = 216 - preSize;
             if (isLeft)
             {
                 nextSpace = -nextSpace;

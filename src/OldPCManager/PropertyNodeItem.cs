@@ -79,7 +79,7 @@ namespace PCMigration.OldPCManager
             this.TargePath = mapKey;
             this.Caption = pariKey;
             this.name = pariKey;
-            this.Sise = size;
+            this.Size = size;
             this.IsFolders = isFolders;
         }
 
@@ -114,7 +114,7 @@ namespace PCMigration.OldPCManager
         /// <summary>
         /// Size in bytes (selected bytes for a folder row).
         /// </summary>
-        public long Sise { get; set; }
+        public long Size { get; set; }
 
         public int SelectStatus { get; set; }
 
