@@ -37,7 +37,7 @@ namespace PCMigration.OldPCManager
 
         private const int MAX_SEARCH_LOADING_CYCLES = 20;
 
-        private const int SYCN_WAITTING_TIME = 100;
+        private const int SYNC_WAITING_TIME = 100;
 
         private const int NEW_PC_COUNT = 1;
 
@@ -703,7 +703,7 @@ namespace PCMigration.OldPCManager
                         // 延时后默认选中唯一的网络
                         Task.Factory.StartNew(async () =>
                         {
-                            await Task.Delay(SYCN_WAITTING_TIME);
+                            await Task.Delay(SYNC_WAITING_TIME);
 
                             Application.Current.Dispatcher.Invoke(() =>
                             {
@@ -861,12 +861,12 @@ namespace PCMigration.OldPCManager
         {
             // Each animation starts from the current Canvas.Left of its button, so the buttons
             // move by moveSize relative to wherever they are now.
-            Storyboard fadeStoryboard = new System.Windows.Media.Animation.Storyboard();
+            Storyboard moveStoryboard = new System.Windows.Media.Animation.Storyboard();
             foreach (UIElement widget in canvasShow.Children)
             {
                 if (widget is Button)
                 {
-                    DoubleAnimation verticalAnimation = new DoubleAnimation
+                    DoubleAnimation horizontalAnimation = new DoubleAnimation
                     {
                         From = Canvas.GetLeft(widget),
                         To = Canvas.GetLeft(widget) + moveSize,
@@ -875,12 +875,12 @@ namespace PCMigration.OldPCManager
                         DecelerationRatio = 0.2
                     };
 
-                    Storyboard.SetTarget(verticalAnimation, widget);
-                    Storyboard.SetTargetProperty(verticalAnimation, new PropertyPath(Canvas.LeftProperty));
-                    fadeStoryboard.Children.Add(verticalAnimation);
+                    Storyboard.SetTarget(horizontalAnimation, widget);
+                    Storyboard.SetTargetProperty(horizontalAnimation, new PropertyPath(Canvas.LeftProperty));
+                    moveStoryboard.Children.Add(horizontalAnimation);
                 }
             }
-            fadeStoryboard.Begin();
+            moveStoryboard.Begin();
         }
 
         /// <summary>
