@@ -151,11 +151,11 @@ namespace PCMigration.OldPCManager
             // since the FAQ text wraps to more lines.
             if (LanguageHelper.IsLanguageChiness())
             {
-                SetBubblebox(50f);
+                SetBubblebox(BUBBLE_HEIGHT);
             }
             else
             {
-                SetBubblebox(120f);
+                SetBubblebox(BUBBLE_HEIGHT_EN);
             }
         }
 
