@@ -372,10 +372,10 @@ namespace PCMigration.OldPCManager
             {
                 if (group is CollectionViewGroup groupCollection)
                 {
-                    var mate = groupCollection.Name.ToString();
+                    var groupName = groupCollection.Name.ToString();
                     // An empty kiddoName updates every group; otherwise only the group with that
                     // name is updated.
-                    if (kiddoName != "" && mate != kiddoName) continue;
+                    if (kiddoName != "" && groupName != kiddoName) continue;
 
                     var groupItem = appDataGrid.ItemContainerGenerator.ContainerFromItem(groupCollection) as GroupItem;
                     // Groups that have not been realized have no container yet and are skipped.
@@ -936,14 +936,14 @@ namespace PCMigration.OldPCManager
             // allFilesSize starts as the new PC's used space, so subtracting the initial used size
             // leaves only the selection. Example: 600 GB used and 650 GB counted gives 50 GB
             // selected.
-            double allFileSize1 = allFilesSize - newMachineInitialUsedSize;
+            double selectedFilesSize = allFilesSize - newMachineInitialUsedSize;
 
             // Invoked without a null check, so getCurrentSelectedSize must be set before any size
             // update.
-            getCurrentSelectedSize(allFileSize1);
+            getCurrentSelectedSize(selectedFilesSize);
 
             // A positive selection switches the label to the expected-usage text.
-            if (allFileSize1 > 0)
+            if (selectedFilesSize > 0)
             {
                 lblNewPCHaveUsedSize.Content = string.Format(Application.Current.FindResource("IDS_PC_CLONE_NEW_PC_EXP_USED_DATA").ToString(), CommonTools.BytesToKb((float)allFilesSize), CommonTools.BytesToKb(newMachineTotalSize));
             }
@@ -955,14 +955,14 @@ namespace PCMigration.OldPCManager
 
             string id1NumContent = string.Format(Application.Current.FindResource("IDS_PC_CLONE_FILE_NUMBER_SELECTED").ToString(), allFileNum.ToString());
             CommonTools.SetHTMLLanguage(txtBlkForFileNumber, id1NumContent, RoutedEventHandler, 672, out formattedText);
-            string id2UsedSpaceContent = string.Format(Application.Current.FindResource("IDS_PC_CLONE_FILE_USED_SPACE").ToString(), CommonTools.BytesToKb((float)allFileSize1));
+            string id2UsedSpaceContent = string.Format(Application.Current.FindResource("IDS_PC_CLONE_FILE_USED_SPACE").ToString(), CommonTools.BytesToKb((float)selectedFilesSize));
             CommonTools.SetHTMLLanguage(txtBlkForUsedSpace, id2UsedSpaceContent, RoutedEventHandler, 672, out formattedText);
 
-            double averageSpeedp4 = GetAverageSpeedPerSecond(allFileSize1, allFileNum);
+            double averageSpeed = GetAverageSpeedPerSecond(selectedFilesSize, allFileNum);
             // Any non-empty selection shows at least 1 second. Otherwise the time is size over
             // speed, rounded by Convert.ToInt32. Example: 2 GiB at 30 MiB/s is 2,147,483,648 /
             // 31,457,280 ≈ 68.3, shown as 68 s.
-            var transEstimatedTimes = (allFileSize1 > 0 && allFileSize1 < averageSpeedp4) ? 1 : Convert.ToInt32(allFileSize1 / averageSpeedp4);
+            var transEstimatedTimes = (selectedFilesSize > 0 && selectedFilesSize < averageSpeed) ? 1 : Convert.ToInt32(selectedFilesSize / averageSpeed);
             string id3EstimateTimeContent = string.Format(Application.Current.FindResource("IDS_PC_CLONE_TRANSFER_ESTIMATED_TIME").ToString(), CommonTools.SecondToStringFormat(transEstimatedTimes));
             CommonTools.SetHTMLLanguage(txtBlkForEstimatedTime, id3EstimateTimeContent, RoutedEventHandler, 672, out formattedText);
         }
@@ -1388,7 +1388,7 @@ namespace PCMigration.OldPCManager
                     {
                         return;
                     }
-                    string remark = pathInfo[0];
+                    string driveName = pathInfo[0];
                     long totalSize = 0;
                     int fileNum = 0;
                     long selectSize = 0;
@@ -1396,7 +1396,7 @@ namespace PCMigration.OldPCManager
                     int selectedFileNum = 0;
                     // Folder rows get their selected-file status and selected bytes from the
                     // native tree.
-                    CommonData.GetFolderInfo(objFileFolder, remark, item.Path, ref totalSize, ref fileNum, ref selectSize, ref childSelectSize, ref selectedFileNum);
+                    CommonData.GetFolderInfo(objFileFolder, driveName, item.Path, ref totalSize, ref fileNum, ref selectSize, ref childSelectSize, ref selectedFileNum);
                     item.SelectStatus = selectedFileNum;
                     item.Size = selectSize;
                 }
@@ -1890,10 +1890,10 @@ namespace PCMigration.OldPCManager
         {
             const int defaultFontSize = 14;
             const int smallFontSize = 12;
-            const int maxWith = 95;
-            double actualWith = CommonTools.GetActualWidth(Application.Current.FindResource("IDS_PC_CLONE_SYSSETTING").ToString(), new TextBlock { FontSize = defaultFontSize });
+            const int maxWidth = 95;
+            double actualWidth = CommonTools.GetActualWidth(Application.Current.FindResource("IDS_PC_CLONE_SYSSETTING").ToString(), new TextBlock { FontSize = defaultFontSize });
             // The label drops to size 12 when its width at size 14 exceeds 95.
-            double minFontSize = actualWith > maxWith ? smallFontSize : defaultFontSize;
+            double minFontSize = actualWidth > maxWidth ? smallFontSize : defaultFontSize;
             var sysSettingRoot = this.FindResource("systemSettingModelKey") as SystemSettingModel;
             sysSettingRoot.MyFontSize = minFontSize;
         }
@@ -1936,7 +1936,7 @@ namespace PCMigration.OldPCManager
                 {
                     intervalValue = AllCycleValue[AllCycleValue.Count() - 1].endSize;
                 }
-                ProcessBarsControl.CycleProcessData allcyList = new ProcessBarsControl.CycleProcessData()
+                ProcessBarsControl.CycleProcessData cycleValue = new ProcessBarsControl.CycleProcessData()
                 {
                     name = item.Key,
                     isDisk = true,
@@ -1947,7 +1947,7 @@ namespace PCMigration.OldPCManager
                     allDiskTotalSize = newMachineTotalSize,
                     allDiskTotalAndSpaceSize = newMachineTotalSize,
                 };
-                AllCycleValue.Add(allcyList);
+                AllCycleValue.Add(cycleValue);
             }
             allDiskName = allDiskName.TrimEnd(new char[] { '|' });
             newMachineInitialUsedSize = selectSize;
@@ -2007,20 +2007,20 @@ namespace PCMigration.OldPCManager
             // leaves a trailing empty part, which Length - 1 excludes, so triples start at 0 and
             // 3.
             fileInfo = fileInfo.Substring(0, index + 1);
-            string[] splitIndex = fileInfo.Split('_');    //用下划线分割字符串
+            string[] diskInfoParts = fileInfo.Split('_');    //用下划线分割字符串
             long totalSize = 0;
             long totalFreeSize = 0;
             // drives (static) and disks are rebuilt for each connection, so a second disk info
             // adds no duplicates.
             drives.Clear();
             disks.Clear();
-            for (int i = 0; i < splitIndex.Length - 1; i += 3)      //长度是3的倍数才是正确格式的字符串，否则退出
+            for (int i = 0; i < diskInfoParts.Length - 1; i += 3)      //长度是3的倍数才是正确格式的字符串，否则退出
             {
                 DiskSpaceData data;
                 //分割后的组合类似于 C,100,20
-                data.diskName = splitIndex[i].Replace(":", "").Replace("\\", "");
-                data.diskTotalSize = Convert.ToInt64(splitIndex[i + 1]);
-                data.diskTotalFreeSize = Convert.ToInt64(splitIndex[i + 2]);
+                data.diskName = diskInfoParts[i].Replace(":", "").Replace("\\", "");
+                data.diskTotalSize = Convert.ToInt64(diskInfoParts[i + 1]);
+                data.diskTotalFreeSize = Convert.ToInt64(diskInfoParts[i + 2]);
                 totalSize += data.diskTotalSize;
                 totalFreeSize += data.diskTotalFreeSize;
                 // A drive starts with its used bytes as both value and start. allDiskTotalSize
@@ -2082,9 +2082,9 @@ namespace PCMigration.OldPCManager
             {
                 return;
             }
-            var remark = pathInfo[0];
+            var driveName = pathInfo[0];
             // Passes isUpdate false, so loading stops one level below the folder that started it.
-            GetFolderAll(remark, node.Path, node, false);
+            GetFolderAll(driveName, node.Path, node, false);
         }
 
         #endregion
@@ -2236,8 +2236,8 @@ namespace PCMigration.OldPCManager
             {
                 if (group is CollectionViewGroup groupCollection)
                 {
-                    var mate = groupCollection.Name.ToString();
-                    if (mate != Application.Current.FindResource("IDS_PC_CLONE_KIDDO_NAME").ToString()) continue;
+                    var groupName = groupCollection.Name.ToString();
+                    if (groupName != Application.Current.FindResource("IDS_PC_CLONE_KIDDO_NAME").ToString()) continue;
 
                     var groupItem = appDataGrid.ItemContainerGenerator.ContainerFromItem(groupCollection) as GroupItem;
                     if (groupItem == null) continue;
@@ -2555,17 +2555,17 @@ namespace PCMigration.OldPCManager
         public void RefreshNewPcFreeSpace(string newpcDiskInfo)
         {
             LogTools.LOGGER_WARN("new pc disk space refresh, info=" + newpcDiskInfo);
-            string[] splitIndex = newpcDiskInfo.Split('_');    //用下划线分割字符串
+            string[] diskInfoParts = newpcDiskInfo.Split('_');    //用下划线分割字符串
             long totalSize = 0;
             long totalFreeSize = 0;
             newDiskSpaceDatas.Clear();
-            for (int i = 0; i < splitIndex.Length - 1; i += 3)      //长度是3的倍数才是正确格式的字符串，否则退出
+            for (int i = 0; i < diskInfoParts.Length - 1; i += 3)      //长度是3的倍数才是正确格式的字符串，否则退出
             {
                 DiskSpaceData data;
                 //分割后的组合类似于 C,100,20
-                data.diskName = splitIndex[i].Replace(":", "").Replace("\\", "");
-                data.diskTotalSize = Convert.ToInt64(splitIndex[i + 1]);
-                data.diskTotalFreeSize = Convert.ToInt64(splitIndex[i + 2]);
+                data.diskName = diskInfoParts[i].Replace(":", "").Replace("\\", "");
+                data.diskTotalSize = Convert.ToInt64(diskInfoParts[i + 1]);
+                data.diskTotalFreeSize = Convert.ToInt64(diskInfoParts[i + 2]);
                 totalSize += data.diskTotalSize;
                 totalFreeSize += data.diskTotalFreeSize;
                 newDiskSpaceDatas.Add(data);
