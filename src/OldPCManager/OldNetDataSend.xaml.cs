@@ -297,7 +297,7 @@ namespace PCMigration.OldPCManager
         public PopWndManager.NextOldMigrateResult nextOldMigrateResultSignal = null;
         private DispatcherTimer updateDataTimer = new DispatcherTimer();
         private long totalSize = 0;
-        public long twoSecondFileSize = 0;
+        public long oneSecondFileSize = 0;
         public long afterCurFileSize = 0;
         public long fileTotalFileSize = 0;
         public int secondTimer = 1;
@@ -311,7 +311,7 @@ namespace PCMigration.OldPCManager
 
         public void UpdateSpeed(Int64 lastSendSize)
         {
-            float speed = twoSecondFileSize / 1f;
+            float speed = oneSecondFileSize / 1f;
             string speedContent = PCMigration.Tools.CommonTools.BytesToKb(speed);
 
             long remainSize = totalSize - afterCurFileSize;
@@ -510,12 +510,12 @@ namespace PCMigration.OldPCManager
                 PCMigration.Common.CommonData.GetSendFileStatus(ref fileTotalFileSize, ref afterCurFileSize, ref fileTempSize);
 
                 /// 计算速度
-                twoSecondFileSize = afterCurFileSize - this.afterCurFileSize; 
+                oneSecondFileSize = afterCurFileSize - this.afterCurFileSize; 
                 this.afterCurFileSize = afterCurFileSize;
 
                 // The WIN branch returns before the progress bar update when nothing has been sent
                 // yet or the counter went backward.
-                if (afterCurFileSize <= 0 || totalSize <= 0 || (twoSecondFileSize < 0))
+                if (afterCurFileSize <= 0 || totalSize <= 0 || (oneSecondFileSize < 0))
                 {
                     return;
                 }
