@@ -600,10 +600,10 @@ namespace PCMigration.OldPCManager
                 // A digit typed into a box that already holds one is dropped, so each box keeps
                 // one character; when the box is empty the digit is written directly and the event
                 // is marked handled.
-                var flag = string.IsNullOrEmpty(txtBox.Text);
-                e.Handled = !flag;
+                var isEmpty = string.IsNullOrEmpty(txtBox.Text);
+                e.Handled = !isEmpty;
 
-                if (flag)
+                if (isEmpty)
                 {
                     e.Handled = true;
                     txtBox.Text = e.Text;
