@@ -320,7 +320,7 @@ namespace PCMigration.OldPCManager
             // This is an average over the whole run, not the last second. For example, 50 MB
             // beyond lastSendSize after 10 ticks gives 5 MB/s, so 200 MB left gives 40 s. A zero
             // speed leaves the remaining time at 0.
-            Int64 currentSpeed = (Int64)((float)(afterCurFileSize - lastSendSize) / (float)secondTimer);
+            Int64 currentSpeed = (Int64)((float)(afterCurFileSize - lastSendSize) / secondTimer);
             
             if (currentSpeed != 0)
             {

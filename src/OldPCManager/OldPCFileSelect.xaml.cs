@@ -427,7 +427,7 @@ namespace PCMigration.OldPCManager
             }
             // The ring percentage is based on bytes, not on fileNum. Example: 250 GB counted on a
             // 500 GB PC gives 50.
-            int percentage = Convert.ToInt32((double)allFilesSize / newMachineTotalSize * MAX_PERCENTAGE);
+            int percentage = Convert.ToInt32(allFilesSize / newMachineTotalSize * MAX_PERCENTAGE);
             circleProgressBar.ChangeDiskLabelFirst(percentage);
         }
 
@@ -798,10 +798,10 @@ namespace PCMigration.OldPCManager
             }
             if (isRefreshFirstCircle)
             {
-                int initpercentage = Convert.ToInt32((double)newMachineInitialUsedSize / newMachineTotalSize * MAX_PERCENTAGE);
+                int initpercentage = Convert.ToInt32(newMachineInitialUsedSize / newMachineTotalSize * MAX_PERCENTAGE);
                 circleProgressBar.ChangeDiskLabelFirst(initpercentage);
             }
-            int percentage = Convert.ToInt32((double)allFilesSize / newMachineTotalSize * MAX_PERCENTAGE);
+            int percentage = Convert.ToInt32(allFilesSize / newMachineTotalSize * MAX_PERCENTAGE);
             circleProgressBar.ChangeDiskLabelLater(percentage);
         }
 
@@ -1957,7 +1957,7 @@ namespace PCMigration.OldPCManager
             // with an exception, so the ring shows 0 instead.
             if (newMachineTotalSize != 0)
             {
-                percentage = Convert.ToInt32((double)allFilesSize / newMachineTotalSize * MAX_PERCENTAGE);
+                percentage = Convert.ToInt32(allFilesSize / newMachineTotalSize * MAX_PERCENTAGE);
             }
             circleProgressBar.ChangeDiskLabelFirst(percentage);
             ChangeFilesNumSize();
