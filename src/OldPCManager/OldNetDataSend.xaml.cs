@@ -497,8 +497,7 @@ namespace PCMigration.OldPCManager
             {
                 if (!appMigrating)
                 {
-                    string name = new string(Marshal.PtrToStringUni(transferFileName.fileName).ToCharArray());
-                    fileName.Text = name;
+                    fileName.Text = new string(Marshal.PtrToStringUni(transferFileName.fileName).ToCharArray());
                 }
             }));
 

@@ -846,8 +846,7 @@ namespace PCMigration.OldPCManager
             if (newDiskIndex != -1)
             {
                 ProcessBarsControl.CycleProcessData afterDisk = disks[newDiskIndex];
-                long diskValue = afterDisk.startSize + after.size;
-                afterDisk.value = diskValue;
+                afterDisk.value = afterDisk.startSize + after.size;
                 afterDisk.startSize = afterDisk.value;
                 TargetDrive newDrive = drives.FirstOrDefault(d => d.Name == afterDisk.name);
                 if (newDrive != null)
@@ -867,8 +866,7 @@ namespace PCMigration.OldPCManager
             if (currentDiskindex != -1)
             {
                 ProcessBarsControl.CycleProcessData beforeDisk = disks[currentDiskindex];
-                long diskValue = beforeDisk.startSize - before.size;
-                beforeDisk.value = diskValue;
+                beforeDisk.value = beforeDisk.startSize - before.size;
                 beforeDisk.startSize = beforeDisk.value;
                 TargetDrive currentDrive = drives.FirstOrDefault(d => d.Name == beforeDisk.name);
                 if (currentDrive != null)
@@ -1442,8 +1440,7 @@ namespace PCMigration.OldPCManager
             if (scansResult)
             {
                 stopWatch.Stop();
-                long loadTime = stopWatch.ElapsedMilliseconds;
-                CommonData.ReportLoadFileTreeResult(loadTime);
+                CommonData.ReportLoadFileTreeResult(stopWatch.ElapsedMilliseconds);
                 LogTools.LOGGER_WARN($"File tree build finish.");
                 dirBuildTimer.Stop();
             }
@@ -1697,11 +1694,6 @@ namespace PCMigration.OldPCManager
             List<SimpleDriveInfo> driverinfo = SystemTools.GetDriverInfo();
             foreach (var item in driverinfo)
             {
-                DiskInfo tmp_disk_info;
-                tmp_disk_info.itemName = item.Name;
-                tmp_disk_info.itemDriveType = item.DriveType;
-                tmp_disk_info.itemTotalSize = item.TotalSize;
-                tmp_disk_info.itemTotalFreeSpace = item.TotalFreeSpace;
                 //以磁盘名创建磁盘节点
                 PropertyNodeItem node = new PropertyNodeItem(item.Name, item.Name, 0, true, true, CommonData.cloneMode);
                 node.Name = string.Format(Application.Current.FindResource("IDS_PC_CLONE_LOCATION_DISK").ToString(), item.Name);
@@ -1769,8 +1761,7 @@ namespace PCMigration.OldPCManager
         {
             PopupMsg popupMsg = new PopupMsg();
             popupMsg.Title = Application.Current.FindResource(title).ToString();
-            var temp = Application.Current.FindResource(content).ToString();
-            popupMsg.Content = string.Format(temp, CommonTools.BytesToKb(size));
+            popupMsg.Content = string.Format(Application.Current.FindResource(content).ToString(), CommonTools.BytesToKb(size));
             popupMsg.PositiveMsg = Application.Current.FindResource("IDS_PC_CLONE_CONFIRM").ToString();
             PopupDialog popupDialog = new PopupDialog(Application.Current.MainWindow, popupMsg);
             double maxContentWidth = 380;
@@ -2036,8 +2027,7 @@ namespace PCMigration.OldPCManager
                     allDiskTotalSize = data.diskTotalSize,
                     initTotalFreeSize = data.diskTotalFreeSize
                 };
-                var temp = "disk " + cycleDisk.name + ", used " + CommonTools.BytesToKb(cycleDisk.value) + ", free " + CommonTools.BytesToKb(data.diskTotalFreeSize) + ", total " + CommonTools.BytesToKb(data.diskTotalSize);
-                LogTools.LOGGER_WARN(temp);
+                LogTools.LOGGER_WARN("disk " + cycleDisk.name + ", used " + CommonTools.BytesToKb(cycleDisk.value) + ", free " + CommonTools.BytesToKb(data.diskTotalFreeSize) + ", total " + CommonTools.BytesToKb(data.diskTotalSize));
 
                 disks.Add(cycleDisk);
                 TargetDrive drive = new TargetDrive() { Name = data.diskName, DisplayName = data.diskName + ":\\", Available = true };

@@ -123,9 +123,8 @@ namespace PCMigration.OldPCManager
         public void Report()
         {
             stopWatch.Stop();
-            long time = stopWatch.ElapsedMilliseconds;
 
-            CommonData.ReportWifiScanResult(scanResult, scanWifiCount, time, scanErrorCode);            
+            CommonData.ReportWifiScanResult(scanResult, scanWifiCount, stopWatch.ElapsedMilliseconds, scanErrorCode);            
         }
 
         private void GetWiFiInfo()

@@ -430,8 +430,7 @@ namespace PCMigration.OldPCManager
             // Only the last character of the name is parsed. For "netWifiName_<guid>_1", newPcPlat
             // becomes 1. A value of 0 means NextBtn connects directly; any other value goes to the
             // password page.
-            string num = name.Substring(name.Length - 1);
-            newPcPlat = int.Parse(num);
+            newPcPlat = int.Parse(name.Substring(name.Length - 1));
             // 已经选择网络，在点击取消网络
             if (wifiName == currentButton.Tag.ToString())
             {
@@ -470,8 +469,7 @@ namespace PCMigration.OldPCManager
 
             Image image = (Image)button.Template.FindName("clickImage", button);
             var uri = new Uri("/Resource/Image/normal/bgTopRight/bg_tag1.5x.png", UriKind.Relative);
-            BitmapImage img = new BitmapImage(uri);
-            image.Source = img;
+            image.Source = new BitmapImage(uri);
 
             Border border = (Border)button.Template.FindName("border", button); 
             border.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#254FF7"));

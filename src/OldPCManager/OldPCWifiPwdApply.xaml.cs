@@ -585,8 +585,7 @@ namespace PCMigration.OldPCManager
             // A keystroke is accepted only if it is exactly one ASCII digit; anything else is
             // swallowed, and a non-numeric box is cleared as a side effect.
             Regex regex = new Regex(@"^[0-9]{1}$");
-            bool temp = regex.IsMatch(e.Text);
-            if (!temp)
+            if (!regex.IsMatch(e.Text))
             {
                 int num;
                 if (!(int.TryParse(txtBox.Text, out num)))
