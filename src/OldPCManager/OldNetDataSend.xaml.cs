@@ -297,7 +297,7 @@ namespace PCMigration.OldPCManager
         public PopWndManager.NextOldMigrateResult nextOldMigrateResultSignal = null;
         private DispatcherTimer updateDataTimer = new DispatcherTimer();
         private long totalSize = 0;
-        public long twoSecondFileSize = 0;
+        public long oneSecondFileSize = 0;
         public long afterCurFileSize = 0;
         public long fileTotalFileSize = 0;
         public int secondTimer = 1;
@@ -311,7 +311,7 @@ namespace PCMigration.OldPCManager
 
         public void UpdateSpeed(Int64 lastSendSize)
         {
-            float speed = twoSecondFileSize / 1f;
+            float speed = oneSecondFileSize / 1f;
             string speedContent = PCMigration.Tools.CommonTools.BytesToKb(speed);
 
             long remainSize = totalSize - afterCurFileSize;
@@ -320,7 +320,7 @@ namespace PCMigration.OldPCManager
             // This is an average over the whole run, not the last second. For example, 50 MB
             // beyond lastSendSize after 10 ticks gives 5 MB/s, so 200 MB left gives 40 s. A zero
             // speed leaves the remaining time at 0.
-            Int64 currentSpeed = (Int64)((float)(afterCurFileSize - lastSendSize) / (float)secondTimer);
+            Int64 currentSpeed = (Int64)((float)(afterCurFileSize - lastSendSize) / secondTimer);
             
             if (currentSpeed != 0)
             {
@@ -497,8 +497,7 @@ namespace PCMigration.OldPCManager
             {
                 if (!appMigrating)
                 {
-                    string name = new string(Marshal.PtrToStringUni(transferFileName.fileName).ToCharArray());
-                    fileName.Text = name;
+                    fileName.Text = new string(Marshal.PtrToStringUni(transferFileName.fileName).ToCharArray());
                 }
             }));
 
@@ -510,12 +509,12 @@ namespace PCMigration.OldPCManager
                 PCMigration.Common.CommonData.GetSendFileStatus(ref fileTotalFileSize, ref afterCurFileSize, ref fileTempSize);
 
                 /// 计算速度
-                twoSecondFileSize = afterCurFileSize - this.afterCurFileSize; 
+                oneSecondFileSize = afterCurFileSize - this.afterCurFileSize; 
                 this.afterCurFileSize = afterCurFileSize;
 
                 // The WIN branch returns before the progress bar update when nothing has been sent
                 // yet or the counter went backward.
-                if (afterCurFileSize <= 0 || totalSize <= 0 || (twoSecondFileSize < 0))
+                if (afterCurFileSize <= 0 || totalSize <= 0 || (oneSecondFileSize < 0))
                 {
                     return;
                 }

@@ -140,7 +140,7 @@ namespace PCMigration.OldPCManager
         /// Bytes the new PC would hold: its used space at connect plus the current selection. The
         /// ring percentages are taken from this value.
         /// </summary>
-        private double allFilesSise = 0;
+        private double allFilesSize = 0;
         private long newMachineTotalSize = 0;
         private long newMachineFreeSize = 0;
         /// <summary>
@@ -372,10 +372,10 @@ namespace PCMigration.OldPCManager
             {
                 if (group is CollectionViewGroup groupCollection)
                 {
-                    var mate = groupCollection.Name.ToString();
+                    var groupName = groupCollection.Name.ToString();
                     // An empty kiddoName updates every group; otherwise only the group with that
                     // name is updated.
-                    if (kiddoName != "" && mate != kiddoName) continue;
+                    if (kiddoName != "" && groupName != kiddoName) continue;
 
                     var groupItem = appDataGrid.ItemContainerGenerator.ContainerFromItem(groupCollection) as GroupItem;
                     // Groups that have not been realized have no container yet and are skipped.
@@ -427,7 +427,7 @@ namespace PCMigration.OldPCManager
             }
             // The ring percentage is based on bytes, not on fileNum. Example: 250 GB counted on a
             // 500 GB PC gives 50.
-            int percentage = Convert.ToInt32((double)allFilesSise / newMachineTotalSize * MAX_PERCENTAGE);
+            int percentage = Convert.ToInt32(allFilesSize / newMachineTotalSize * MAX_PERCENTAGE);
             circleProgressBar.ChangeDiskLabelFirst(percentage);
         }
 
@@ -490,11 +490,11 @@ namespace PCMigration.OldPCManager
             // target.
             if (node.IsChecked == true)
             {
-                List<DiskSize> beforeDiskSizeList = GetDiskSelectSise(node);
+                List<DiskSize> beforeDiskSizeList = GetDiskSelectSize(node);
 
                 CommonData.SetTargetPathChange(objFileFolder, root, node.Path, node.TargePath);
 
-                List<DiskSize> afterDiskSizeList = GetDiskSelectSise(node);
+                List<DiskSize> afterDiskSizeList = GetDiskSelectSize(node);
                 // The two lists are paired by index. If their lengths differ, the pairing would
                 // charge the wrong drives, so the ring is left unchanged.
                 if (beforeDiskSizeList.Count != afterDiskSizeList.Count)
@@ -562,7 +562,7 @@ namespace PCMigration.OldPCManager
                     node.IsExpanded = true;
                     if (node.IsFolders)
                     {
-                        SetFoldersNodeSelectSise(ref node);
+                        SetFoldersNodeSelectSize(ref node);
                         datagrid.ItemsSource = node.Children;
                     }
                 }
@@ -657,7 +657,7 @@ namespace PCMigration.OldPCManager
                 return;
             }
             string root = pathInfo[0];
-            long totalSise = 0;
+            long totalSize = 0;
             int fileNum = 0;
             long selectSize = 0;
             long childSelectSize = 0;
@@ -671,10 +671,10 @@ namespace PCMigration.OldPCManager
             // Sizes per target drive are read here, before the native selection changes, and again
             // after it. The two lists are paired by index to get each drive's change for the ring,
             // so the first read has to come first.
-            List<DiskSize> beforeDiskSizeList = GetDiskSelectSise(node);
+            List<DiskSize> beforeDiskSizeList = GetDiskSelectSize(node);
             // This first read captures what was already selected under the path. selectSize and
             // childSelectSize are the baseline that the deltas below are measured against.
-            CommonData.GetFolderInfo(objFileFolder, root, path, ref totalSise, ref fileNum, ref selectSize, ref childSelectSize, ref selectedDirNum);
+            CommonData.GetFolderInfo(objFileFolder, root, path, ref totalSize, ref fileNum, ref selectSize, ref childSelectSize, ref selectedDirNum);
 
             //获得选中的子目录名和文件名
             if (node.IsChecked == true)
@@ -685,15 +685,15 @@ namespace PCMigration.OldPCManager
                     // This is the second read, taken after selecting. The sixth and seventh out
                     // values now land in selectedSizeAll and rightAllSize, so subtracting the
                     // first read leaves what this click added.
-                    CommonData.GetFolderInfo(objFileFolder, root, path, ref totalSise, ref fileNum, ref selectedSizeAll, ref rightAllSize, ref selectedDirNum);
+                    CommonData.GetFolderInfo(objFileFolder, root, path, ref totalSize, ref fileNum, ref selectedSizeAll, ref rightAllSize, ref selectedDirNum);
                     selectedFileNum = (int)(rightAllSize - childSelectSize); //右数组里选中的文件数量和子目录不相同
                     selectedSizeAt = selectedSizeAll - selectSize;
                 }
                 else
                 {
-                    // A single file always counts as one file of node.Sise bytes.
+                    // A single file always counts as one file of node.Size bytes.
                     selectedFileNum = 1;
-                    selectedSizeAt = node.Sise;
+                    selectedSizeAt = node.Size;
                 }
             }
             else
@@ -701,7 +701,7 @@ namespace PCMigration.OldPCManager
                 SetSelectOrUnSelectDirs(filesList, node, false);
                 if (node.IsFolders)
                 {
-                    CommonData.GetFolderInfo(objFileFolder, root, path, ref totalSise, ref fileNum, ref selectedSizeAll, ref rightAllSize, ref selectedDirNum);
+                    CommonData.GetFolderInfo(objFileFolder, root, path, ref totalSize, ref fileNum, ref selectedSizeAll, ref rightAllSize, ref selectedDirNum);
                     // Unchecking takes off exactly what the first read reported as selected, as
                     // negative deltas.
                     selectedFileNum = -(int)childSelectSize;
@@ -710,11 +710,11 @@ namespace PCMigration.OldPCManager
                 else
                 {
                     selectedFileNum = -1;
-                    selectedSizeAt = -node.Sise;
+                    selectedSizeAt = -node.Size;
                 }
             }
 
-            List<DiskSize> afterDiskSizeList = GetDiskSelectSise(node);
+            List<DiskSize> afterDiskSizeList = GetDiskSelectSize(node);
             if (beforeDiskSizeList.Count != afterDiskSizeList.Count)
             {
                 LogTools.LOGGER_ERROR("beforeDiskSizeList.Count != afterDiskSizeList.Count");
@@ -724,10 +724,10 @@ namespace PCMigration.OldPCManager
             // count would pass the new PC's total, canChangeIscheck goes false and the counters
             // below stay as they were; CanChangeIscheck then unselects the node again. Example: a
             // 500 GB total with 480 GB counted, plus a 30 GB folder, gives an ExceedSize of 10 GB.
-            if (allFilesSise + selectedSizeAt > newMachineTotalSize)
+            if (allFilesSize + selectedSizeAt > newMachineTotalSize)
             {
                 node.canChangeIscheck = false;
-                node.ExceedSize = (long)allFilesSise + selectedSizeAt - newMachineTotalSize;
+                node.ExceedSize = (long)allFilesSize + selectedSizeAt - newMachineTotalSize;
 
             }
             if (node.canChangeIscheck)
@@ -740,13 +740,13 @@ namespace PCMigration.OldPCManager
                     LogTools.LOGGER_WARN("after, disk:" + after.disk + ", size:" + CommonTools.BytesToKb(after.size));
                     ChangeCircleProgressBar(before, after, node, true);
                 }
-                // allFilesSise already holds the new PC's used space from InitCircleProgressBar,
+                // allFilesSize already holds the new PC's used space from InitCircleProgressBar,
                 // so only this click's delta is added.
                 allFileNum += selectedFileNum;
-                allFilesSise += selectedSizeAt;
+                allFilesSize += selectedSizeAt;
 
                 // The grid's current rows are gathered under a throwaway parent.
-                // SetFoldersNodeSelectSise can then refresh their sizes and targets without
+                // SetFoldersNodeSelectSize can then refresh their sizes and targets without
                 // touching the real tree.
                 PropertyNodeItem temp = new PropertyNodeItem();
                 if (datagrid.ItemsSource != null)
@@ -755,11 +755,11 @@ namespace PCMigration.OldPCManager
                     {
                         temp.Children.Add(item);
                     }
-                    SetFoldersNodeSelectSise(ref temp);
+                    SetFoldersNodeSelectSize(ref temp);
                 }
                 else
                 {
-                    SetFoldersNodeSelectSise(ref node);
+                    SetFoldersNodeSelectSize(ref node);
                 }
                 // isChecked is the state the toggle reported. Only a check moves the list view to
                 // the node; an uncheck does not.
@@ -788,7 +788,7 @@ namespace PCMigration.OldPCManager
 
         private void UpdateUIFileSize(bool isRefreshFirstCircle = false)
         {
-            ChangeFilesNumSise();
+            ChangeFilesNumSize();
             // Same zero-total guard as in InitCircleProgressBar, for both ring labels.
             if (newMachineTotalSize == 0)
             {
@@ -798,10 +798,10 @@ namespace PCMigration.OldPCManager
             }
             if (isRefreshFirstCircle)
             {
-                int initpercentage = Convert.ToInt32((double)newMachineInitialUsedSize / newMachineTotalSize * MAX_PERCENTAGE);
+                int initpercentage = Convert.ToInt32(newMachineInitialUsedSize / newMachineTotalSize * MAX_PERCENTAGE);
                 circleProgressBar.ChangeDiskLabelFirst(initpercentage);
             }
-            int percentage = Convert.ToInt32((double)allFilesSise / newMachineTotalSize * MAX_PERCENTAGE);
+            int percentage = Convert.ToInt32(allFilesSize / newMachineTotalSize * MAX_PERCENTAGE);
             circleProgressBar.ChangeDiskLabelLater(percentage);
         }
 
@@ -846,8 +846,7 @@ namespace PCMigration.OldPCManager
             if (newDiskIndex != -1)
             {
                 ProcessBarsControl.CycleProcessData afterDisk = disks[newDiskIndex];
-                long diskValue = afterDisk.startSize + after.size;
-                afterDisk.value = diskValue;
+                afterDisk.value = afterDisk.startSize + after.size;
                 afterDisk.startSize = afterDisk.value;
                 TargetDrive newDrive = drives.FirstOrDefault(d => d.Name == afterDisk.name);
                 if (newDrive != null)
@@ -867,8 +866,7 @@ namespace PCMigration.OldPCManager
             if (currentDiskindex != -1)
             {
                 ProcessBarsControl.CycleProcessData beforeDisk = disks[currentDiskindex];
-                long diskValue = beforeDisk.startSize - before.size;
-                beforeDisk.value = diskValue;
+                beforeDisk.value = beforeDisk.startSize - before.size;
                 beforeDisk.startSize = beforeDisk.value;
                 TargetDrive currentDrive = drives.FirstOrDefault(d => d.Name == beforeDisk.name);
                 if (currentDrive != null)
@@ -884,7 +882,7 @@ namespace PCMigration.OldPCManager
         /// count goes in as the buffer length and comes back as the number of entries filled; the
         /// read loop uses the returned value.
         /// </summary>
-        public List<DiskSize> GetDiskSelectSise(PropertyNodeItem node)
+        public List<DiskSize> GetDiskSelectSize(PropertyNodeItem node)
         {
             List<DiskSize> selectedSizes = new List<DiskSize>();
             string[] pathInfo = node.Path.Split('\\');
@@ -931,38 +929,38 @@ namespace PCMigration.OldPCManager
             return selectedSizes;
         }
 
-        private void ChangeFilesNumSise()
+        private void ChangeFilesNumSize()
         {
-            // allFilesSise starts as the new PC's used space, so subtracting the initial used size
+            // allFilesSize starts as the new PC's used space, so subtracting the initial used size
             // leaves only the selection. Example: 600 GB used and 650 GB counted gives 50 GB
             // selected.
-            double allFileSize1 = allFilesSise - newMachineInitialUsedSize;
+            double selectedFilesSize = allFilesSize - newMachineInitialUsedSize;
 
             // Invoked without a null check, so getCurrentSelectedSize must be set before any size
             // update.
-            getCurrentSelectedSize(allFileSize1);
+            getCurrentSelectedSize(selectedFilesSize);
 
             // A positive selection switches the label to the expected-usage text.
-            if (allFileSize1 > 0)
+            if (selectedFilesSize > 0)
             {
-                lblNewPCHaveUsedSize.Content = string.Format(Application.Current.FindResource("IDS_PC_CLONE_NEW_PC_EXP_USED_DATA").ToString(), CommonTools.BytesToKb((float)allFilesSise), CommonTools.BytesToKb(newMachineTotalSize));
+                lblNewPCHaveUsedSize.Content = string.Format(Application.Current.FindResource("IDS_PC_CLONE_NEW_PC_EXP_USED_DATA").ToString(), CommonTools.BytesToKb((float)allFilesSize), CommonTools.BytesToKb(newMachineTotalSize));
             }
             else
             {
-                lblNewPCHaveUsedSize.Content = string.Format(Application.Current.FindResource("IDS_PC_CLONE_NEW_PC_USED_DATA").ToString(), CommonTools.BytesToKb((float)allFilesSise), CommonTools.BytesToKb(newMachineTotalSize));
+                lblNewPCHaveUsedSize.Content = string.Format(Application.Current.FindResource("IDS_PC_CLONE_NEW_PC_USED_DATA").ToString(), CommonTools.BytesToKb((float)allFilesSize), CommonTools.BytesToKb(newMachineTotalSize));
             }
             FormattedText formattedText = null;
 
             string id1NumContent = string.Format(Application.Current.FindResource("IDS_PC_CLONE_FILE_NUMBER_SELECTED").ToString(), allFileNum.ToString());
             CommonTools.SetHTMLLanguage(txtBlkForFileNumber, id1NumContent, RoutedEventHandler, 672, out formattedText);
-            string id2UsedSpaceContent = string.Format(Application.Current.FindResource("IDS_PC_CLONE_FILE_USED_SPACE").ToString(), CommonTools.BytesToKb((float)allFileSize1));
+            string id2UsedSpaceContent = string.Format(Application.Current.FindResource("IDS_PC_CLONE_FILE_USED_SPACE").ToString(), CommonTools.BytesToKb((float)selectedFilesSize));
             CommonTools.SetHTMLLanguage(txtBlkForUsedSpace, id2UsedSpaceContent, RoutedEventHandler, 672, out formattedText);
 
-            double averageSpeedp4 = GetAverageSpeedPerSecond(allFileSize1, allFileNum);
+            double averageSpeed = GetAverageSpeedPerSecond(selectedFilesSize, allFileNum);
             // Any non-empty selection shows at least 1 second. Otherwise the time is size over
             // speed, rounded by Convert.ToInt32. Example: 2 GiB at 30 MiB/s is 2,147,483,648 /
             // 31,457,280 ≈ 68.3, shown as 68 s.
-            var transEstimatedTimes = (allFileSize1 > 0 && allFileSize1 < averageSpeedp4) ? 1 : Convert.ToInt32(allFileSize1 / averageSpeedp4);
+            var transEstimatedTimes = (selectedFilesSize > 0 && selectedFilesSize < averageSpeed) ? 1 : Convert.ToInt32(selectedFilesSize / averageSpeed);
             string id3EstimateTimeContent = string.Format(Application.Current.FindResource("IDS_PC_CLONE_TRANSFER_ESTIMATED_TIME").ToString(), CommonTools.SecondToStringFormat(transEstimatedTimes));
             CommonTools.SetHTMLLanguage(txtBlkForEstimatedTime, id3EstimateTimeContent, RoutedEventHandler, 672, out formattedText);
         }
@@ -1124,9 +1122,9 @@ namespace PCMigration.OldPCManager
 
                 // hasFolder == 1 marks a folder that has subfolders.
                 PropertyNodeItem item = new PropertyNodeItem(pmapKey, ppariKey, MapPariNodeDlgs[i].value, true, MapPariNodeDlgs[i].hasFolder == 1?true : false, CommonData.cloneMode);
-                item.sinalUpdateChild = new SinalUpdateChild(ExpandUpdateChild);
-                item.slotsPath = new SinalPath(CheckBoxSignal);
-                item.changeIscheck = new SinalChangeIscheck(CanChangeIscheck);
+                item.signalUpdateChild = new SignalUpdateChild(ExpandUpdateChild);
+                item.slotsPath = new SignalPath(CheckBoxSignal);
+                item.changeIscheck = new SignalChangeIscheck(CanChangeIscheck);
                 // The child's target is its source path with the parent's source prefix replaced
                 // by the parent's target. Example: a parent mapped from C:\A to D:\A maps C:\A\b
                 // to D:\A\b.
@@ -1151,9 +1149,9 @@ namespace PCMigration.OldPCManager
                 string pmapKey = new string(Marshal.PtrToStringUni(MapPariNode_dlFiles[i].mapKey).ToCharArray());
                 string ppariKey = new string(Marshal.PtrToStringUni(MapPariNode_dlFiles[i].pariKey).ToCharArray());
                 PropertyNodeItem item_file = new PropertyNodeItem(pmapKey, ppariKey, MapPariNode_dlFiles[i].value, false, false, CommonData.cloneMode);
-                item_file.sinalUpdateChild = new SinalUpdateChild(ExpandUpdateChild);
-                item_file.slotsPath = new SinalPath(CheckBoxSignal);
-                item_file.changeIscheck = new SinalChangeIscheck(CanChangeIscheck);
+                item_file.signalUpdateChild = new SignalUpdateChild(ExpandUpdateChild);
+                item_file.slotsPath = new SignalPath(CheckBoxSignal);
+                item_file.changeIscheck = new SignalChangeIscheck(CanChangeIscheck);
                 item_file.TargePath = item_file.Path.Replace(node.Path, node.TargePath);
                 if (node.isAllCheck)
                 {
@@ -1263,7 +1261,7 @@ namespace PCMigration.OldPCManager
                 appDataGrid.Visibility = Visibility.Collapsed;
                 browserDataGrid.Visibility = Visibility.Collapsed;
                 sysSettingDataGrid.Visibility = Visibility.Collapsed;
-                SetFoldersNodeSelectSise(ref node);
+                SetFoldersNodeSelectSize(ref node);
                 datagrid.ItemsSource = node.Children;
             }
         }
@@ -1351,7 +1349,7 @@ namespace PCMigration.OldPCManager
             }
             if (node.IsFolders)
             {
-                SetFoldersNodeSelectSise(ref node);
+                SetFoldersNodeSelectSize(ref node);
             }
         }
 
@@ -1359,7 +1357,7 @@ namespace PCMigration.OldPCManager
         /// 对文件夹进行目标磁盘筛选
         /// </summary>
         /// <param name="node">文件夹节点</param>
-        private void SetFoldersNodeSelectSise(ref PropertyNodeItem node)
+        private void SetFoldersNodeSelectSize(ref PropertyNodeItem node)
         {
             // Picks the default drive for rows with no target yet. That is the new-PC drive with
             // the same root as the folder's target, or failing that the drive with the most free
@@ -1388,17 +1386,17 @@ namespace PCMigration.OldPCManager
                     {
                         return;
                     }
-                    string remark = pathInfo[0];
-                    long totalSise = 0;
+                    string driveName = pathInfo[0];
+                    long totalSize = 0;
                     int fileNum = 0;
                     long selectSize = 0;
                     long childSelectSize = 0;
                     int selectedFileNum = 0;
                     // Folder rows get their selected-file status and selected bytes from the
                     // native tree.
-                    CommonData.GetFolderInfo(objFileFolder, remark, item.Path, ref totalSise, ref fileNum, ref selectSize, ref childSelectSize, ref selectedFileNum);
+                    CommonData.GetFolderInfo(objFileFolder, driveName, item.Path, ref totalSize, ref fileNum, ref selectSize, ref childSelectSize, ref selectedFileNum);
                     item.SelectStatus = selectedFileNum;
-                    item.Sise = selectSize;
+                    item.Size = selectSize;
                 }
                 if (item.SelectedIndex == -1 && item.Path.Count() > 0)
                 {
@@ -1442,8 +1440,7 @@ namespace PCMigration.OldPCManager
             if (scansResult)
             {
                 stopWatch.Stop();
-                long loadTime = stopWatch.ElapsedMilliseconds;
-                CommonData.ReportLoadFileTreeResult(loadTime);
+                CommonData.ReportLoadFileTreeResult(stopWatch.ElapsedMilliseconds);
                 LogTools.LOGGER_WARN($"File tree build finish.");
                 dirBuildTimer.Stop();
             }
@@ -1518,9 +1515,9 @@ namespace PCMigration.OldPCManager
                 // added on top of the count.
                 CommonData.GetFolderMaxSelectFileSize(ref extSize);
                 LogTools.LOGGER_DEBUG($"extSize={extSize}");
-                if ((long)allFilesSise + extSize > newMachineTotalSize)
+                if ((long)allFilesSize + extSize > newMachineTotalSize)
                 {
-                    long exceedSize = (long)allFilesSise + extSize - newMachineTotalSize;
+                    long exceedSize = (long)allFilesSize + extSize - newMachineTotalSize;
                     ShowNewPCInsufficientStorageDialog(exceedSize, "IDS_PC_CLONE_FILES_SELECT_PC_SUBTRACT", "IDS_PC_CLONE_FILES_SELECT_PC_SUBTRACT_CONTENT");
                     return;
                 }
@@ -1673,15 +1670,15 @@ namespace PCMigration.OldPCManager
                         }
                         string root = pathInfo[0];
 
-                        long totalSise = 0;
+                        long totalSize = 0;
                         int fileNum = 0;
                         long selectSize = 0;
                         long childSelectSize = 0;
                         int selectedDirNum = 0;
-                        CommonData.GetFolderInfo(objFileFolder, root, item.Path, ref totalSise, ref fileNum, ref selectSize, ref childSelectSize, ref selectedDirNum);
+                        CommonData.GetFolderInfo(objFileFolder, root, item.Path, ref totalSize, ref fileNum, ref selectSize, ref childSelectSize, ref selectedDirNum);
                         // Adds each top-level user-data folder's full size, whatever is selected
                         // in it; IsSpaceNotSufficient uses the sum.
-                        usrDataSize += totalSise;
+                        usrDataSize += totalSize;
                     }
                 }
             }
@@ -1697,17 +1694,12 @@ namespace PCMigration.OldPCManager
             List<SimpleDriveInfo> driverinfo = SystemTools.GetDriverInfo();
             foreach (var item in driverinfo)
             {
-                DiskInfo tmp_disk_info;
-                tmp_disk_info.itemName = item.Name;
-                tmp_disk_info.itemDriveType = item.DriveType;
-                tmp_disk_info.itemTotalSize = item.TotalSize;
-                tmp_disk_info.itemTotalFreeSpace = item.TotalFreeSpace;
                 //以磁盘名创建磁盘节点
                 PropertyNodeItem node = new PropertyNodeItem(item.Name, item.Name, 0, true, true, CommonData.cloneMode);
                 node.Name = string.Format(Application.Current.FindResource("IDS_PC_CLONE_LOCATION_DISK").ToString(), item.Name);
                 node.imageSourceIcon = "../Resource/Image/normal/ic_systemDisk.png";
-                node.slotsPath = new SinalPath(CheckBoxSignal);
-                node.changeIscheck = new SinalChangeIscheck(CanChangeIscheck);
+                node.slotsPath = new SignalPath(CheckBoxSignal);
+                node.changeIscheck = new SignalChangeIscheck(CanChangeIscheck);
                 InitDiskItemFolder(node);
                 this.Dispatcher.Invoke(new Action(() =>
                 {
@@ -1769,8 +1761,7 @@ namespace PCMigration.OldPCManager
         {
             PopupMsg popupMsg = new PopupMsg();
             popupMsg.Title = Application.Current.FindResource(title).ToString();
-            var temp = Application.Current.FindResource(content).ToString();
-            popupMsg.Content = string.Format(temp, CommonTools.BytesToKb(size));
+            popupMsg.Content = string.Format(Application.Current.FindResource(content).ToString(), CommonTools.BytesToKb(size));
             popupMsg.PositiveMsg = Application.Current.FindResource("IDS_PC_CLONE_CONFIRM").ToString();
             PopupDialog popupDialog = new PopupDialog(Application.Current.MainWindow, popupMsg);
             double maxContentWidth = 380;
@@ -1878,7 +1869,7 @@ namespace PCMigration.OldPCManager
             InitTree();
 
             //加载用户文件树
-            InitUserData(new SinalPath(CheckBoxSignal), new SinalChangeIscheck(CanChangeIscheck));
+            InitUserData(new SignalPath(CheckBoxSignal), new SignalChangeIscheck(CanChangeIscheck));
             InitTexts();
             descriptionLink.Visibility = Visibility.Collapsed;
 
@@ -1890,22 +1881,22 @@ namespace PCMigration.OldPCManager
         {
             const int defaultFontSize = 14;
             const int smallFontSize = 12;
-            const int maxWith = 95;
-            double actualWith = CommonTools.GetActualWidth(Application.Current.FindResource("IDS_PC_CLONE_SYSSETTING").ToString(), new TextBlock { FontSize = defaultFontSize });
+            const int maxWidth = 95;
+            double actualWidth = CommonTools.GetActualWidth(Application.Current.FindResource("IDS_PC_CLONE_SYSSETTING").ToString(), new TextBlock { FontSize = defaultFontSize });
             // The label drops to size 12 when its width at size 14 exceeds 95.
-            double minFontSize = actualWith > maxWith ? smallFontSize : defaultFontSize;
+            double minFontSize = actualWidth > maxWidth ? smallFontSize : defaultFontSize;
             var sysSettingRoot = this.FindResource("systemSettingModelKey") as SystemSettingModel;
             sysSettingRoot.MyFontSize = minFontSize;
         }
 
-        private void InitUserData(SinalPath selectCb, SinalChangeIscheck canSelectCb)
+        private void InitUserData(SignalPath selectCb, SignalChangeIscheck canSelectCb)
         {
             UserDataService.InitUserData(selectCb, canSelectCb, drives, IsSpaceNotSufficient);
             UserDataService.BingdingUserDataCheckClick(UserDatas_MouseLeftBtnDown);
         }
 
         /// <summary>
-        /// Runs once; a non-empty AllCycleValue stops it. allFilesSise starts at the used space, so
+        /// Runs once; a non-empty AllCycleValue stops it. allFilesSize starts at the used space, so
         /// the ring shows existing usage plus the selection. Example: 1000 GB total with 400 GB
         /// free gives 600 GB used, or 60 %.
         /// </summary>
@@ -1936,7 +1927,7 @@ namespace PCMigration.OldPCManager
                 {
                     intervalValue = AllCycleValue[AllCycleValue.Count() - 1].endSize;
                 }
-                ProcessBarsControl.CycleProcessData allcyList = new ProcessBarsControl.CycleProcessData()
+                ProcessBarsControl.CycleProcessData cycleValue = new ProcessBarsControl.CycleProcessData()
                 {
                     name = item.Key,
                     isDisk = true,
@@ -1947,20 +1938,20 @@ namespace PCMigration.OldPCManager
                     allDiskTotalSize = newMachineTotalSize,
                     allDiskTotalAndSpaceSize = newMachineTotalSize,
                 };
-                AllCycleValue.Add(allcyList);
+                AllCycleValue.Add(cycleValue);
             }
             allDiskName = allDiskName.TrimEnd(new char[] { '|' });
             newMachineInitialUsedSize = selectSize;
-            allFilesSise = selectSize;
+            allFilesSize = selectSize;
             int percentage = 0;
             // A zero total would make the ratio infinite or NaN, which Convert.ToInt32 rejects
             // with an exception, so the ring shows 0 instead.
             if (newMachineTotalSize != 0)
             {
-                percentage = Convert.ToInt32((double)allFilesSise / newMachineTotalSize * MAX_PERCENTAGE);
+                percentage = Convert.ToInt32(allFilesSize / newMachineTotalSize * MAX_PERCENTAGE);
             }
             circleProgressBar.ChangeDiskLabelFirst(percentage);
-            ChangeFilesNumSise();
+            ChangeFilesNumSize();
         }
 
         public void SettingTotalSize(string fileInfo, string usrId)
@@ -2007,20 +1998,20 @@ namespace PCMigration.OldPCManager
             // leaves a trailing empty part, which Length - 1 excludes, so triples start at 0 and
             // 3.
             fileInfo = fileInfo.Substring(0, index + 1);
-            string[] splitIndex = fileInfo.Split('_');    //用下划线分割字符串
+            string[] diskInfoParts = fileInfo.Split('_');    //用下划线分割字符串
             long totalSize = 0;
             long totalFreeSize = 0;
             // drives (static) and disks are rebuilt for each connection, so a second disk info
             // adds no duplicates.
             drives.Clear();
             disks.Clear();
-            for (int i = 0; i < splitIndex.Length - 1; i += 3)      //长度是3的倍数才是正确格式的字符串，否则退出
+            for (int i = 0; i < diskInfoParts.Length - 1; i += 3)      //长度是3的倍数才是正确格式的字符串，否则退出
             {
                 DiskSpaceData data;
                 //分割后的组合类似于 C,100,20
-                data.diskName = splitIndex[i].Replace(":", "").Replace("\\", "");
-                data.diskTotalSize = Convert.ToInt64(splitIndex[i + 1]);
-                data.diskTotalFreeSize = Convert.ToInt64(splitIndex[i + 2]);
+                data.diskName = diskInfoParts[i].Replace(":", "").Replace("\\", "");
+                data.diskTotalSize = Convert.ToInt64(diskInfoParts[i + 1]);
+                data.diskTotalFreeSize = Convert.ToInt64(diskInfoParts[i + 2]);
                 totalSize += data.diskTotalSize;
                 totalFreeSize += data.diskTotalFreeSize;
                 // A drive starts with its used bytes as both value and start. allDiskTotalSize
@@ -2036,8 +2027,7 @@ namespace PCMigration.OldPCManager
                     allDiskTotalSize = data.diskTotalSize,
                     initTotalFreeSize = data.diskTotalFreeSize
                 };
-                var temp = "disk " + cycleDisk.name + ", used " + CommonTools.BytesToKb(cycleDisk.value) + ", free " + CommonTools.BytesToKb(data.diskTotalFreeSize) + ", total " + CommonTools.BytesToKb(data.diskTotalSize);
-                LogTools.LOGGER_WARN(temp);
+                LogTools.LOGGER_WARN("disk " + cycleDisk.name + ", used " + CommonTools.BytesToKb(cycleDisk.value) + ", free " + CommonTools.BytesToKb(data.diskTotalFreeSize) + ", total " + CommonTools.BytesToKb(data.diskTotalSize));
 
                 disks.Add(cycleDisk);
                 TargetDrive drive = new TargetDrive() { Name = data.diskName, DisplayName = data.diskName + ":\\", Available = true };
@@ -2082,9 +2072,9 @@ namespace PCMigration.OldPCManager
             {
                 return;
             }
-            var remark = pathInfo[0];
+            var driveName = pathInfo[0];
             // Passes isUpdate false, so loading stops one level below the folder that started it.
-            GetFolderAll(remark, node.Path, node, false);
+            GetFolderAll(driveName, node.Path, node, false);
         }
 
         #endregion
@@ -2129,7 +2119,7 @@ namespace PCMigration.OldPCManager
                 {
                     temp.Children.Add(item);
                 }
-                SetFoldersNodeSelectSise(ref temp);
+                SetFoldersNodeSelectSize(ref temp);
             }
         }
 
@@ -2236,8 +2226,8 @@ namespace PCMigration.OldPCManager
             {
                 if (group is CollectionViewGroup groupCollection)
                 {
-                    var mate = groupCollection.Name.ToString();
-                    if (mate != Application.Current.FindResource("IDS_PC_CLONE_KIDDO_NAME").ToString()) continue;
+                    var groupName = groupCollection.Name.ToString();
+                    if (groupName != Application.Current.FindResource("IDS_PC_CLONE_KIDDO_NAME").ToString()) continue;
 
                     var groupItem = appDataGrid.ItemContainerGenerator.ContainerFromItem(groupCollection) as GroupItem;
                     if (groupItem == null) continue;
@@ -2542,7 +2532,7 @@ namespace PCMigration.OldPCManager
                 if (node.IsFolders)
                 {
                     SetSelectNode(node);
-                    SetFoldersNodeSelectSise(ref node);
+                    SetFoldersNodeSelectSize(ref node);
                     datagrid.ItemsSource = node.Children;
                 }
             }
@@ -2555,17 +2545,17 @@ namespace PCMigration.OldPCManager
         public void RefreshNewPcFreeSpace(string newpcDiskInfo)
         {
             LogTools.LOGGER_WARN("new pc disk space refresh, info=" + newpcDiskInfo);
-            string[] splitIndex = newpcDiskInfo.Split('_');    //用下划线分割字符串
+            string[] diskInfoParts = newpcDiskInfo.Split('_');    //用下划线分割字符串
             long totalSize = 0;
             long totalFreeSize = 0;
             newDiskSpaceDatas.Clear();
-            for (int i = 0; i < splitIndex.Length - 1; i += 3)      //长度是3的倍数才是正确格式的字符串，否则退出
+            for (int i = 0; i < diskInfoParts.Length - 1; i += 3)      //长度是3的倍数才是正确格式的字符串，否则退出
             {
                 DiskSpaceData data;
                 //分割后的组合类似于 C,100,20
-                data.diskName = splitIndex[i].Replace(":", "").Replace("\\", "");
-                data.diskTotalSize = Convert.ToInt64(splitIndex[i + 1]);
-                data.diskTotalFreeSize = Convert.ToInt64(splitIndex[i + 2]);
+                data.diskName = diskInfoParts[i].Replace(":", "").Replace("\\", "");
+                data.diskTotalSize = Convert.ToInt64(diskInfoParts[i + 1]);
+                data.diskTotalFreeSize = Convert.ToInt64(diskInfoParts[i + 2]);
                 totalSize += data.diskTotalSize;
                 totalFreeSize += data.diskTotalFreeSize;
                 newDiskSpaceDatas.Add(data);
@@ -2594,7 +2584,7 @@ namespace PCMigration.OldPCManager
                 // A rise in free space is a fall in used space. The difference is taken off start,
                 // value and the totals, so the selection's own bytes stay the same. Example: free
                 // space dropping from 200 GB to 180 GB gives a difference of −20 GB, so value and
-                // allFilesSise each grow by 20 GB.
+                // allFilesSize each grow by 20 GB.
                 long diskFreeSizeDiff = newDiskSpaceDatas[i].diskTotalFreeSize - disks[i].initTotalFreeSize;
                 totalUsedSizeReduce += diskFreeSizeDiff;
                 disks[i].initTotalFreeSize = newDiskSpaceDatas[i].diskTotalFreeSize;
@@ -2603,7 +2593,7 @@ namespace PCMigration.OldPCManager
                 disks[i].initSize = newDiskSpaceDatas[i].diskTotalSize - newDiskSpaceDatas[i].diskTotalFreeSize;
                 disks[i].value -= diskFreeSizeDiff;
             }
-            allFilesSise -= totalUsedSizeReduce;
+            allFilesSize -= totalUsedSizeReduce;
             newMachineInitialUsedSize -= totalUsedSizeReduce;
             // This may run off the UI thread, so the labels and both ring values are redrawn
             // through the dispatcher.
@@ -2620,9 +2610,9 @@ namespace PCMigration.OldPCManager
         /// </summary>
         public bool IsSpaceNotSufficient()
         {
-            if (allFilesSise + usrDataSize > newMachineTotalSize)
+            if (allFilesSize + usrDataSize > newMachineTotalSize)
             {
-                long exceedSize = (long)allFilesSise + usrDataSize - newMachineTotalSize;
+                long exceedSize = (long)allFilesSize + usrDataSize - newMachineTotalSize;
                 ShowNewPCInsufficientStorageDialog(exceedSize, "IDS_PC_CLONE_FILES_SELECT_PC_NO_STORAGE", "IDS_PC_CLONE_FILES_SELECT_UNSELECT_FILES");
                 return true;
             }

@@ -37,7 +37,7 @@ namespace PCMigration.OldPCManager
 
         private const int MAX_SEARCH_LOADING_CYCLES = 20;
 
-        private const int SYCN_WAITTING_TIME = 100;
+        private const int SYNC_WAITING_TIME = 100;
 
         private const int NEW_PC_COUNT = 1;
 
@@ -151,11 +151,11 @@ namespace PCMigration.OldPCManager
             // since the FAQ text wraps to more lines.
             if (LanguageHelper.IsLanguageChiness())
             {
-                SetBubblebox(50f);
+                SetBubblebox(BUBBLE_HEIGHT);
             }
             else
             {
-                SetBubblebox(120f);
+                SetBubblebox(BUBBLE_HEIGHT_EN);
             }
         }
 
@@ -349,14 +349,14 @@ namespace PCMigration.OldPCManager
             // 360. With three or more they sit at 0, 216, 432 and onward.
             if (netSelectList.Count == 1)
             {
-                distance += preSise;
+                distance += preSize;
             }
             else if (netSelectList.Count == 2)
             {
                 distance += 72;
             }
             btn.SetValue(Canvas.LeftProperty, distance);
-            distance += preSise;
+            distance += preSize;
             return btn;
         }
 
@@ -430,8 +430,7 @@ namespace PCMigration.OldPCManager
             // Only the last character of the name is parsed. For "netWifiName_<guid>_1", newPcPlat
             // becomes 1. A value of 0 means NextBtn connects directly; any other value goes to the
             // password page.
-            string num = name.Substring(name.Length - 1);
-            newPcPlat = int.Parse(num);
+            newPcPlat = int.Parse(name.Substring(name.Length - 1));
             // 已经选择网络，在点击取消网络
             if (wifiName == currentButton.Tag.ToString())
             {
@@ -470,8 +469,7 @@ namespace PCMigration.OldPCManager
 
             Image image = (Image)button.Template.FindName("clickImage", button);
             var uri = new Uri("/Resource/Image/normal/bgTopRight/bg_tag1.5x.png", UriKind.Relative);
-            BitmapImage img = new BitmapImage(uri);
-            image.Source = img;
+            image.Source = new BitmapImage(uri);
 
             Border border = (Border)button.Template.FindName("border", button); 
             border.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#254FF7"));
@@ -703,7 +701,7 @@ namespace PCMigration.OldPCManager
                         // 延时后默认选中唯一的网络
                         Task.Factory.StartNew(async () =>
                         {
-                            await Task.Delay(SYCN_WAITTING_TIME);
+                            await Task.Delay(SYNC_WAITING_TIME);
 
                             Application.Current.Dispatcher.Invoke(() =>
                             {
@@ -806,7 +804,7 @@ namespace PCMigration.OldPCManager
 
         private bool isLeft = true;
 
-        private double preSise = 216;
+        private double preSize = 216;
         private double backMoveSize = 0;
         private TimeSpan refreshTimeSpan = new TimeSpan(0, 0, 0, 0, 1000);
         private DateTime preRefreshTimer = DateTime.Now;
@@ -827,18 +825,18 @@ namespace PCMigration.OldPCManager
             }
             if (isLeft)
             {
-                distance -= preSise;
+                distance -= preSize;
             }
             else
             {
-                distance += preSise;
+                distance += preSize;
             }
 
             // The steps at either end use a longer 0.6 s animation and add backMoveSize. Middle
             // steps move exactly one 216-wide slot in 0.5 s.
             if (leftBtnIndex == 0 || leftBtnIndex == (netSelectList.Count - maxBtnCount))
             {
-                double move = preSise + Math.Abs(backMoveSize);
+                double move = preSize + Math.Abs(backMoveSize);
                 if (isLeft)
                 {
                     move = -move;
@@ -847,7 +845,7 @@ namespace PCMigration.OldPCManager
             }
             else
             {
-                double move = preSise;
+                double move = preSize;
                 if (isLeft)
                 {
                     move = -move;
@@ -857,30 +855,30 @@ namespace PCMigration.OldPCManager
             ControlLeftRightArrowVisibility();
         }
 
-        private void WifiBtnMove(double movdSise, bool isBack, bool nextMove, double timeSpan = 0.2)
+        private void WifiBtnMove(double moveSize, bool isBack, bool nextMove, double timeSpan = 0.2)
         {
             // Each animation starts from the current Canvas.Left of its button, so the buttons
-            // move by movdSise relative to wherever they are now.
-            Storyboard fadeStoryboard = new System.Windows.Media.Animation.Storyboard();
+            // move by moveSize relative to wherever they are now.
+            Storyboard moveStoryboard = new System.Windows.Media.Animation.Storyboard();
             foreach (UIElement widget in canvasShow.Children)
             {
                 if (widget is Button)
                 {
-                    DoubleAnimation verticalAnimation = new DoubleAnimation
+                    DoubleAnimation horizontalAnimation = new DoubleAnimation
                     {
                         From = Canvas.GetLeft(widget),
-                        To = Canvas.GetLeft(widget) + movdSise,
+                        To = Canvas.GetLeft(widget) + moveSize,
                         Duration = System.TimeSpan.FromSeconds(timeSpan),
                         AccelerationRatio = 0.8,
                         DecelerationRatio = 0.2
                     };
 
-                    Storyboard.SetTarget(verticalAnimation, widget);
-                    Storyboard.SetTargetProperty(verticalAnimation, new PropertyPath(Canvas.LeftProperty));
-                    fadeStoryboard.Children.Add(verticalAnimation);
+                    Storyboard.SetTarget(horizontalAnimation, widget);
+                    Storyboard.SetTargetProperty(horizontalAnimation, new PropertyPath(Canvas.LeftProperty));
+                    moveStoryboard.Children.Add(horizontalAnimation);
                 }
             }
-            fadeStoryboard.Begin();
+            moveStoryboard.Begin();
         }
 
         /// <summary>
@@ -908,7 +906,7 @@ namespace PCMigration.OldPCManager
         /// <param name="e"></param>
         private void NextMove(object sender, EventArgs e)
         {
-            double nextSpace = 216 - preSise;
+            double nextSpace = 216 - preSize;
             if (isLeft)
             {
                 nextSpace = -nextSpace;

@@ -585,8 +585,7 @@ namespace PCMigration.OldPCManager
             // A keystroke is accepted only if it is exactly one ASCII digit; anything else is
             // swallowed, and a non-numeric box is cleared as a side effect.
             Regex regex = new Regex(@"^[0-9]{1}$");
-            bool temp = regex.IsMatch(e.Text);
-            if (!temp)
+            if (!regex.IsMatch(e.Text))
             {
                 int num;
                 if (!(int.TryParse(txtBox.Text, out num)))
@@ -600,10 +599,10 @@ namespace PCMigration.OldPCManager
                 // A digit typed into a box that already holds one is dropped, so each box keeps
                 // one character; when the box is empty the digit is written directly and the event
                 // is marked handled.
-                var flag = string.IsNullOrEmpty(txtBox.Text);
-                e.Handled = !flag;
+                var isEmpty = string.IsNullOrEmpty(txtBox.Text);
+                e.Handled = !isEmpty;
 
-                if (flag)
+                if (isEmpty)
                 {
                     e.Handled = true;
                     txtBox.Text = e.Text;
