@@ -56,7 +56,7 @@ namespace PCMigration.NewPCManager
         /// <summary>
         /// Next is enabled once the old PC has joined the hotspot.
         /// </summary>
-        public void SetnewMacNextStatus(bool enable)
+        public void SetNewMacNextStatus(bool enable)
         {
             this.Dispatcher.BeginInvoke(new Action(() =>
             {

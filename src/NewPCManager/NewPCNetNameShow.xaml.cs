@@ -30,7 +30,7 @@ namespace PCMigration.NewPCManager
             this.backingLoadingTimer.Elapsed += this.TimerLoadingElapsed;
         }
 
-        public void SetWifiNameLable(StringBuilder wifiName)
+        public void SetWifiNameLabel(StringBuilder wifiName)
         {
             this.wifiNameLable.Text = wifiName?.ToString();
         }

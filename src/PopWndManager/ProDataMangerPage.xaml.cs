@@ -60,7 +60,7 @@ namespace PCMigration.PopWndManager
 
         private List<SimpleDriveInfo> driveInfos = null;
         private List<MigrationDetailsFailModel> _migrationRecords = new List<MigrationDetailsFailModel>();
-        private List<SimpleDriveInfo> serverSimpleDirves = new List<SimpleDriveInfo>();
+        private List<SimpleDriveInfo> serverSimpleDrives = new List<SimpleDriveInfo>();
         private long haveMigrationTotalSize = 0;
         private int haveMigrationAppNum = 0;
         private int haveMigrationSettingNum = 0;
@@ -225,7 +225,7 @@ namespace PCMigration.PopWndManager
                     oldFileSelect.getCurrentSelectedSize = GetCurrentSelectedSize;
                     oldFileSelect.objFileFolder = folderPtr;
                     oldFileSelect.signalNextNetDataSendMsg = NextNetDataSendMsg;
-                    oldFileSelect.signalReturnNetworkApplyMsg = ReturnNetworApplyMsg;
+                    oldFileSelect.signalReturnNetworkApplyMsg = ReturnNetworkApplyMsg;
                     oldFileSelect.signalTipsPopShow = InitTipsPopShow;
                     oldFileSelect.InitFolderData();
                     oldFileSelect.getWifiDevName = GetWifiDevName;
@@ -281,7 +281,7 @@ namespace PCMigration.PopWndManager
                 // The device scan starts before the page is shown, so the Wi-Fi list can fill in
                 // while it loads.
                 proDataControl.Content = new Frame { Content = oldPCNetSelect };
-                SetTextLableStyle(0);
+                SetTextLabelStyle(0);
             }
             else if (App.macType == MacType.NEW_PC)
             {
@@ -466,10 +466,10 @@ namespace PCMigration.PopWndManager
             {
                 Dispatcher.Invoke(() =>
                 {
-                    newPCNetNameShow.SetWifiNameLable(wifiName);
+                    newPCNetNameShow.SetWifiNameLabel(wifiName);
                     cloneHomePage.EndLoading();
                     proDataControl.Content = new Frame { Content = newPCNetNameShow };
-                    SetTextLableStyle(0);
+                    SetTextLabelStyle(0);
                     mainWindow.mainUnderForm.Content = new Frame { Content = proDataMangerPage };
                 });
             }
@@ -777,7 +777,7 @@ namespace PCMigration.PopWndManager
             Dispatcher.Invoke(() =>
             {
                 proDataControl.Content = new Frame { Content = newNetworkDisplay };
-                SetTextLableStyle(0);
+                SetTextLabelStyle(0);
             });
         }
 
@@ -864,7 +864,7 @@ namespace PCMigration.PopWndManager
                     break;
 
                 case (int)ConnectPairEnum.OldMacConnectSuccess:
-                    newNetworkDisplay.SetnewMacNextStatus(true);
+                    newNetworkDisplay.SetNewMacNextStatus(true);
                     break;
 
                 case (int)ConnectPairEnum.PairFail:
@@ -880,7 +880,7 @@ namespace PCMigration.PopWndManager
                     break;
 
                 case (int)ConnectPairEnum.SocketConnectFail:
-                    NewPcWifiDestory();
+                    NewPcWifiDestroy();
                     break;
 
                 case (int)ConnectPairEnum.SocketConnectionPairSuccess:
@@ -990,13 +990,13 @@ namespace PCMigration.PopWndManager
             });
         }
 
-        private void NewPcWifiDestory()
+        private void NewPcWifiDestroy()
         {
             Dispatcher.Invoke(() =>
             {
                 // If the home page is already showing, the loss of the hotspot is ignored instead
                 // of exiting.
-                if (mainWindow.mainUnderForm.Content is Frame currentHomeFram && currentHomeFram.Content is CloneHomePage)
+                if (mainWindow.mainUnderForm.Content is Frame currentHomeFrame && currentHomeFrame.Content is CloneHomePage)
                 {
                     return;
                 }
@@ -1330,7 +1330,7 @@ namespace PCMigration.PopWndManager
             Dispatcher.Invoke(() =>
             {
                 oldPCNetSelect.EndNextLoading();
-                SetTextLableStyle(0);
+                SetTextLabelStyle(0);
                 proDataControl.Content = new Frame { Content = oldPCNetWorkApply };
             });
         }
@@ -1340,7 +1340,7 @@ namespace PCMigration.PopWndManager
             Dispatcher.Invoke(() =>
             {
                 oldPCNetSelect.EndNextLoading();
-                SetTextLableStyle(0);
+                SetTextLabelStyle(0);
                 proDataControl.Content = new Frame { Content = oldPCWifiPwdApply };
             });
         }
@@ -1479,8 +1479,8 @@ namespace PCMigration.PopWndManager
                 string targetPath = "";
                 XmlDocument doc = new XmlDocument();
                 doc.Load(AppDomain.CurrentDomain.BaseDirectory + "config\\hw_pc_app_migration_config.xml");
-                XmlNodeList nodeLis = doc.GetElementsByTagName("url");
-                foreach (XmlNode node in nodeLis)
+                XmlNodeList nodeList = doc.GetElementsByTagName("url");
+                foreach (XmlNode node in nodeList)
                 {
                     // Throws if a url node lacks urlName; the catch below logs it, and an empty
                     // targetPath makes Process.Start throw as well.
@@ -1521,7 +1521,7 @@ namespace PCMigration.PopWndManager
                 {
                     oldFileSelect.SettingTotalSize(fileTotalSizeStr, "");
                     proDataControl.Content = new Frame { Content = oldFileSelect };
-                    SetTextLableStyle(1);
+                    SetTextLabelStyle(1);
                 });
             }
             catch (Exception ex)
@@ -1542,7 +1542,7 @@ namespace PCMigration.PopWndManager
                 {
                     oldFileSelect.SettingTotalSize(fileTotalSizeStr, "");
                     proDataControl.Content = new Frame { Content = oldFileSelect };
-                    SetTextLableStyle(1);
+                    SetTextLabelStyle(1);
                 });
             }
             catch (Exception ex)
@@ -1586,7 +1586,7 @@ namespace PCMigration.PopWndManager
                     {
                         newPCWaitingSelect.StopAnimation();
                     }
-                    SetTextLableStyle(2);
+                    SetTextLabelStyle(2);
                     newNetDataReceiving.Init(status.totalFileSize);
                     // Set inside the UI dispatch, so the one-time setup runs once per transfer;
                     // ReturnNewPCContinuePage clears it for the next round.
@@ -1638,7 +1638,7 @@ namespace PCMigration.PopWndManager
             });
         }
 
-        public void SetTextLableStyle(int step)
+        public void SetTextLabelStyle(int step)
         {
             for (int index = 0; index < tipLabel.Children.Count; index++)
             {
@@ -1702,10 +1702,10 @@ namespace PCMigration.PopWndManager
             recvFileFinishCallback = OnRecvFileFinishCallback;
             recvFileCancelCallback = OnRecvFileCancelCallback;
             LogTools.LOGGER_WARN("Start get server driver info.");
-            serverSimpleDirves = SystemTools.GetDriverInfo();
-            LogTools.LOGGER_WARN($"Finish get server driver info, size = {serverSimpleDirves.Count}");
+            serverSimpleDrives = SystemTools.GetDriverInfo();
+            LogTools.LOGGER_WARN($"Finish get server driver info, size = {serverSimpleDrives.Count}");
 
-            connectSuccessCallback = NewConnectSuccsessRec;
+            connectSuccessCallback = NewConnectSuccessRec;
             CommonData.IntSocket(connectSuccessCallback, appExitCallback, continueCallback, connectBreakCallback);            
             CommonData.StartRecvFiles(recvFileStatusCallback, recvFileChangeCallback, recvFileErrorCallback, recvFileFinishCallback, recvFileCancelCallback);
             ReportDiskInfo();
@@ -1750,7 +1750,7 @@ namespace PCMigration.PopWndManager
             }
         }
 
-        private void NewConnectSuccsessRec()
+        private void NewConnectSuccessRec()
         {
             LogTools.LOGGER_WARN("Server connect success.");
             newNetworkDisplay.ConnectSuccess();
@@ -1759,11 +1759,11 @@ namespace PCMigration.PopWndManager
                 proDataControl.Content = new Frame { Content = newPCWaitingSelect };
                 newPCWaitingSelect.StartAnimation();
                 LogTools.LOGGER_WARN("connected to old pc.");
-                SetTextLableStyle(1);
+                SetTextLabelStyle(1);
             });
 
             // 发送首次磁盘信息
-            HandleDiskInfoChanged(serverSimpleDirves, true);
+            HandleDiskInfoChanged(serverSimpleDrives, true);
 
             if (diskSpaceRefreshTimer == null)
             {
@@ -1806,7 +1806,7 @@ namespace PCMigration.PopWndManager
 
         public void SlotNextFileSelectMsg()
         {
-            Thread thread = new Thread(new ThreadStart(InitSendChannelPathAndRport));
+            Thread thread = new Thread(new ThreadStart(InitSendChannelPathAndReport));
             thread.IsBackground = true;
             thread.Start();
         }
@@ -1815,7 +1815,7 @@ namespace PCMigration.PopWndManager
         /// Order matters: the send channel must exist before the path exchange, and the basic info
         /// report goes last.
         /// </summary>
-        public void InitSendChannelPathAndRport()
+        public void InitSendChannelPathAndReport()
         {
             InitSendChannel();
             ExchangeUserAndAppPath();
@@ -1892,7 +1892,7 @@ namespace PCMigration.PopWndManager
                 frame.Content = oldMigrateResultHo;
             }
             proDataControl.Content = frame;
-            SetTextLableStyle(3);
+            SetTextLabelStyle(3);
             oldNetDataSend.StopTopMiddleTimer();
             oldMigrateResult.SetSpendTimeText(timeSpan);
         }
@@ -1906,7 +1906,7 @@ namespace PCMigration.PopWndManager
         {
             CommonData.SetBuildStage((int)StateTransferType.FINISH);
             proDataControl.Content = new Frame { Content = newMigrateResult };
-            SetTextLableStyle(3);
+            SetTextLabelStyle(3);
             newNetDataReceiving.StopTopMiddleTimer();
         }
 
@@ -2088,7 +2088,7 @@ namespace PCMigration.PopWndManager
             }
             oldNetDataSend.ReSetProgress();
             proDataControl.Content = new Frame { Content = oldNetDataSend };
-            SetTextLableStyle(2);
+            SetTextLabelStyle(2);
             timeNow = DateTime.Now;//记录迁移开始时间
         }
 
@@ -2195,7 +2195,7 @@ namespace PCMigration.PopWndManager
                 CommonData.StartSendFilesEx(false);
                 oldNetDataSend.ReSetProgress();
                 proDataControl.Content = new Frame { Content = oldNetDataSend };
-                SetTextLableStyle(2);
+                SetTextLabelStyle(2);
                 timeNow = DateTime.Now;//记录迁移开始时间
             });
         }
@@ -2270,9 +2270,9 @@ namespace PCMigration.PopWndManager
             oldNetDataSend.userCancelled = true;
         }
 
-        public void ReturnNetworApplyMsg()
+        public void ReturnNetworkApplyMsg()
         {
-            SetTextLableStyle(0);
+            SetTextLabelStyle(0);
             proDataControl.Content = new Frame { Content = oldPCNetWorkApply };
         }
 
@@ -2280,14 +2280,14 @@ namespace PCMigration.PopWndManager
         public void ReturnNetSelectMsg()
         {
             oldPCGetDevice.StartGetDevice();
-            SetTextLableStyle(0);
+            SetTextLabelStyle(0);
             proDataControl.Content = new Frame { Content = oldPCNetSelect };
         }
 
         //进入显示当前传输的新机WIFI名称界面
         public void SlotsNextNetWorkDisplayMsg()
         {
-            SetTextLableStyle(0);
+            SetTextLabelStyle(0);
             proDataControl.Content = new Frame { Content = newNetworkDisplay };
         }
 
@@ -2337,7 +2337,7 @@ namespace PCMigration.PopWndManager
         {
             Dispatcher.BeginInvoke((Action)delegate
             {
-                SetTextLableStyle(1);
+                SetTextLabelStyle(1);
                 proDataControl.Content = new Frame { Content = oldFileSelect };
                 LogTools.LOGGER_WARN("Return continue page.");
                 oldNetDataSend.userCancelled = false;
@@ -2393,7 +2393,7 @@ namespace PCMigration.PopWndManager
                 // same delegates held in the fields.
                 CommonData.DisConnectWlan(); // 内部销毁热点，停止加入wifi热点，恢复wifi已有配置，断开已连接上的wifi
                 CommonData.StartRecvFiles(recvFileStatusCallback, recvFileChangeCallback, recvFileErrorCallback, recvFileFinishCallback, recvFileCancelCallback);
-                SetTextLableStyle(1);
+                SetTextLabelStyle(1);
             });
         }
 
