@@ -142,14 +142,14 @@ namespace PCMigration.PopWndManager
         private System.Threading.Timer diskSpaceRefreshTimer = null;
         private Thread releaseTreeThread;
         private Wifi160ProcessBars wifi160ProcessBars = null;
-        private bool sendControlTool = false;
-        private bool recvControlTool = false;
+        private bool sendProgressStarted = false;
+        private bool recvProgressStarted = false;
         private Mutex mutexNextSize = new Mutex();
         private const float dpiBase = 96.0f;
         private PopTipsPageManager popTipsPageManager = null;
 
         public PCMigration.Common.WinPoint winPoint = new PCMigration.Common.WinPoint();
-        private DateTime timeNow = DateTime.MinValue;//记录迁移开始时间
+        private DateTime migrationStartTime = DateTime.MinValue;//记录迁移开始时间
         private TimeSpan timeSpan = TimeSpan.Zero;
         private const int waitInterval = 100;//轮询某个值时，等待100ms
         public double currentSelectedSize = 0;
@@ -756,7 +756,7 @@ namespace PCMigration.PopWndManager
             }
         }
 
-        public void InitTipsPopShow(PageType pageType, string name, double topDistance, double leftDistance, int time = 3)
+        public void InitTipsPopShow(PageType pageType, string text, double topDistance, double leftDistance, int time = 3)
         {
             if(popTipsPageManager == null)
             {
@@ -768,8 +768,8 @@ namespace PCMigration.PopWndManager
             // only the top coordinate is divided by it.
             int dpi =(int)WinApi.GetDpiForWindow(new WindowInteropHelper(Application.Current.MainWindow).Handle);
             float scale = dpi / dpiBase;
-            double unscaleWidth = Application.Current.MainWindow.Left + Application.Current.MainWindow.ActualWidth / 2;
-            popTipsPageManager.InitTipsPop(PageType.TIPS_POP, name, top / scale + topDistance, unscaleWidth + leftDistance , time);
+            double unscaleCenter = Application.Current.MainWindow.Left + Application.Current.MainWindow.ActualWidth / 2;
+            popTipsPageManager.InitTipsPop(PageType.TIPS_POP, text, top / scale + topDistance, unscaleCenter + leftDistance , time);
         }
 
         private void SignToNewNetWorkDisplay()
@@ -1571,7 +1571,7 @@ namespace PCMigration.PopWndManager
 
         public void OnRecvFileStatusCallback(CommonData.RecvDataStatus status)
         {
-            if (recvControlTool == false)
+            if (recvProgressStarted == false)
             {
                 if (diskSpaceRefreshTimer != null)
                 {
@@ -1590,7 +1590,7 @@ namespace PCMigration.PopWndManager
                     newNetDataReceiving.Init(status.totalFileSize);
                     // Set inside the UI dispatch, so the one-time setup runs once per transfer;
                     // ReturnNewPCContinuePage clears it for the next round.
-                    recvControlTool = true;
+                    recvProgressStarted = true;
                 });
             }
         }
@@ -1912,14 +1912,14 @@ namespace PCMigration.PopWndManager
 
         public void OnSendFileSizeCallBack(Common.FileSizeInfo fileInfo)
         {
-            // Only the first size report initialises the progress view; sendControlTool is cleared
+            // Only the first size report initialises the progress view; sendProgressStarted is cleared
             // again in ReturnOldPCContinuePage.
-            if (!sendControlTool)
+            if (!sendProgressStarted)
             {
                 Dispatcher.Invoke(() =>
                 {
                     oldNetDataSend.Init(fileInfo.totalFileSiz);
-                    sendControlTool = true;
+                    sendProgressStarted = true;
                 });
             }
         }
@@ -1963,12 +1963,12 @@ namespace PCMigration.PopWndManager
                 if (appInfo.IsChecked == true && appInfo.IsAppData == false)
                 {
                     ++count;
-                    MigrationDetailsAppFailModel temp = new MigrationDetailsAppFailModel();
-                    temp.Icon = appInfo.Icon;
-                    temp.FileName = appInfo.AppName;
+                    MigrationDetailsAppFailModel failModel = new MigrationDetailsAppFailModel();
+                    failModel.Icon = appInfo.Icon;
+                    failModel.FileName = appInfo.AppName;
                     // -1 is the status passed to produce the cancel reason text.
-                    temp.FailReason = SystemTools.GetAppMigrateError(-1); // push failed: 取消
-                    getFailModels.Add(temp);
+                    failModel.FailReason = SystemTools.GetAppMigrateError(-1); // push failed: 取消
+                    getFailModels.Add(failModel);
                 }
             }
             oldMigrateDetailAppFailed.SetDataGridByCache(getFailModels);
@@ -1980,9 +1980,9 @@ namespace PCMigration.PopWndManager
             haveMigrationTotalSize = sendFileSize;
             List<Common.MigrationRecordFileStruct> failedFileRecords = new List<Common.MigrationRecordFileStruct>();
             GetFailedDataFromPtr(failNum, failedRecordsPtr, failedFileRecords);
-            // If the start time was never set, timeNow is still MinValue and the elapsed time
+            // If the start time was never set, migrationStartTime is still MinValue and the elapsed time
             // covers the whole range since then.
-            timeSpan = DateTime.Now.Subtract(timeNow);
+            timeSpan = DateTime.Now.Subtract(migrationStartTime);
             oldMigrateResult.RlushInfo(successNum, failNum);
             _migrationRecords = MigrationDetailsFileFail.ModelToViewModel(failedFileRecords);
 
@@ -2089,7 +2089,7 @@ namespace PCMigration.PopWndManager
             oldNetDataSend.ReSetProgress();
             proDataControl.Content = new Frame { Content = oldNetDataSend };
             SetTextLabelStyle(2);
-            timeNow = DateTime.Now;//记录迁移开始时间
+            migrationStartTime = DateTime.Now;//记录迁移开始时间
         }
 
         private void StartWifi160()
@@ -2196,7 +2196,7 @@ namespace PCMigration.PopWndManager
                 oldNetDataSend.ReSetProgress();
                 proDataControl.Content = new Frame { Content = oldNetDataSend };
                 SetTextLabelStyle(2);
-                timeNow = DateTime.Now;//记录迁移开始时间
+                migrationStartTime = DateTime.Now;//记录迁移开始时间
             });
         }
 
@@ -2234,7 +2234,7 @@ namespace PCMigration.PopWndManager
         }
         public void OnFileSizeCallBack(long fileSize)
         {
-            if (!sendControlTool)
+            if (!sendProgressStarted)
             {
                 Dispatcher.Invoke(() =>
                 {
@@ -2242,7 +2242,7 @@ namespace PCMigration.PopWndManager
                     // In the HMOS path the size reported by the peer replaces the selection size,
                     // and OnTranferCompleteCallBack later compares the sent size against it.
                     currentSelectedSize = fileSize;
-                    sendControlTool = true;
+                    sendProgressStarted = true;
                 });
             }
         }
@@ -2341,7 +2341,7 @@ namespace PCMigration.PopWndManager
                 proDataControl.Content = new Frame { Content = oldFileSelect };
                 LogTools.LOGGER_WARN("Return continue page.");
                 oldNetDataSend.userCancelled = false;
-                sendControlTool = false;
+                sendProgressStarted = false;
                 sendFilesFinish = false;
                 sendAppFinish = false;
                 oldFileSelect.SetAllFileNum(0);
@@ -2383,7 +2383,7 @@ namespace PCMigration.PopWndManager
                 proDataControl.Content = new Frame { Content = newPCWaitingSelect };
                 newPCWaitingSelect.StartAnimation();
                 LogTools.LOGGER_WARN("Return continue page.");
-                recvControlTool = false;
+                recvProgressStarted = false;
                 recvFilesFinish = false;
                 recvAppFinish = false;
                 RecoverMigrateResultPage();
