@@ -766,7 +766,7 @@ namespace PCMigration.PopWndManager
             double top = Application.Current.MainWindow.Top;
             // GetDpiForWindow gives e.g. 144 on a 150% display, so scale is 144 / 96 = 1.5 and
             // only the top coordinate is divided by it.
-            int dpi =(int)WinApi.GetDpiForWindow(new WindowInteropHelper(Application.Current.MainWindow).Handle);
+            int dpi = WinApi.GetDpiForWindow(new WindowInteropHelper(Application.Current.MainWindow).Handle);
             float scale = dpi / dpiBase;
             double unscaleCenter = Application.Current.MainWindow.Left + Application.Current.MainWindow.ActualWidth / 2;
             popTipsPageManager.InitTipsPop(PageType.TIPS_POP, text, top / scale + topDistance, unscaleCenter + leftDistance , time);
@@ -2068,7 +2068,7 @@ namespace PCMigration.PopWndManager
             {
                 // Accepting the high-speed offer returns early; sending then starts from
                 // StartWifi160Succ after reconnecting.
-                if (CommonData.IsSupportWifi160() && currentSelectedSize >= (double)minWifiSize)
+                if (CommonData.IsSupportWifi160() && currentSelectedSize >= minWifiSize)
                 {
                     PopupMsg popupMsg = new PopupMsg();
                     popupMsg.Title = Application.Current.FindResource("IDS_PC_CLONE_HIGH_SPEED").ToString();
