@@ -1613,7 +1613,7 @@ namespace PCMigration.PopWndManager
                 // keeps its last value.
                 if (recvFileSize != 0)
                 {
-                    newNetDataReceiving.SettingProgress(waitInterval);
+                    newNetDataReceiving.SettingProgress(100);
                 }
                 newNetDataReceiving.StopUpdateDataTimer();
             });
@@ -1993,7 +1993,7 @@ namespace PCMigration.PopWndManager
                 if (sendFileSize != 0)
                 {
                     //判断是不是小于1,先设病100%
-                    oldNetDataSend.SettingProgress(waitInterval, true);
+                    oldNetDataSend.SettingProgress(100, true);
                 }
                 oldNetDataSend.StopUpdateDataTimer();
             });
@@ -2226,7 +2226,7 @@ namespace PCMigration.PopWndManager
             }
             Dispatcher.BeginInvoke((Action)delegate
             {
-                oldNetDataSend.SettingProgress(waitInterval, true);
+                oldNetDataSend.SettingProgress(100, true);
                 GoToOldPCResultPage();
                 oldNetDataSend.StopUpdateDataTimer();
             });

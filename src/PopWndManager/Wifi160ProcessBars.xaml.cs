@@ -37,7 +37,7 @@ namespace PCMigration.PopWndManager
             }
 
             this.processBar.Minimum = 0;
-            this.processBar.Maximum = 100;
+            this.processBar.Maximum = maxValue;
             this.processBar.Value = 0;
 
             this.updateProcessTimer.Interval = new TimeSpan(0, 0, 1);
