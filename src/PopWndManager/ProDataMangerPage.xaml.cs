@@ -1507,11 +1507,11 @@ namespace PCMigration.PopWndManager
             oldPCNetWorkApply.ConnectSuccess();
             try
             {
-                string fileTotalSizeStr = "";
+                string newPcDiskInfo = "";
                 LogTools.LOGGER_WARN("connected to new pc.");
                 // Blocks until the new machine sends its first drive string, the one built by
                 // HandleDiskInfoChanged with firstSend true.
-                fileTotalSizeStr = CommonData.RecvMsgFromNewMachine(fileTotalSizeStr);
+                newPcDiskInfo = CommonData.RecvMsgFromNewMachine(newPcDiskInfo);
                 diskChangeCb = OnNewPcDiskSpaceChanged;
                 CommonData.RegisterDiskChangeCallback(diskChangeCb);
                 // The delegate is also kept in the diskChangeCb field, so the native side can keep
@@ -1519,7 +1519,7 @@ namespace PCMigration.PopWndManager
                 GC.KeepAlive(diskChangeCb);
                 Dispatcher.Invoke(() =>
                 {
-                    oldFileSelect.SettingTotalSize(fileTotalSizeStr, "");
+                    oldFileSelect.SettingTotalSize(newPcDiskInfo, "");
                     proDataControl.Content = new Frame { Content = oldFileSelect };
                     SetTextLabelStyle(1);
                 });
@@ -1530,7 +1530,7 @@ namespace PCMigration.PopWndManager
             }        
         }
 
-        private void SetNewMachineStatusHo(string fileTotalSizeStr)
+        private void SetNewMachineStatusHo(string newPcDiskInfo)
         {
             CommonData.SetCloneMode((int)StateTransferType.HMOS);
             CommonData.cloneMode = NewPCPlat.NEW_PC_HMOS;
@@ -1540,7 +1540,7 @@ namespace PCMigration.PopWndManager
             {
                 Dispatcher.Invoke(() =>
                 {
-                    oldFileSelect.SettingTotalSize(fileTotalSizeStr, "");
+                    oldFileSelect.SettingTotalSize(newPcDiskInfo, "");
                     proDataControl.Content = new Frame { Content = oldFileSelect };
                     SetTextLabelStyle(1);
                 });
