@@ -60,7 +60,7 @@ namespace PCMigration.PopWndManager
 
         private List<SimpleDriveInfo> driveInfos = null;
         private List<MigrationDetailsFailModel> _migrationRecords = new List<MigrationDetailsFailModel>();
-        private List<SimpleDriveInfo> serverSimpleDirves = new List<SimpleDriveInfo>();
+        private List<SimpleDriveInfo> serverSimpleDrives = new List<SimpleDriveInfo>();
         private long haveMigrationTotalSize = 0;
         private int haveMigrationAppNum = 0;
         private int haveMigrationSettingNum = 0;
@@ -142,14 +142,14 @@ namespace PCMigration.PopWndManager
         private System.Threading.Timer diskSpaceRefreshTimer = null;
         private Thread releaseTreeThread;
         private Wifi160ProcessBars wifi160ProcessBars = null;
-        private bool sendControlTool = false;
-        private bool recvControlTool = false;
+        private bool sendProgressStarted = false;
+        private bool recvProgressStarted = false;
         private Mutex mutexNextSize = new Mutex();
         private const float dpiBase = 96.0f;
         private PopTipsPageManager popTipsPageManager = null;
 
         public PCMigration.Common.WinPoint winPoint = new PCMigration.Common.WinPoint();
-        private DateTime timeNow = DateTime.MinValue;//记录迁移开始时间
+        private DateTime migrationStartTime = DateTime.MinValue;//记录迁移开始时间
         private TimeSpan timeSpan = TimeSpan.Zero;
         private const int waitInterval = 100;//轮询某个值时，等待100ms
         public double currentSelectedSize = 0;
@@ -225,7 +225,7 @@ namespace PCMigration.PopWndManager
                     oldFileSelect.getCurrentSelectedSize = GetCurrentSelectedSize;
                     oldFileSelect.objFileFolder = folderPtr;
                     oldFileSelect.signalNextNetDataSendMsg = NextNetDataSendMsg;
-                    oldFileSelect.signalReturnNetworkApplyMsg = ReturnNetworApplyMsg;
+                    oldFileSelect.signalReturnNetworkApplyMsg = ReturnNetworkApplyMsg;
                     oldFileSelect.signalTipsPopShow = InitTipsPopShow;
                     oldFileSelect.InitFolderData();
                     oldFileSelect.getWifiDevName = GetWifiDevName;
@@ -281,7 +281,7 @@ namespace PCMigration.PopWndManager
                 // The device scan starts before the page is shown, so the Wi-Fi list can fill in
                 // while it loads.
                 proDataControl.Content = new Frame { Content = oldPCNetSelect };
-                SetTextLableStyle(0);
+                SetTextLabelStyle(0);
             }
             else if (App.macType == MacType.NEW_PC)
             {
@@ -466,10 +466,10 @@ namespace PCMigration.PopWndManager
             {
                 Dispatcher.Invoke(() =>
                 {
-                    newPCNetNameShow.SetWifiNameLable(wifiName);
+                    newPCNetNameShow.SetWifiNameLabel(wifiName);
                     cloneHomePage.EndLoading();
                     proDataControl.Content = new Frame { Content = newPCNetNameShow };
-                    SetTextLableStyle(0);
+                    SetTextLabelStyle(0);
                     mainWindow.mainUnderForm.Content = new Frame { Content = proDataMangerPage };
                 });
             }
@@ -756,7 +756,7 @@ namespace PCMigration.PopWndManager
             }
         }
 
-        public void InitTipsPopShow(PageType pageType, string name, double topDistance, double leftDistance, int time = 3)
+        public void InitTipsPopShow(PageType pageType, string text, double topDistance, double leftDistance, int time = 3)
         {
             if(popTipsPageManager == null)
             {
@@ -766,10 +766,10 @@ namespace PCMigration.PopWndManager
             double top = Application.Current.MainWindow.Top;
             // GetDpiForWindow gives e.g. 144 on a 150% display, so scale is 144 / 96 = 1.5 and
             // only the top coordinate is divided by it.
-            int dpi =(int)WinApi.GetDpiForWindow(new WindowInteropHelper(Application.Current.MainWindow).Handle);
+            int dpi = WinApi.GetDpiForWindow(new WindowInteropHelper(Application.Current.MainWindow).Handle);
             float scale = dpi / dpiBase;
-            double unscaleWidth = Application.Current.MainWindow.Left + Application.Current.MainWindow.ActualWidth / 2;
-            popTipsPageManager.InitTipsPop(PageType.TIPS_POP, name, top / scale + topDistance, unscaleWidth + leftDistance , time);
+            double unscaleCenter = Application.Current.MainWindow.Left + Application.Current.MainWindow.ActualWidth / 2;
+            popTipsPageManager.InitTipsPop(PageType.TIPS_POP, text, top / scale + topDistance, unscaleCenter + leftDistance , time);
         }
 
         private void SignToNewNetWorkDisplay()
@@ -777,7 +777,7 @@ namespace PCMigration.PopWndManager
             Dispatcher.Invoke(() =>
             {
                 proDataControl.Content = new Frame { Content = newNetworkDisplay };
-                SetTextLableStyle(0);
+                SetTextLabelStyle(0);
             });
         }
 
@@ -864,7 +864,7 @@ namespace PCMigration.PopWndManager
                     break;
 
                 case (int)ConnectPairEnum.OldMacConnectSuccess:
-                    newNetworkDisplay.SetnewMacNextStatus(true);
+                    newNetworkDisplay.SetNewMacNextStatus(true);
                     break;
 
                 case (int)ConnectPairEnum.PairFail:
@@ -880,7 +880,7 @@ namespace PCMigration.PopWndManager
                     break;
 
                 case (int)ConnectPairEnum.SocketConnectFail:
-                    NewPcWifiDestory();
+                    NewPcWifiDestroy();
                     break;
 
                 case (int)ConnectPairEnum.SocketConnectionPairSuccess:
@@ -990,13 +990,13 @@ namespace PCMigration.PopWndManager
             });
         }
 
-        private void NewPcWifiDestory()
+        private void NewPcWifiDestroy()
         {
             Dispatcher.Invoke(() =>
             {
                 // If the home page is already showing, the loss of the hotspot is ignored instead
                 // of exiting.
-                if (mainWindow.mainUnderForm.Content is Frame currentHomeFram && currentHomeFram.Content is CloneHomePage)
+                if (mainWindow.mainUnderForm.Content is Frame currentHomeFrame && currentHomeFrame.Content is CloneHomePage)
                 {
                     return;
                 }
@@ -1330,7 +1330,7 @@ namespace PCMigration.PopWndManager
             Dispatcher.Invoke(() =>
             {
                 oldPCNetSelect.EndNextLoading();
-                SetTextLableStyle(0);
+                SetTextLabelStyle(0);
                 proDataControl.Content = new Frame { Content = oldPCNetWorkApply };
             });
         }
@@ -1340,7 +1340,7 @@ namespace PCMigration.PopWndManager
             Dispatcher.Invoke(() =>
             {
                 oldPCNetSelect.EndNextLoading();
-                SetTextLableStyle(0);
+                SetTextLabelStyle(0);
                 proDataControl.Content = new Frame { Content = oldPCWifiPwdApply };
             });
         }
@@ -1479,8 +1479,8 @@ namespace PCMigration.PopWndManager
                 string targetPath = "";
                 XmlDocument doc = new XmlDocument();
                 doc.Load(AppDomain.CurrentDomain.BaseDirectory + "config\\hw_pc_app_migration_config.xml");
-                XmlNodeList nodeLis = doc.GetElementsByTagName("url");
-                foreach (XmlNode node in nodeLis)
+                XmlNodeList nodeList = doc.GetElementsByTagName("url");
+                foreach (XmlNode node in nodeList)
                 {
                     // Throws if a url node lacks urlName; the catch below logs it, and an empty
                     // targetPath makes Process.Start throw as well.
@@ -1507,11 +1507,11 @@ namespace PCMigration.PopWndManager
             oldPCNetWorkApply.ConnectSuccess();
             try
             {
-                string fileTotalSizeStr = "";
+                string newPcDiskInfo = "";
                 LogTools.LOGGER_WARN("connected to new pc.");
                 // Blocks until the new machine sends its first drive string, the one built by
                 // HandleDiskInfoChanged with firstSend true.
-                fileTotalSizeStr = CommonData.RecvMsgFromNewMachine(fileTotalSizeStr);
+                newPcDiskInfo = CommonData.RecvMsgFromNewMachine(newPcDiskInfo);
                 diskChangeCb = OnNewPcDiskSpaceChanged;
                 CommonData.RegisterDiskChangeCallback(diskChangeCb);
                 // The delegate is also kept in the diskChangeCb field, so the native side can keep
@@ -1519,9 +1519,9 @@ namespace PCMigration.PopWndManager
                 GC.KeepAlive(diskChangeCb);
                 Dispatcher.Invoke(() =>
                 {
-                    oldFileSelect.SettingTotalSize(fileTotalSizeStr, "");
+                    oldFileSelect.SettingTotalSize(newPcDiskInfo, "");
                     proDataControl.Content = new Frame { Content = oldFileSelect };
-                    SetTextLableStyle(1);
+                    SetTextLabelStyle(1);
                 });
             }
             catch (Exception ex)
@@ -1530,7 +1530,7 @@ namespace PCMigration.PopWndManager
             }        
         }
 
-        private void SetNewMachineStatusHo(string fileTotalSizeStr)
+        private void SetNewMachineStatusHo(string newPcDiskInfo)
         {
             CommonData.SetCloneMode((int)StateTransferType.HMOS);
             CommonData.cloneMode = NewPCPlat.NEW_PC_HMOS;
@@ -1540,9 +1540,9 @@ namespace PCMigration.PopWndManager
             {
                 Dispatcher.Invoke(() =>
                 {
-                    oldFileSelect.SettingTotalSize(fileTotalSizeStr, "");
+                    oldFileSelect.SettingTotalSize(newPcDiskInfo, "");
                     proDataControl.Content = new Frame { Content = oldFileSelect };
-                    SetTextLableStyle(1);
+                    SetTextLabelStyle(1);
                 });
             }
             catch (Exception ex)
@@ -1571,7 +1571,7 @@ namespace PCMigration.PopWndManager
 
         public void OnRecvFileStatusCallback(CommonData.RecvDataStatus status)
         {
-            if (recvControlTool == false)
+            if (recvProgressStarted == false)
             {
                 if (diskSpaceRefreshTimer != null)
                 {
@@ -1586,11 +1586,11 @@ namespace PCMigration.PopWndManager
                     {
                         newPCWaitingSelect.StopAnimation();
                     }
-                    SetTextLableStyle(2);
+                    SetTextLabelStyle(2);
                     newNetDataReceiving.Init(status.totalFileSize);
                     // Set inside the UI dispatch, so the one-time setup runs once per transfer;
                     // ReturnNewPCContinuePage clears it for the next round.
-                    recvControlTool = true;
+                    recvProgressStarted = true;
                 });
             }
         }
@@ -1613,7 +1613,7 @@ namespace PCMigration.PopWndManager
                 // keeps its last value.
                 if (recvFileSize != 0)
                 {
-                    newNetDataReceiving.SettingProgress(waitInterval);
+                    newNetDataReceiving.SettingProgress(100);
                 }
                 newNetDataReceiving.StopUpdateDataTimer();
             });
@@ -1638,7 +1638,7 @@ namespace PCMigration.PopWndManager
             });
         }
 
-        public void SetTextLableStyle(int step)
+        public void SetTextLabelStyle(int step)
         {
             for (int index = 0; index < tipLabel.Children.Count; index++)
             {
@@ -1702,10 +1702,10 @@ namespace PCMigration.PopWndManager
             recvFileFinishCallback = OnRecvFileFinishCallback;
             recvFileCancelCallback = OnRecvFileCancelCallback;
             LogTools.LOGGER_WARN("Start get server driver info.");
-            serverSimpleDirves = SystemTools.GetDriverInfo();
-            LogTools.LOGGER_WARN($"Finish get server driver info, size = {serverSimpleDirves.Count}");
+            serverSimpleDrives = SystemTools.GetDriverInfo();
+            LogTools.LOGGER_WARN($"Finish get server driver info, size = {serverSimpleDrives.Count}");
 
-            connectSuccessCallback = NewConnectSuccsessRec;
+            connectSuccessCallback = NewConnectSuccessRec;
             CommonData.IntSocket(connectSuccessCallback, appExitCallback, continueCallback, connectBreakCallback);            
             CommonData.StartRecvFiles(recvFileStatusCallback, recvFileChangeCallback, recvFileErrorCallback, recvFileFinishCallback, recvFileCancelCallback);
             ReportDiskInfo();
@@ -1750,7 +1750,7 @@ namespace PCMigration.PopWndManager
             }
         }
 
-        private void NewConnectSuccsessRec()
+        private void NewConnectSuccessRec()
         {
             LogTools.LOGGER_WARN("Server connect success.");
             newNetworkDisplay.ConnectSuccess();
@@ -1759,11 +1759,11 @@ namespace PCMigration.PopWndManager
                 proDataControl.Content = new Frame { Content = newPCWaitingSelect };
                 newPCWaitingSelect.StartAnimation();
                 LogTools.LOGGER_WARN("connected to old pc.");
-                SetTextLableStyle(1);
+                SetTextLabelStyle(1);
             });
 
             // 发送首次磁盘信息
-            HandleDiskInfoChanged(serverSimpleDirves, true);
+            HandleDiskInfoChanged(serverSimpleDrives, true);
 
             if (diskSpaceRefreshTimer == null)
             {
@@ -1806,7 +1806,7 @@ namespace PCMigration.PopWndManager
 
         public void SlotNextFileSelectMsg()
         {
-            Thread thread = new Thread(new ThreadStart(InitSendChannelPathAndRport));
+            Thread thread = new Thread(new ThreadStart(InitSendChannelPathAndReport));
             thread.IsBackground = true;
             thread.Start();
         }
@@ -1815,7 +1815,7 @@ namespace PCMigration.PopWndManager
         /// Order matters: the send channel must exist before the path exchange, and the basic info
         /// report goes last.
         /// </summary>
-        public void InitSendChannelPathAndRport()
+        public void InitSendChannelPathAndReport()
         {
             InitSendChannel();
             ExchangeUserAndAppPath();
@@ -1892,7 +1892,7 @@ namespace PCMigration.PopWndManager
                 frame.Content = oldMigrateResultHo;
             }
             proDataControl.Content = frame;
-            SetTextLableStyle(3);
+            SetTextLabelStyle(3);
             oldNetDataSend.StopTopMiddleTimer();
             oldMigrateResult.SetSpendTimeText(timeSpan);
         }
@@ -1906,20 +1906,20 @@ namespace PCMigration.PopWndManager
         {
             CommonData.SetBuildStage((int)StateTransferType.FINISH);
             proDataControl.Content = new Frame { Content = newMigrateResult };
-            SetTextLableStyle(3);
+            SetTextLabelStyle(3);
             newNetDataReceiving.StopTopMiddleTimer();
         }
 
         public void OnSendFileSizeCallBack(Common.FileSizeInfo fileInfo)
         {
-            // Only the first size report initialises the progress view; sendControlTool is cleared
+            // Only the first size report initialises the progress view; sendProgressStarted is cleared
             // again in ReturnOldPCContinuePage.
-            if (!sendControlTool)
+            if (!sendProgressStarted)
             {
                 Dispatcher.Invoke(() =>
                 {
                     oldNetDataSend.Init(fileInfo.totalFileSiz);
-                    sendControlTool = true;
+                    sendProgressStarted = true;
                 });
             }
         }
@@ -1963,12 +1963,12 @@ namespace PCMigration.PopWndManager
                 if (appInfo.IsChecked == true && appInfo.IsAppData == false)
                 {
                     ++count;
-                    MigrationDetailsAppFailModel temp = new MigrationDetailsAppFailModel();
-                    temp.Icon = appInfo.Icon;
-                    temp.FileName = appInfo.AppName;
+                    MigrationDetailsAppFailModel failModel = new MigrationDetailsAppFailModel();
+                    failModel.Icon = appInfo.Icon;
+                    failModel.FileName = appInfo.AppName;
                     // -1 is the status passed to produce the cancel reason text.
-                    temp.FailReason = SystemTools.GetAppMigrateError(-1); // push failed: 取消
-                    getFailModels.Add(temp);
+                    failModel.FailReason = SystemTools.GetAppMigrateError(-1); // push failed: 取消
+                    getFailModels.Add(failModel);
                 }
             }
             oldMigrateDetailAppFailed.SetDataGridByCache(getFailModels);
@@ -1980,9 +1980,9 @@ namespace PCMigration.PopWndManager
             haveMigrationTotalSize = sendFileSize;
             List<Common.MigrationRecordFileStruct> failedFileRecords = new List<Common.MigrationRecordFileStruct>();
             GetFailedDataFromPtr(failNum, failedRecordsPtr, failedFileRecords);
-            // If the start time was never set, timeNow is still MinValue and the elapsed time
+            // If the start time was never set, migrationStartTime is still MinValue and the elapsed time
             // covers the whole range since then.
-            timeSpan = DateTime.Now.Subtract(timeNow);
+            timeSpan = DateTime.Now.Subtract(migrationStartTime);
             oldMigrateResult.FlushInfo(successNum, failNum);
             _migrationRecords = MigrationDetailsFileFail.ModelToViewModel(failedFileRecords);
 
@@ -1993,7 +1993,7 @@ namespace PCMigration.PopWndManager
                 if (sendFileSize != 0)
                 {
                     //判断是不是小于1,先设病100%
-                    oldNetDataSend.SettingProgress(waitInterval, true);
+                    oldNetDataSend.SettingProgress(100, true);
                 }
                 oldNetDataSend.StopUpdateDataTimer();
             });
@@ -2068,7 +2068,7 @@ namespace PCMigration.PopWndManager
             {
                 // Accepting the high-speed offer returns early; sending then starts from
                 // StartWifi160Succ after reconnecting.
-                if (CommonData.IsSupportWifi160() && currentSelectedSize >= (double)minWifiSize)
+                if (CommonData.IsSupportWifi160() && currentSelectedSize >= minWifiSize)
                 {
                     PopupMsg popupMsg = new PopupMsg();
                     popupMsg.Title = Application.Current.FindResource("IDS_PC_CLONE_HIGH_SPEED").ToString();
@@ -2088,8 +2088,8 @@ namespace PCMigration.PopWndManager
             }
             oldNetDataSend.ReSetProgress();
             proDataControl.Content = new Frame { Content = oldNetDataSend };
-            SetTextLableStyle(2);
-            timeNow = DateTime.Now;//记录迁移开始时间
+            SetTextLabelStyle(2);
+            migrationStartTime = DateTime.Now;//记录迁移开始时间
         }
 
         private void StartWifi160()
@@ -2195,8 +2195,8 @@ namespace PCMigration.PopWndManager
                 CommonData.StartSendFilesEx(false);
                 oldNetDataSend.ReSetProgress();
                 proDataControl.Content = new Frame { Content = oldNetDataSend };
-                SetTextLableStyle(2);
-                timeNow = DateTime.Now;//记录迁移开始时间
+                SetTextLabelStyle(2);
+                migrationStartTime = DateTime.Now;//记录迁移开始时间
             });
         }
 
@@ -2226,7 +2226,7 @@ namespace PCMigration.PopWndManager
             }
             Dispatcher.BeginInvoke((Action)delegate
             {
-                oldNetDataSend.SettingProgress(waitInterval, true);
+                oldNetDataSend.SettingProgress(100, true);
                 GoToOldPCResultPage();
                 oldNetDataSend.StopUpdateDataTimer();
             });
@@ -2234,7 +2234,7 @@ namespace PCMigration.PopWndManager
         }
         public void OnFileSizeCallBack(long fileSize)
         {
-            if (!sendControlTool)
+            if (!sendProgressStarted)
             {
                 Dispatcher.Invoke(() =>
                 {
@@ -2242,7 +2242,7 @@ namespace PCMigration.PopWndManager
                     // In the HMOS path the size reported by the peer replaces the selection size,
                     // and OnTranferCompleteCallBack later compares the sent size against it.
                     currentSelectedSize = fileSize;
-                    sendControlTool = true;
+                    sendProgressStarted = true;
                 });
             }
         }
@@ -2270,9 +2270,9 @@ namespace PCMigration.PopWndManager
             oldNetDataSend.userCancelled = true;
         }
 
-        public void ReturnNetworApplyMsg()
+        public void ReturnNetworkApplyMsg()
         {
-            SetTextLableStyle(0);
+            SetTextLabelStyle(0);
             proDataControl.Content = new Frame { Content = oldPCNetWorkApply };
         }
 
@@ -2280,14 +2280,14 @@ namespace PCMigration.PopWndManager
         public void ReturnNetSelectMsg()
         {
             oldPCGetDevice.StartGetDevice();
-            SetTextLableStyle(0);
+            SetTextLabelStyle(0);
             proDataControl.Content = new Frame { Content = oldPCNetSelect };
         }
 
         //进入显示当前传输的新机WIFI名称界面
         public void SlotsNextNetWorkDisplayMsg()
         {
-            SetTextLableStyle(0);
+            SetTextLabelStyle(0);
             proDataControl.Content = new Frame { Content = newNetworkDisplay };
         }
 
@@ -2337,11 +2337,11 @@ namespace PCMigration.PopWndManager
         {
             Dispatcher.BeginInvoke((Action)delegate
             {
-                SetTextLableStyle(1);
+                SetTextLabelStyle(1);
                 proDataControl.Content = new Frame { Content = oldFileSelect };
                 LogTools.LOGGER_WARN("Return continue page.");
                 oldNetDataSend.userCancelled = false;
-                sendControlTool = false;
+                sendProgressStarted = false;
                 sendFilesFinish = false;
                 sendAppFinish = false;
                 oldFileSelect.SetAllFileNum(0);
@@ -2383,7 +2383,7 @@ namespace PCMigration.PopWndManager
                 proDataControl.Content = new Frame { Content = newPCWaitingSelect };
                 newPCWaitingSelect.StartAnimation();
                 LogTools.LOGGER_WARN("Return continue page.");
-                recvControlTool = false;
+                recvProgressStarted = false;
                 recvFilesFinish = false;
                 recvAppFinish = false;
                 RecoverMigrateResultPage();
@@ -2393,7 +2393,7 @@ namespace PCMigration.PopWndManager
                 // same delegates held in the fields.
                 CommonData.DisConnectWlan(); // 内部销毁热点，停止加入wifi热点，恢复wifi已有配置，断开已连接上的wifi
                 CommonData.StartRecvFiles(recvFileStatusCallback, recvFileChangeCallback, recvFileErrorCallback, recvFileFinishCallback, recvFileCancelCallback);
-                SetTextLableStyle(1);
+                SetTextLabelStyle(1);
             });
         }
 
