@@ -19,7 +19,7 @@ namespace PCMigration.Tools
         /// remaining digits are shown as a detail code, for example 2013 gives the read-failed text
         /// plus the detail "013".
         /// </summary>
-        private static Dictionary<string, Tuple<string, bool>> _errorCodeDictory = new Dictionary<string, Tuple<string, bool>>()
+        private static Dictionary<string, Tuple<string, bool>> _errorCodeDictionary = new Dictionary<string, Tuple<string, bool>>()
         {
             { "1", Tuple.Create("IDS_PC_CLONE_FILEERROR_SPACE_NOT_ENOUGH", false) },
             { "2", Tuple.Create("IDS_PC_CLONE_FILEERROR_FILE_READ_FAILED", true) },
@@ -93,8 +93,8 @@ namespace PCMigration.Tools
         /// <param name="path">注册表地址</param>
         /// <param name="name">注册表键名</param>
         /// <param name="value">注册表键值</param>
-        /// <param name="kand">注冊表鍵的類型</param>
-        public static void SetRegistryKey(RegistryKey registryType, string name, object value, RegistryValueKind kand, string path)
+        /// <param name="kind">注冊表鍵的類型</param>
+        public static void SetRegistryKey(RegistryKey registryType, string name, object value, RegistryValueKind kind, string path)
         {
             // CreateSubKey opens the path or creates any missing levels of it, so writing to a new
             // path needs no existence check first.
@@ -104,7 +104,7 @@ namespace PCMigration.Tools
                 {
                     return;
                 }
-                registry.SetValue(name, value, kand);
+                registry.SetValue(name, value, kind);
             }
         }
 
@@ -325,11 +325,11 @@ namespace PCMigration.Tools
             // map to no text, returning an empty string.
             var firstDigit = errorCodeInString.First().ToString();
             string errorText = "";
-            if (_errorCodeDictory.ContainsKey(firstDigit))
+            if (_errorCodeDictionary.ContainsKey(firstDigit))
             {
-                errorText = Application.Current.FindResource(_errorCodeDictory[firstDigit].Item1).ToString();
+                errorText = Application.Current.FindResource(_errorCodeDictionary[firstDigit].Item1).ToString();
                 //后面还有东西
-                if (_errorCodeDictory[firstDigit].Item2 && errorCodeInString.Length > 1)
+                if (_errorCodeDictionary[firstDigit].Item2 && errorCodeInString.Length > 1)
                 {
                     // Format arguments are the category text, the error-code label, and every
                     // digit after the first, for example 5123 gives the network-error text with
@@ -393,7 +393,7 @@ namespace PCMigration.Tools
         public static long GetTimeSpanFromTime(DateTime time)
         {
             // The epoch is taken as local midnight of 1970-01-01, so the result counts seconds
-            // from the local epoch rather than UTC, and it inverts GetDateTimeFormTimeSpan only
+            // from the local epoch rather than UTC, and it inverts GetDateTimeFromTimeSpan only
             // within the same time zone.
             var dtStart = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1, 0, 0, 0));
             return (long)(time - dtStart).TotalSeconds;
@@ -404,7 +404,7 @@ namespace PCMigration.Tools
         /// </summary>
         /// <param name="span"></param>
         /// <returns></returns>
-        public static DateTime GetDateTimeFormTimeSpan(long span)
+        public static DateTime GetDateTimeFromTimeSpan(long span)
         {
             var dtStart = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1, 0, 0, 0));
             return dtStart.AddSeconds(span);
