@@ -174,15 +174,15 @@ namespace PCMigration.Tools
 
             if (icon_count > 0 && large[0] != IntPtr.Zero)
             {
-                System.Drawing.Icon getImage = (System.Drawing.Icon)System.Drawing.Icon.FromHandle(large[0]).Clone();
-                System.Drawing.Bitmap bmp = getImage.ToBitmap();
+                System.Drawing.Icon clonedIcon = (System.Drawing.Icon)System.Drawing.Icon.FromHandle(large[0]).Clone();
+                System.Drawing.Bitmap bmp = clonedIcon.ToBitmap();
                 IntPtr hBitmap = bmp.GetHbitmap();
                 // The image source copies the pixels, so the HBITMAP, the bitmap, the cloned icon
                 // and the extracted icon handle are freed once it is made.
                 ImageSource imgData = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
                 DeleteObject(hBitmap);
                 bmp.Dispose();
-                getImage.Dispose();
+                clonedIcon.Dispose();
                 IconHelper.DestroyIcon(large[0]);
 
                 return imgData;
@@ -261,7 +261,7 @@ namespace PCMigration.Tools
         public static void ZipPng(string file)
         {
             // 初始化文件路径
-            string ireconFileBackPath = @file + "_bak";
+            string iconFileBackPath = @file + "_bak";
 
             // 将png格式转换为bitmap格式
             System.Drawing.Image img = System.Drawing.Image.FromFile(@file);
@@ -270,12 +270,12 @@ namespace PCMigration.Tools
             if (img.Width != 512 || img.Height != 512)
             {
                 // drawing reduction size 512 pixal
-                System.Drawing.Bitmap t = new System.Drawing.Bitmap(img, 512, 512);
-                t.Save(ireconFileBackPath);
-                t.Dispose();
+                System.Drawing.Bitmap resizedBitmap = new System.Drawing.Bitmap(img, 512, 512);
+                resizedBitmap.Save(iconFileBackPath);
+                resizedBitmap.Dispose();
                 img.Dispose();
                 System.IO.File.Delete(@file);
-                System.IO.File.Move(ireconFileBackPath, @file);
+                System.IO.File.Move(iconFileBackPath, @file);
             }
             img.Dispose();
         }
@@ -512,48 +512,48 @@ namespace PCMigration.Tools
                     // The offset moves by each run's length, so FormattedText ranges line up with
                     // the joined text built above.
                     offset += content_list[i].content.Length;
-                    Inline temp;
+                    Inline inline;
                     if (content_list[i].hypelink)
                     {
-                        temp = new System.Windows.Documents.Hyperlink();
-                        ((System.Windows.Documents.Hyperlink)temp).TextDecorations = null;
-                        ((System.Windows.Documents.Hyperlink)temp).Tag = content_list[i].hypelink_index;
-                        ((System.Windows.Documents.Hyperlink)temp).MouseEnter += new MouseEventHandler(Temp_MouseEnter);
-                        ((System.Windows.Documents.Hyperlink)temp).MouseLeave += new MouseEventHandler(Temp_MouseLeave);
+                        inline = new System.Windows.Documents.Hyperlink();
+                        ((System.Windows.Documents.Hyperlink)inline).TextDecorations = null;
+                        ((System.Windows.Documents.Hyperlink)inline).Tag = content_list[i].hypelink_index;
+                        ((System.Windows.Documents.Hyperlink)inline).MouseEnter += new MouseEventHandler(Hyperlink_MouseEnter);
+                        ((System.Windows.Documents.Hyperlink)inline).MouseLeave += new MouseEventHandler(Hyperlink_MouseLeave);
                         if (click_event != null)
                         {
-                            ((System.Windows.Documents.Hyperlink)temp).Click += click_event;
+                            ((System.Windows.Documents.Hyperlink)inline).Click += click_event;
                         }
                     }
                     else
                     {
-                        temp = new System.Windows.Documents.Run();
+                        inline = new System.Windows.Documents.Run();
                     }
-                    temp.Foreground = brush;
-                    temp.FontSize = content_list[i].font;
+                    inline.Foreground = brush;
+                    inline.FontSize = content_list[i].font;
                     if (content_list[i].bold == true)
                     {
-                        temp.FontWeight = FontWeights.Bold;
+                        inline.FontWeight = FontWeights.Bold;
                     }
                     if (content_list[i].italic == true)
                     {
-                        temp.FontStyle = FontStyles.Italic;
+                        inline.FontStyle = FontStyles.Italic;
                     }
                     if (content_list[i].underline == true)
                     {
-                        temp.TextDecorations = TextDecorations.Underline;
+                        inline.TextDecorations = TextDecorations.Underline;
                     }
                     if (content_list[i].hypelink)
                     {
                         // Links always use this fixed blue, whatever the colour tag says.
-                        temp.Foreground = new SolidColorBrush(Color.FromArgb(255, 10, 89, 247));
-                        ((System.Windows.Documents.Hyperlink)temp).Inlines.Add(content_list[i].content);
+                        inline.Foreground = new SolidColorBrush(Color.FromArgb(255, 10, 89, 247));
+                        ((System.Windows.Documents.Hyperlink)inline).Inlines.Add(content_list[i].content);
                     }
                     else
                     {
-                        ((System.Windows.Documents.Run)temp).Text = content_list[i].content;
+                        ((System.Windows.Documents.Run)inline).Text = content_list[i].content;
                     }
-                    textblock.Inlines.Add(temp);
+                    textblock.Inlines.Add(inline);
                 }
             }
             catch(Exception e)
@@ -579,20 +579,20 @@ namespace PCMigration.Tools
            
         }
 
-        static private void Temp_MouseLeave(object sender, MouseEventArgs e)
+        static private void Hyperlink_MouseLeave(object sender, MouseEventArgs e)
         {
-            Hyperlink temp = sender as Hyperlink;
-            if (temp != null)
+            Hyperlink hyperlink = sender as Hyperlink;
+            if (hyperlink != null)
             {
-                temp.TextDecorations = null;
+                hyperlink.TextDecorations = null;
             }
         }
 
-        static private void Temp_MouseEnter(object sender, MouseEventArgs e)
+        static private void Hyperlink_MouseEnter(object sender, MouseEventArgs e)
         {
-            Hyperlink temp = sender as Hyperlink;
-            if (temp != null)
-                temp.TextDecorations = TextDecorations.Underline;
+            Hyperlink hyperlink = sender as Hyperlink;
+            if (hyperlink != null)
+                hyperlink.TextDecorations = TextDecorations.Underline;
         }
 
         /// <summary>
