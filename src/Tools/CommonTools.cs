@@ -394,8 +394,7 @@ namespace PCMigration.Tools
             string mbStr = Math.Round(mkb, prec).ToString();
 
             // The resource string for the unit must contain a {0} placeholder for the number.
-            string s = string.Format(System.Windows.Application.Current.FindResource($"{extensionName[k]}").ToString(), mbStr);
-            return s;
+            return string.Format(System.Windows.Application.Current.FindResource($"{extensionName[k]}").ToString(), mbStr);
         }
 
 
@@ -715,7 +714,7 @@ namespace PCMigration.Tools
             object dpiscale = GetSystemDpiScale(window);
             // Calls ExecWB with command 63 and option 2 to set the page zoom to the window's DPI
             // scale.
-            t.InvokeMember("ExecWB", System.Reflection.BindingFlags.InvokeMethod, null, webbrowser.ActiveXInstance, new object[] { 63, (int)2, dpiscale, dpiscale });
+            t.InvokeMember("ExecWB", System.Reflection.BindingFlags.InvokeMethod, null, webbrowser.ActiveXInstance, new object[] { 63, 2, dpiscale, dpiscale });
         }
         public static int GetSystemDpiScale(Window window)
         {

@@ -122,8 +122,7 @@ namespace PCMigration.Tools
                     if (!isFound)
                     {
                         item.end = tag_list[i].pos + tag_list[i].content.Length - 1;
-                        string st = tag_list[i].content + "|";
-                        item.content = st;
+                        item.content = tag_list[i].content + "|";
                     }
                     else
                     {

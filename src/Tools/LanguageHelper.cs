@@ -91,7 +91,7 @@ namespace PCMigration.Tools
             }
             else if (haveMigrationTotalSize > 0 && haveMigrationAppNum == 0 && haveMigrationSettingNum > 0)
             {
-                return string.Format(haveData_haveApp_noSetting.ToString(), haveMigrationDataSize, haveMigrationSettingNumStr);
+                return string.Format(haveData_haveApp_noSetting, haveMigrationDataSize, haveMigrationSettingNumStr);
             }
             else if (haveMigrationTotalSize == 0 && haveMigrationAppNum > 0 && haveMigrationSettingNum > 0)
             {
@@ -160,7 +160,7 @@ namespace PCMigration.Tools
             }
             else if (haveMigrationTotalSize > 0 && haveMigrationAppNum == 0 && haveMigrationSettingNum > 0)
             {
-                return string.Format(haveData_haveApp_noSetting.ToString(), model, haveMigrationDataSize, haveMigrationSettingNumStr);
+                return string.Format(haveData_haveApp_noSetting, model, haveMigrationDataSize, haveMigrationSettingNumStr);
             }
             else if (haveMigrationTotalSize == 0 && haveMigrationAppNum > 0 && haveMigrationSettingNum > 0)
             {
