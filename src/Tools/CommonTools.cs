@@ -512,11 +512,11 @@ namespace PCMigration.Tools
                     // the joined text built above.
                     offset += content_list[i].content.Length;
                     Inline inline;
-                    if (content_list[i].hypelink)
+                    if (content_list[i].hyperlink)
                     {
                         inline = new System.Windows.Documents.Hyperlink();
                         ((System.Windows.Documents.Hyperlink)inline).TextDecorations = null;
-                        ((System.Windows.Documents.Hyperlink)inline).Tag = content_list[i].hypelink_index;
+                        ((System.Windows.Documents.Hyperlink)inline).Tag = content_list[i].hyperlink_index;
                         ((System.Windows.Documents.Hyperlink)inline).MouseEnter += new MouseEventHandler(Hyperlink_MouseEnter);
                         ((System.Windows.Documents.Hyperlink)inline).MouseLeave += new MouseEventHandler(Hyperlink_MouseLeave);
                         if (click_event != null)
@@ -542,7 +542,7 @@ namespace PCMigration.Tools
                     {
                         inline.TextDecorations = TextDecorations.Underline;
                     }
-                    if (content_list[i].hypelink)
+                    if (content_list[i].hyperlink)
                     {
                         // Links always use this fixed blue, whatever the colour tag says.
                         inline.Foreground = new SolidColorBrush(Color.FromArgb(255, 10, 89, 247));

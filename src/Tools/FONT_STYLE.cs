@@ -10,6 +10,6 @@ namespace PCMigration.Tools
         FONT_STYLE_BOLD,
         FONT_STYLE_ITALIC,
         FONT_STYLE_UNDERLINE,
-        FONT_STYLE_HYPELINK,
+        FONT_STYLE_HYPERLINK,
     }
 }

@@ -34,7 +34,7 @@ namespace PCMigration.Tools
     }
 
     /// <summary>
-    /// Each style carries its own begin and end range, and hypelink_index identifies the link.
+    /// Each style carries its own begin and end range, and hyperlink_index identifies the link.
     /// </summary>
     public class HTML_FONT_STYLE
     {
@@ -47,8 +47,8 @@ namespace PCMigration.Tools
         public bool bold = false;
         public bool italic = false;
         public bool underline = false;
-        public bool hypelink = false;
-        public int hypelink_index = 0;
+        public bool hyperlink = false;
+        public int hyperlink_index = 0;
         public string content = "";
     }
     #endregion

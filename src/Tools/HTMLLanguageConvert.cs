@@ -170,7 +170,7 @@ namespace PCMigration.Tools
                     }
                     else if(tag_list[i].content.ToLowerInvariant().IndexOf("<a") >= 0)
                     {
-                        item.style = FONT_STYLE.FONT_STYLE_HYPELINK;
+                        item.style = FONT_STYLE.FONT_STYLE_HYPERLINK;
                     }
 
                     analyse_list.Add(item);
@@ -218,12 +218,12 @@ namespace PCMigration.Tools
                         case FONT_STYLE.FONT_STYLE_UNDERLINE:
                             item.underline = true;
                             break;
-                        case FONT_STYLE.FONT_STYLE_HYPELINK:
-                            item.hypelink = true;
+                        case FONT_STYLE.FONT_STYLE_HYPERLINK:
+                            item.hyperlink = true;
                             // A link's index is the number of links that begin before it, so every
                             // run of one link shares it. Callers read this index back from the
                             // Hyperlink's Tag to tell which link was clicked.
-                            item.hypelink_index = analyse_list.Count(a => (a.style == FONT_STYLE.FONT_STYLE_HYPELINK) && (a.begin < analyse_list[j].begin));
+                            item.hyperlink_index = analyse_list.Count(a => (a.style == FONT_STYLE.FONT_STYLE_HYPERLINK) && (a.begin < analyse_list[j].begin));
                             break;
                     }
                 }
