@@ -349,7 +349,7 @@ namespace PCMigration
 
             // This runs after the device-specific setup, and only this instance's startup
             // continues past the mutex check.
-            PCMigration.Common.SingleInstance.MakeViaMutext("PCCloneMutex", e);
+            PCMigration.Common.SingleInstance.MakeViaMutex("PCCloneMutex", e);
             this.SetLanguage(GetLanguage());
             Application.Current.Exit += new ExitEventHandler(this.Current_Exit);
         }

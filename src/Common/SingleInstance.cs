@@ -11,7 +11,7 @@ namespace PCMigration.Common
         // Held for the life of the process, so the named mutex stays owned by the first instance.
         private static Mutex mutex;
 
-        public static bool MakeViaMutext(string mutexName, StartupEventArgs e)
+        public static bool MakeViaMutex(string mutexName, StartupEventArgs e)
         {
             bool createdNew;
             mutex = new Mutex(true, mutexName, out createdNew);
