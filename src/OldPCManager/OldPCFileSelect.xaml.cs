@@ -1901,7 +1901,7 @@ namespace PCMigration.OldPCManager
         private void InitUserData(SinalPath selectCb, SinalChangeIscheck canSelectCb)
         {
             UserDataService.InitUserData(selectCb, canSelectCb, drives, IsSpaceNotSufficient);
-            UserDataService.BingdingUserDataCheckClick(UserDatas_MouseLeftBtnDown);
+            UserDataService.BindingUserDataCheckClick(UserDatas_MouseLeftBtnDown);
         }
 
         /// <summary>

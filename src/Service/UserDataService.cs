@@ -62,7 +62,7 @@ namespace PCMigration.Service
         /// <summary>
         /// The handler is called with the root's new state (a bool) as sender.
         /// </summary>
-        public void BingdingUserDataCheckClick(MouseButtonEventHandler handler)
+        public void BindingUserDataCheckClick(MouseButtonEventHandler handler)
         {
             this.userDataCheckClick = handler;
         }
