@@ -451,7 +451,7 @@ namespace PCMigration
 
             // The ecology controls are hidden, not collapsed, so the title-strip layout keeps
             // their space.
-            if (!LanguageHelper.IsLanguageChiness())
+            if (!LanguageHelper.IsLanguageChinese())
             {
                 this.ecologyBtn.Visibility = Visibility.Hidden;
                 this.ecologyImage.Visibility = Visibility.Hidden;

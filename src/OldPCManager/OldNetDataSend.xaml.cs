@@ -118,7 +118,7 @@ namespace PCMigration.OldPCManager
         }
         private void HyperlinkClick(object sender, RoutedEventArgs e)
         {
-            if (LanguageHelper.IsLanguageChiness())
+            if (LanguageHelper.IsLanguageChinese())
             {
                 descriptionNewPopup.IsOpen = true;
             }
@@ -144,7 +144,7 @@ namespace PCMigration.OldPCManager
 
             // Non-Chinese tip text is given 20 extra pixels of height, because the translated text
             // wraps onto more lines.
-            if (!LanguageHelper.IsLanguageChiness())
+            if (!LanguageHelper.IsLanguageChinese())
             {
                 dataTipsGrid.Height += 20;
                 dataTips.Height += 20;
@@ -452,7 +452,7 @@ namespace PCMigration.OldPCManager
                     remainingTimeContent = string.Format(Application.Current.FindResource("IDS_PC_CLONE_MINUTE_NEW_PC").ToString(), min_remain_time);
                     // In Chinese, the minute text gets a leading space so it does not run into the
                     // preceding text.
-                    if (LanguageHelper.IsLanguageChiness())
+                    if (LanguageHelper.IsLanguageChinese())
                         remainingTimeContent = " " + remainingTimeContent;
                 }
 

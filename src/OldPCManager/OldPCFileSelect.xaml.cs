@@ -1824,7 +1824,7 @@ namespace PCMigration.OldPCManager
         {
             // There are four popups: Chinese or another language, combined with an HMOS or Windows
             // target.
-            if (LanguageHelper.IsLanguageChiness())
+            if (LanguageHelper.IsLanguageChinese())
             {
                 if (CommonData.cloneMode == NewPCPlat.NEW_PC_HMOS)
                 {
@@ -1858,7 +1858,7 @@ namespace PCMigration.OldPCManager
             appMigraPathEn.Text = string.Format(Application.Current.FindResource("IDS_PC_CLONE_APP_PATH").ToString());
             bookmarkMigraPath.Text = string.Format(Application.Current.FindResource("IDS_PC_CLONE_BROWSER_BOOKMARK_PATH").ToString());
             bookmarkMigraPathEn.Text = string.Format(Application.Current.FindResource("IDS_PC_CLONE_BROWSER_BOOKMARK_PATH").ToString());
-            if (!LanguageHelper.IsLanguageChiness())
+            if (!LanguageHelper.IsLanguageChinese())
             {
                 browserMenu.ToolTip = Application.Current.FindResource("IDS_PC_CLONE_BROWSER_BOOKMARK").ToString();
             }

@@ -149,7 +149,7 @@ namespace PCMigration.OldPCManager
 
             // Chinese text uses a 50-unit taller bubble and other languages a 120-unit taller one,
             // since the FAQ text wraps to more lines.
-            if (LanguageHelper.IsLanguageChiness())
+            if (LanguageHelper.IsLanguageChinese())
             {
                 SetBubblebox(50f);
             }

@@ -796,7 +796,7 @@ namespace PCMigration.Tools
                     break;
             }
             // Only Chinese and English pages are used; every other language gets the English one.
-            if (LanguageHelper.IsLanguageChiness())
+            if (LanguageHelper.IsLanguageChinese())
             {
                 link += "zh-cn";
             }

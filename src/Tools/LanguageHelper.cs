@@ -175,7 +175,7 @@ namespace PCMigration.Tools
             return "";
         }
 
-        public static bool IsLanguageChiness()
+        public static bool IsLanguageChinese()
         {
             // The check ignores case and accepts both the hyphen and underscore forms, so "ZH-CN"
             // and "zh_cn" both count as simplified Chinese.
