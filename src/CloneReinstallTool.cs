@@ -35,8 +35,8 @@ namespace PCMigration
             this.InitializeComponent();
             this.timerLoading.Interval = LOADING_ANIMATION_INTERVAL;
             this.timerLoading.Elapsed += this.TimerLoadingElapsed;
-            CommonTools.SetMainWinBottomBtnWith(nextBtn, nextStep.Text, nextStep, 24);
-            CommonTools.SetMainWinBottomBtnWith(loadingPanelBtn, txtBlkForCreateHotspot.Text, txtBlkForCreateHotspot, 24);
+            CommonTools.SetMainWinBottomBtnWidth(nextBtn, nextStep.Text, nextStep, 24);
+            CommonTools.SetMainWinBottomBtnWidth(loadingPanelBtn, txtBlkForCreateHotspot.Text, txtBlkForCreateHotspot, 24);
         }
 
         private void TimerLoadingElapsed(object sender, System.Timers.ElapsedEventArgs e)

@@ -57,7 +57,7 @@ namespace PCMigration.OldPCManager
             speedLowerCnt = 0;
             lowerSpeedShowingCnt = 0;
             lowerSpeedStatus = 0;
-            CommonTools.SetMainWinBottomBtnWith(cancelBtn, cancelBtn.Content?.ToString(), new System.Windows.Controls.TextBlock { FontSize = 16 }, 0);
+            CommonTools.SetMainWinBottomBtnWidth(cancelBtn, cancelBtn.Content?.ToString(), new System.Windows.Controls.TextBlock { FontSize = 16 }, 0);
 
             // timerLoading is a System.Timers timer, so its ticks run on a pool thread. Every
             // frame change therefore has to be posted to the Dispatcher.

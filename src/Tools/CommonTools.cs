@@ -687,7 +687,7 @@ namespace PCMigration.Tools
             }
         }
 
-        public static void SetMainWinBottomBtnWith(System.Windows.Controls.Button button, string text, TextBlock textBlock, double otherWidth = 0)
+        public static void SetMainWinBottomBtnWidth(System.Windows.Controls.Button button, string text, TextBlock textBlock, double otherWidth = 0)
         {
             // Empty text leaves the button at its set width.
             if (string.IsNullOrEmpty(text))
