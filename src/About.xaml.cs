@@ -370,7 +370,7 @@ namespace PCMigration
                 // This test matches both osl.html and thirdparty-osl.html.
                 if (!webbrowser.Document.Url.AbsoluteUri.Contains("osl.html"))  //开源证书不需要显示滚动条
                 {
-                    CommonTools.DoMoreShow(webbrowser, this);  //https://learn.microsoft.com/zh-cn/dotnet/api/system.windows.forms.webbrowser?view=windowsdesktop-6.0#remarks
+                    CommonTools.ZoomWebBrowserToDpi(webbrowser, this);  //https://learn.microsoft.com/zh-cn/dotnet/api/system.windows.forms.webbrowser?view=windowsdesktop-6.0#remarks
                 }
             }
         }

@@ -299,7 +299,7 @@ namespace PCMigration
                 LoadingLayout.Visibility = Visibility.Hidden;
                 formBrowser.Visibility = Visibility.Visible;
                 networkErrorLayout.Visibility = Visibility.Hidden;
-                CommonTools.DoMoreShow(webbrowser, this);
+                CommonTools.ZoomWebBrowserToDpi(webbrowser, this);
             }
         }
 

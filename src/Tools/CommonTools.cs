@@ -708,7 +708,7 @@ namespace PCMigration.Tools
         }
 
         // DPI缩放搞死人，需要这个来对抗
-        public static void DoMoreShow(System.Windows.Forms.WebBrowser webbrowser, System.Windows.Window window)
+        public static void ZoomWebBrowserToDpi(System.Windows.Forms.WebBrowser webbrowser, System.Windows.Window window)
         {
             Type t = webbrowser.ActiveXInstance.GetType();
             object dpiscale = GetSystemDpiScale(window);
