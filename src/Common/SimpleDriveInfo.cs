@@ -3,7 +3,7 @@ using System.IO;
 namespace PCMigration.Common
 {
     /// <summary>
-    /// A drive's name and sizes, copied from DriveInfo (SystemTools.GetDriverInfo).
+    /// A drive's name and sizes, copied from DriveInfo (SystemTools.GetDriveInfo).
     /// </summary>
     public class SimpleDriveInfo
     {

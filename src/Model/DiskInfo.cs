@@ -3,7 +3,7 @@ using System.IO;
 namespace PCMigration.Model
 {
     /// <summary>
-    /// A drive of the old PC as read from SystemTools.GetDriverInfo; sizes in bytes.
+    /// A drive of the old PC as read from SystemTools.GetDriveInfo; sizes in bytes.
     /// </summary>
     public struct DiskInfo
     {

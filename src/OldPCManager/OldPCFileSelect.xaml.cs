@@ -1420,7 +1420,7 @@ namespace PCMigration.OldPCManager
         private void InitFolder()
         {
             objFileFolder = CommonData.InitFolder();
-            int storageDiskCount = SystemTools.GetDriverInfo().Count();
+            int storageDiskCount = SystemTools.GetDriveInfo().Count();
             CommonData.Init(objFileFolder, storageDiskCount);
             dirBuildTimer.Interval = new TimeSpan(0, 0, 1);
             dirBuildTimer.Tick += IsTreeBuildFinish;
@@ -1694,7 +1694,7 @@ namespace PCMigration.OldPCManager
         /// </summary>
         private void InitData()
         {
-            List<SimpleDriveInfo> driverinfo = SystemTools.GetDriverInfo();
+            List<SimpleDriveInfo> driverinfo = SystemTools.GetDriveInfo();
             foreach (var item in driverinfo)
             {
                 DiskInfo tmp_disk_info;

@@ -436,7 +436,7 @@ namespace PCMigration.PopWndManager
         {
             // 由于时序问题，新机点击继续后disk change回调的触发时机有可能会回落到diskSpaceRefreshTimer的10s
             // 所以此处强行压盘一次
-            var drives = SystemTools.GetDriverInfo();
+            var drives = SystemTools.GetDriveInfo();
             HandleDiskInfoChanged(drives, false);
             // 这一句是为了老机Connect成功后10s的第一次diskSpaceRefreshTimer不要被阻塞,否则可能会因为调用HandleDiskInfoChanged失去10s定时查询的时机
             if (diskSpaceRefreshTimer != null)
@@ -1702,7 +1702,7 @@ namespace PCMigration.PopWndManager
             recvFileFinishCallback = OnRecvFileFinishCallback;
             recvFileCancelCallback = OnRecvFileCancelCallback;
             LogTools.LOGGER_WARN("Start get server driver info.");
-            serverSimpleDirves = SystemTools.GetDriverInfo();
+            serverSimpleDirves = SystemTools.GetDriveInfo();
             LogTools.LOGGER_WARN($"Finish get server driver info, size = {serverSimpleDirves.Count}");
 
             connectSuccessCallback = NewConnectSuccsessRec;
@@ -1777,7 +1777,7 @@ namespace PCMigration.PopWndManager
         // 每10s查询并比较新机磁盘空间变化，当变化大于50mb时判定为发生变化
         private void CheckNewPcDiskSpaceChange(Object state)
         {
-            List<SimpleDriveInfo> newDrives = SystemTools.GetDriverInfo();
+            List<SimpleDriveInfo> newDrives = SystemTools.GetDriveInfo();
             // A drive added or removed changes the count; the comparison is index-based, so
             // mismatched lists are not compared out of alignment: the new list is not sent in this
             // case, but becomes the baseline for the next comparison.

@@ -133,7 +133,7 @@ namespace PCMigration.Tools
         /// 镜像专用,主要为了剔除虚拟磁盘
         /// </summary>
         /// <returns></returns>
-        public static List<SimpleDriveInfo> GetDriverInfo()
+        public static List<SimpleDriveInfo> GetDriveInfo()
         {
             DriveInfo[] driveInfos = DriveInfo.GetDrives();
 
