@@ -180,7 +180,7 @@ namespace PCMigration.Common
     [StructLayout(LayoutKind.Sequential)]
     public struct FileSizeInfo
     {
-        public long totalFileSiz;
+        public long totalFileSize;
     }
 
     // One failed file of SendFileFinishCallback.

@@ -1918,7 +1918,7 @@ namespace PCMigration.PopWndManager
             {
                 Dispatcher.Invoke(() =>
                 {
-                    oldNetDataSend.Init(fileInfo.totalFileSiz);
+                    oldNetDataSend.Init(fileInfo.totalFileSize);
                     sendControlTool = true;
                 });
             }
