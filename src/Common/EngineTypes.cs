@@ -28,7 +28,7 @@ namespace PCMigration.Common
         NewDataMigrateStart = 1,
         OldDataMigrateEnd = 2,
         NewDataMigrateEnd = 3,
-        GettSettingMigrateResult = 4,
+        GetSettingMigrateResult = 4,
         GetSettingResultSize = 5,
     }
 

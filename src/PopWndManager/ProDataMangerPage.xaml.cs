@@ -730,7 +730,7 @@ namespace PCMigration.PopWndManager
                     newNetDataReceiving.HandleSettingMigrateFinish();
                 }
             }
-            else if (msgType == (int)SettingCallbackType.GettSettingMigrateResult)
+            else if (msgType == (int)SettingCallbackType.GetSettingMigrateResult)
             {
                 if (oldNetDataSend != null)
                 {
