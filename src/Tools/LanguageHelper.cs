@@ -60,46 +60,46 @@ namespace PCMigration.Tools
 
             string haveMigrationSettingNumStr = string.Format(GetLanguageByNum("IDS_PC_CLONE_SETTINGS", haveMigrationSettingNum), haveMigrationSettingNum);
 
-            string haveData_haveApp_haveSetting = Application.Current.FindResource("IDS_PC_CLONE_HAVE_MIGRATION_THREE").ToString();
-            string haveData_haveApp_noSetting = Application.Current.FindResource("IDS_PC_CLONE_HAVE_MIGRATION_TWO").ToString();
-            string noData_haveApp_noSetting = Application.Current.FindResource("IDS_PC_CLONE_HAVE_MIGRATION_ONE").ToString();
+            string threeItemsFormat = Application.Current.FindResource("IDS_PC_CLONE_HAVE_MIGRATION_THREE").ToString();
+            string twoItemsFormat = Application.Current.FindResource("IDS_PC_CLONE_HAVE_MIGRATION_TWO").ToString();
+            string oneItemFormat = Application.Current.FindResource("IDS_PC_CLONE_HAVE_MIGRATION_ONE").ToString();
 
             // All zeros falls into the one-item template with the size text, so an empty migration
             // still reads as a zero data size rather than an empty string.
             if (haveMigrationAppNum == 0 && haveMigrationTotalSize == 0 && haveMigrationSettingNum == 0)
             {
-                return string.Format(noData_haveApp_noSetting, haveMigrationDataSize);
+                return string.Format(oneItemFormat, haveMigrationDataSize);
             }
 
             else if (haveMigrationTotalSize > 0 && haveMigrationAppNum == 0 && haveMigrationSettingNum == 0)
             {
-                return string.Format(noData_haveApp_noSetting, haveMigrationDataSize);
+                return string.Format(oneItemFormat, haveMigrationDataSize);
             }
             else if (haveMigrationTotalSize == 0 && haveMigrationAppNum > 0 && haveMigrationSettingNum == 0)
             {
-                return string.Format(noData_haveApp_noSetting, haveMigrationAppNumStr);
+                return string.Format(oneItemFormat, haveMigrationAppNumStr);
             }
             else if (haveMigrationTotalSize == 0 && haveMigrationAppNum == 0 && haveMigrationSettingNum > 0)
             {
-                return string.Format(noData_haveApp_noSetting, haveMigrationSettingNumStr);
+                return string.Format(oneItemFormat, haveMigrationSettingNumStr);
             }
             else if (haveMigrationTotalSize > 0 && haveMigrationAppNum > 0 && haveMigrationSettingNum == 0)
             {
                 // The two-item template serves all three pairs, and the arguments keep the order
                 // data, apps, settings, dropping whichever one is zero.
-                return string.Format(haveData_haveApp_noSetting, haveMigrationDataSize, haveMigrationAppNumStr);
+                return string.Format(twoItemsFormat, haveMigrationDataSize, haveMigrationAppNumStr);
             }
             else if (haveMigrationTotalSize > 0 && haveMigrationAppNum == 0 && haveMigrationSettingNum > 0)
             {
-                return string.Format(haveData_haveApp_noSetting, haveMigrationDataSize, haveMigrationSettingNumStr);
+                return string.Format(twoItemsFormat, haveMigrationDataSize, haveMigrationSettingNumStr);
             }
             else if (haveMigrationTotalSize == 0 && haveMigrationAppNum > 0 && haveMigrationSettingNum > 0)
             {
-                return string.Format(haveData_haveApp_noSetting, haveMigrationAppNumStr, haveMigrationSettingNumStr);
+                return string.Format(twoItemsFormat, haveMigrationAppNumStr, haveMigrationSettingNumStr);
             }
             else if (haveMigrationTotalSize > 0 && haveMigrationAppNum > 0 && haveMigrationSettingNum > 0)
             {
-                return string.Format(haveData_haveApp_haveSetting, haveMigrationDataSize, haveMigrationAppNumStr, haveMigrationSettingNumStr);
+                return string.Format(threeItemsFormat, haveMigrationDataSize, haveMigrationAppNumStr, haveMigrationSettingNumStr);
             }
 
             // Reached only when a count or the size is negative, because every non-negative
@@ -131,44 +131,44 @@ namespace PCMigration.Tools
 
             string haveMigrationSettingNumStr = string.Format(GetLanguageByNum("IDS_PC_CLONE_SETTINGS", haveMigrationSettingNum), haveMigrationSettingNum);
 
-            string haveData_haveApp_haveSetting = Application.Current.FindResource("IDS_PC_CLONE_HAVE_MIGRATION_THREE_NEW").ToString();
-            string haveData_haveApp_noSetting = Application.Current.FindResource("IDS_PC_CLONE_HAVE_MIGRATION_TWO_NEW").ToString();
-            string noData_haveApp_noSetting = Application.Current.FindResource("IDS_PC_CLONE_HAVE_MIGRATION_ONE_NEW").ToString();
+            string threeItemsFormat = Application.Current.FindResource("IDS_PC_CLONE_HAVE_MIGRATION_THREE_NEW").ToString();
+            string twoItemsFormat = Application.Current.FindResource("IDS_PC_CLONE_HAVE_MIGRATION_TWO_NEW").ToString();
+            string oneItemFormat = Application.Current.FindResource("IDS_PC_CLONE_HAVE_MIGRATION_ONE_NEW").ToString();
 
             if (haveMigrationAppNum == 0 && haveMigrationTotalSize == 0 && haveMigrationSettingNum == 0)
             {
                 // Here the model is {0} and the size text is {1}, so the "_NEW" one-item template
                 // must contain both placeholders.
-                return string.Format(noData_haveApp_noSetting, model, haveMigrationDataSize);
+                return string.Format(oneItemFormat, model, haveMigrationDataSize);
             }
 
             else if (haveMigrationTotalSize > 0 && haveMigrationAppNum == 0 && haveMigrationSettingNum == 0)
             {
-                return string.Format(noData_haveApp_noSetting, model, haveMigrationDataSize);
+                return string.Format(oneItemFormat, model, haveMigrationDataSize);
             }
             else if (haveMigrationTotalSize == 0 && haveMigrationAppNum > 0 && haveMigrationSettingNum == 0)
             {
-                return string.Format(noData_haveApp_noSetting, model, haveMigrationAppNumStr);
+                return string.Format(oneItemFormat, model, haveMigrationAppNumStr);
             }
             else if (haveMigrationTotalSize == 0 && haveMigrationAppNum == 0 && haveMigrationSettingNum > 0)
             {
-                return string.Format(noData_haveApp_noSetting, model, haveMigrationSettingNumStr);
+                return string.Format(oneItemFormat, model, haveMigrationSettingNumStr);
             }
             else if (haveMigrationTotalSize > 0 && haveMigrationAppNum > 0 && haveMigrationSettingNum == 0)
             {
-                return string.Format(haveData_haveApp_noSetting, model, haveMigrationDataSize, haveMigrationAppNumStr);
+                return string.Format(twoItemsFormat, model, haveMigrationDataSize, haveMigrationAppNumStr);
             }
             else if (haveMigrationTotalSize > 0 && haveMigrationAppNum == 0 && haveMigrationSettingNum > 0)
             {
-                return string.Format(haveData_haveApp_noSetting, model, haveMigrationDataSize, haveMigrationSettingNumStr);
+                return string.Format(twoItemsFormat, model, haveMigrationDataSize, haveMigrationSettingNumStr);
             }
             else if (haveMigrationTotalSize == 0 && haveMigrationAppNum > 0 && haveMigrationSettingNum > 0)
             {
-                return string.Format(haveData_haveApp_noSetting, model, haveMigrationAppNumStr, haveMigrationSettingNumStr);
+                return string.Format(twoItemsFormat, model, haveMigrationAppNumStr, haveMigrationSettingNumStr);
             }
             else if (haveMigrationTotalSize > 0 && haveMigrationAppNum > 0 && haveMigrationSettingNum > 0)
             {
-                return string.Format(haveData_haveApp_haveSetting, model, haveMigrationDataSize, haveMigrationAppNumStr, haveMigrationSettingNumStr);
+                return string.Format(threeItemsFormat, model, haveMigrationDataSize, haveMigrationAppNumStr, haveMigrationSettingNumStr);
             }
 
             // Reached only when some input is negative.
