@@ -35,8 +35,8 @@ namespace PCMigration
             this.InitializeComponent();
             this.timerLoading.Interval = LOADING_ANIMATION_INTERVAL;
             this.timerLoading.Elapsed += this.TimerLoadingElapsed;
-            CommonTools.SetMainWinBottomBtnWith(nextBtn, nextStep.Text, nextStep, 24);
-            CommonTools.SetMainWinBottomBtnWith(loadingPanelBtn, txtBlkForCreateHotspot.Text, txtBlkForCreateHotspot, 24);
+            CommonTools.SetMainWinBottomBtnWidth(nextBtn, nextStep.Text, nextStep, 24);
+            CommonTools.SetMainWinBottomBtnWidth(loadingPanelBtn, txtBlkForCreateHotspot.Text, txtBlkForCreateHotspot, 24);
         }
 
         private void TimerLoadingElapsed(object sender, System.Timers.ElapsedEventArgs e)
@@ -349,7 +349,7 @@ namespace PCMigration
 
             // This runs after the device-specific setup, and only this instance's startup
             // continues past the mutex check.
-            PCMigration.Common.SingleInstance.MakeViaMutext("PCCloneMutex", e);
+            PCMigration.Common.SingleInstance.MakeViaMutex("PCCloneMutex", e);
             this.SetLanguage(GetLanguage());
             Application.Current.Exit += new ExitEventHandler(this.Current_Exit);
         }

@@ -28,7 +28,7 @@ namespace PCMigration.Common
         NewDataMigrateStart = 1,
         OldDataMigrateEnd = 2,
         NewDataMigrateEnd = 3,
-        GettSettingMigrateResult = 4,
+        GetSettingMigrateResult = 4,
         GetSettingResultSize = 5,
     }
 
@@ -180,7 +180,7 @@ namespace PCMigration.Common
     [StructLayout(LayoutKind.Sequential)]
     public struct FileSizeInfo
     {
-        public long totalFileSiz;
+        public long totalFileSize;
     }
 
     // One failed file of SendFileFinishCallback.

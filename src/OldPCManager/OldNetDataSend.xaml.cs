@@ -57,7 +57,7 @@ namespace PCMigration.OldPCManager
             speedLowerCnt = 0;
             lowerSpeedShowingCnt = 0;
             lowerSpeedStatus = 0;
-            CommonTools.SetMainWinBottomBtnWith(cancelBtn, cancelBtn.Content?.ToString(), new System.Windows.Controls.TextBlock { FontSize = 16 }, 0);
+            CommonTools.SetMainWinBottomBtnWidth(cancelBtn, cancelBtn.Content?.ToString(), new System.Windows.Controls.TextBlock { FontSize = 16 }, 0);
 
             // timerLoading is a System.Timers timer, so its ticks run on a pool thread. Every
             // frame change therefore has to be posted to the Dispatcher.
@@ -118,7 +118,7 @@ namespace PCMigration.OldPCManager
         }
         private void HyperlinkClick(object sender, RoutedEventArgs e)
         {
-            if (LanguageHelper.IsLanguageChiness())
+            if (LanguageHelper.IsLanguageChinese())
             {
                 descriptionNewPopup.IsOpen = true;
             }
@@ -144,7 +144,7 @@ namespace PCMigration.OldPCManager
 
             // Non-Chinese tip text is given 20 extra pixels of height, because the translated text
             // wraps onto more lines.
-            if (!LanguageHelper.IsLanguageChiness())
+            if (!LanguageHelper.IsLanguageChinese())
             {
                 dataTipsGrid.Height += 20;
                 dataTips.Height += 20;
@@ -452,7 +452,7 @@ namespace PCMigration.OldPCManager
                     remainingTimeContent = string.Format(Application.Current.FindResource("IDS_PC_CLONE_MINUTE_NEW_PC").ToString(), min_remain_time);
                     // In Chinese, the minute text gets a leading space so it does not run into the
                     // preceding text.
-                    if (LanguageHelper.IsLanguageChiness())
+                    if (LanguageHelper.IsLanguageChinese())
                         remainingTimeContent = " " + remainingTimeContent;
                 }
 

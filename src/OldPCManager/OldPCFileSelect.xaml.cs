@@ -1418,7 +1418,7 @@ namespace PCMigration.OldPCManager
         private void InitFolder()
         {
             objFileFolder = CommonData.InitFolder();
-            int storageDiskCount = SystemTools.GetDriverInfo().Count();
+            int storageDiskCount = SystemTools.GetDriveInfo().Count();
             CommonData.Init(objFileFolder, storageDiskCount);
             dirBuildTimer.Interval = new TimeSpan(0, 0, 1);
             dirBuildTimer.Tick += IsTreeBuildFinish;
@@ -1691,7 +1691,7 @@ namespace PCMigration.OldPCManager
         /// </summary>
         private void InitData()
         {
-            List<SimpleDriveInfo> driverinfo = SystemTools.GetDriverInfo();
+            List<SimpleDriveInfo> driverinfo = SystemTools.GetDriveInfo();
             foreach (var item in driverinfo)
             {
                 //以磁盘名创建磁盘节点
@@ -1815,7 +1815,7 @@ namespace PCMigration.OldPCManager
         {
             // There are four popups: Chinese or another language, combined with an HMOS or Windows
             // target.
-            if (LanguageHelper.IsLanguageChiness())
+            if (LanguageHelper.IsLanguageChinese())
             {
                 if (CommonData.cloneMode == NewPCPlat.NEW_PC_HMOS)
                 {
@@ -1849,7 +1849,7 @@ namespace PCMigration.OldPCManager
             appMigraPathEn.Text = string.Format(Application.Current.FindResource("IDS_PC_CLONE_APP_PATH").ToString());
             bookmarkMigraPath.Text = string.Format(Application.Current.FindResource("IDS_PC_CLONE_BROWSER_BOOKMARK_PATH").ToString());
             bookmarkMigraPathEn.Text = string.Format(Application.Current.FindResource("IDS_PC_CLONE_BROWSER_BOOKMARK_PATH").ToString());
-            if (!LanguageHelper.IsLanguageChiness())
+            if (!LanguageHelper.IsLanguageChinese())
             {
                 browserMenu.ToolTip = Application.Current.FindResource("IDS_PC_CLONE_BROWSER_BOOKMARK").ToString();
             }
@@ -1892,7 +1892,7 @@ namespace PCMigration.OldPCManager
         private void InitUserData(SignalPath selectCb, SignalChangeIscheck canSelectCb)
         {
             UserDataService.InitUserData(selectCb, canSelectCb, drives, IsSpaceNotSufficient);
-            UserDataService.BingdingUserDataCheckClick(UserDatas_MouseLeftBtnDown);
+            UserDataService.BindingUserDataCheckClick(UserDatas_MouseLeftBtnDown);
         }
 
         /// <summary>
