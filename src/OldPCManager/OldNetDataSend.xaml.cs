@@ -423,7 +423,7 @@ namespace PCMigration.OldPCManager
 
             string curSendSizeStr = "";
 
-            speedContentOri = PCMigration.Tools.CommonTools.BytesToKbEx(speed,1000,false);
+            speedContentOri = PCMigration.Tools.CommonTools.BytesToKbEx(speed,PCMigration.Tools.CommonTools.byteToKbNew,false);
 
             DetectSpeedHo(speed);
 
@@ -435,7 +435,7 @@ namespace PCMigration.OldPCManager
             }
             else
             {
-                curSendSizeStr = PCMigration.Tools.CommonTools.BytesToKbEx(curSendSize,1000, false);
+                curSendSizeStr = PCMigration.Tools.CommonTools.BytesToKbEx(curSendSize,PCMigration.Tools.CommonTools.byteToKbNew, false);
                 // Rounds seconds up to whole minutes. For example, 61 s gives 2, 60 s gives 1 and
                 // shows "less than a minute", and 10801 s gives 181 and shows "over 3 hours".
                 long min_remain_time = (leftTime + 60 - 1) / 60;
