@@ -95,11 +95,11 @@ namespace PCMigration
             if (!CommonData.IsGalvorioDevice())
             {
                 // Non-Galvorio devices use the other terms text, whose links must follow the same
-                // tag order as RoutedEventHandler expects.
+                // tag order as Hyperlink_Click expects.
                 strTerms = Application.Current.FindResource("IDS_PC_CLONE_MIGRATION_PRIVACY_TERMS_OTHER").ToString();
             }
-            CommonTools.SetHTMLLanguage(tbOpenSource, strOpenSource, RoutedEventHandler, 672, out ft);
-            CommonTools.SetHTMLLanguage(tbTerms, strTerms, RoutedEventHandler, 672, out ft);
+            CommonTools.SetHTMLLanguage(tbOpenSource, strOpenSource, Hyperlink_Click, 672, out ft);
+            CommonTools.SetHTMLLanguage(tbTerms, strTerms, Hyperlink_Click, 672, out ft);
             tbTerms.TextAlignment = TextAlignment.Center;
         }
 
@@ -187,7 +187,7 @@ namespace PCMigration
             webbrowser.Navigate(uri);
         }
 
-        public void RoutedEventHandler(object sender, RoutedEventArgs e)
+        public void Hyperlink_Click(object sender, RoutedEventArgs e)
         {
             Hyperlink link = sender as Hyperlink;
             if (link == null || link.Tag == null)

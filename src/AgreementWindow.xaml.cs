@@ -72,7 +72,7 @@ namespace PCMigration
             CommonTools.SetHTMLLanguage(tbDeclaration, declaration, null, 704, out formatTo);
 
             string agreementLink = Application.Current.FindResource("IDS_PC_CLONE_PRIVACY_AGREEMENT_LINK").ToString();
-            CommonTools.SetHTMLLanguage(tbAgreeLink, agreementLink, RoutedEventHandler, AGREE_LINK_WIDTH, out formatTo);
+            CommonTools.SetHTMLLanguage(tbAgreeLink, agreementLink, Hyperlink_Click, AGREE_LINK_WIDTH, out formatTo);
 
             if (CommonData.IsGalvorioDevice())
             {
@@ -81,7 +81,7 @@ namespace PCMigration
                 userExperiencePlanPanel.Visibility = Visibility.Collapsed;
             }
             string userExperiencePlan = Application.Current.FindResource("IDS_PC_CLONE_USER_EXPERIENCE_PLAN").ToString();
-            CommonTools.SetHTMLLanguage(tbUserExperiencePlan, userExperiencePlan, RoutedEventHandler, USER_LINK_WIDTH, out formatTo);
+            CommonTools.SetHTMLLanguage(tbUserExperiencePlan, userExperiencePlan, Hyperlink_Click, USER_LINK_WIDTH, out formatTo);
         }
         /// <summary>
         /// Queues the current frame onto the UI thread, then advances the index, wrapping 72 back
@@ -111,7 +111,7 @@ namespace PCMigration
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        public void RoutedEventHandler(object sender, RoutedEventArgs e)
+        public void Hyperlink_Click(object sender, RoutedEventArgs e)
         {
             // One handler serves both link TextBlocks. The target page is chosen by the parent
             // TextBlock's name together with the hyperlink's Tag.

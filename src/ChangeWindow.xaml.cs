@@ -56,7 +56,7 @@ namespace PCMigration
 
             FormattedText formatTo = null;
             // TEXT_WIDTH equals the 352-pixel Width of tbChangeLinks in the XAML.
-            CommonTools.SetHTMLLanguage(tbChangeLinks, tbChangeLinks.Text, RoutedEventHandler, TEXT_WIDTH, out formatTo);
+            CommonTools.SetHTMLLanguage(tbChangeLinks, tbChangeLinks.Text, Hyperlink_Click, TEXT_WIDTH, out formatTo);
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace PCMigration
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        public void RoutedEventHandler(object sender, RoutedEventArgs e)
+        public void Hyperlink_Click(object sender, RoutedEventArgs e)
         {
             Hyperlink hyperlink = sender as Hyperlink;
             if (hyperlink == null || hyperlink.Tag == null)

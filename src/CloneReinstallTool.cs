@@ -255,10 +255,10 @@ namespace PCMigration
             string str = Application.Current.FindResource("IDS_PC_CLONE_HOW_INSTALL_PCCLONE_SECOND").ToString();
             str = string.Format(str, POPUP_STEP_TWO.ToString(), pcCloneUrl);
 
-            CommonTools.SetHTMLLanguage(this.txtBlockForDownload, str, this.RoutedEventHandler, 672, out fText);
+            CommonTools.SetHTMLLanguage(this.txtBlockForDownload, str, this.Hyperlink_Click, 672, out fText);
         }
 
-        public void RoutedEventHandler(object sender, RoutedEventArgs e)
+        public void Hyperlink_Click(object sender, RoutedEventArgs e)
         {
             Hyperlink hyperlink = (sender) as Hyperlink;
 

@@ -952,9 +952,9 @@ namespace PCMigration.OldPCManager
             FormattedText formattedText = null;
 
             string id1NumContent = string.Format(Application.Current.FindResource("IDS_PC_CLONE_FILE_NUMBER_SELECTED").ToString(), allFileNum.ToString());
-            CommonTools.SetHTMLLanguage(txtBlkForFileNumber, id1NumContent, RoutedEventHandler, 672, out formattedText);
+            CommonTools.SetHTMLLanguage(txtBlkForFileNumber, id1NumContent, Hyperlink_Click, 672, out formattedText);
             string id2UsedSpaceContent = string.Format(Application.Current.FindResource("IDS_PC_CLONE_FILE_USED_SPACE").ToString(), CommonTools.BytesToKb((float)selectedFilesSize));
-            CommonTools.SetHTMLLanguage(txtBlkForUsedSpace, id2UsedSpaceContent, RoutedEventHandler, 672, out formattedText);
+            CommonTools.SetHTMLLanguage(txtBlkForUsedSpace, id2UsedSpaceContent, Hyperlink_Click, 672, out formattedText);
 
             double averageSpeed = GetAverageSpeedPerSecond(selectedFilesSize, allFileNum);
             // Any non-empty selection shows at least 1 second. Otherwise the time is size over
@@ -962,7 +962,7 @@ namespace PCMigration.OldPCManager
             // 31,457,280 ≈ 68.3, shown as 68 s.
             var transEstimatedTimes = (selectedFilesSize > 0 && selectedFilesSize < averageSpeed) ? 1 : Convert.ToInt32(selectedFilesSize / averageSpeed);
             string id3EstimateTimeContent = string.Format(Application.Current.FindResource("IDS_PC_CLONE_TRANSFER_ESTIMATED_TIME").ToString(), CommonTools.SecondToStringFormat(transEstimatedTimes));
-            CommonTools.SetHTMLLanguage(txtBlkForEstimatedTime, id3EstimateTimeContent, RoutedEventHandler, 672, out formattedText);
+            CommonTools.SetHTMLLanguage(txtBlkForEstimatedTime, id3EstimateTimeContent, Hyperlink_Click, 672, out formattedText);
         }
 
         //根据文件size获取传输速度 单位 B/s
@@ -1013,7 +1013,7 @@ namespace PCMigration.OldPCManager
             return speedPerSec;
         }
 
-        private void RoutedEventHandler(object sender, RoutedEventArgs e)
+        private void Hyperlink_Click(object sender, RoutedEventArgs e)
         {
         }
         /// <summary>

@@ -143,7 +143,7 @@ namespace PCMigration.OldPCManager
             // The resource string is a format string, and {0} receives the download address.
             string faqContentSecond = Application.Current.FindResource("IDS_PC_CLONE_CHECK_VERSION_FAQ").ToString();
             faqContentSecond = string.Format(faqContentSecond, pcCloneUrl);
-            CommonTools.SetHTMLLanguage(this.txtBlockCheckVersion, faqContentSecond, RoutedEventHandler, 672, out formattedOldPC);
+            CommonTools.SetHTMLLanguage(this.txtBlockCheckVersion, faqContentSecond, Hyperlink_Click, 672, out formattedOldPC);
             this.txtBlockCheckVersion.Inlines.Add(new LineBreak());
             this.txtBlockCheckVersion.Inlines.Add(Application.Current.FindResource("IDS_PC_CLONE_CHECK_VERSION_FAQ_SECOND").ToString());
 
@@ -164,7 +164,7 @@ namespace PCMigration.OldPCManager
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        public void RoutedEventHandler(object sender, RoutedEventArgs e)
+        public void Hyperlink_Click(object sender, RoutedEventArgs e)
         {
             //把sender赋给Hyperlink
             if (!(sender is Hyperlink hyperlink) || hyperlink.Tag == null)
