@@ -144,7 +144,7 @@ namespace PCMigration.Model
             {
                 return;
             }
-            node.TargePath = this.TargetPath;
+            node.TargetPath = this.TargetPath;
             CommonData.SetTargetPathChange(this.fileTree, node.Path.Split('\\')[0], node.Path, this.TargetPath);
             AppInfo dataRow = this.Parent?.Children?.Find(app => app.IsAppData && app.GroupName == this.AppName);
             if (dataRow != null)

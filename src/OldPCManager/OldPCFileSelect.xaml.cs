@@ -492,7 +492,7 @@ namespace PCMigration.OldPCManager
             {
                 List<DiskSize> beforeDiskSizeList = GetDiskSelectSize(node);
 
-                CommonData.SetTargetPathChange(objFileFolder, root, node.Path, node.TargePath);
+                CommonData.SetTargetPathChange(objFileFolder, root, node.Path, node.TargetPath);
 
                 List<DiskSize> afterDiskSizeList = GetDiskSelectSize(node);
                 // The two lists are paired by index. If their lengths differ, the pairing would
@@ -510,7 +510,7 @@ namespace PCMigration.OldPCManager
             }
             else
             {
-                CommonData.SetTargetPathChange(objFileFolder, root, node.Path, node.TargePath);
+                CommonData.SetTargetPathChange(objFileFolder, root, node.Path, node.TargetPath);
             }
         }
 
@@ -1128,7 +1128,7 @@ namespace PCMigration.OldPCManager
                 // The child's target is its source path with the parent's source prefix replaced
                 // by the parent's target. Example: a parent mapped from C:\A to D:\A maps C:\A\b
                 // to D:\A\b.
-                item.TargePath = item.Path.Replace(node.Path, node.TargePath);
+                item.TargetPath = item.Path.Replace(node.Path, node.TargetPath);
                 // Children of a fully checked folder start checked.
                 if (node.isAllCheck)
                 {
@@ -1152,7 +1152,7 @@ namespace PCMigration.OldPCManager
                 item_file.signalUpdateChild = new SignalUpdateChild(ExpandUpdateChild);
                 item_file.slotsPath = new SignalPath(CheckBoxSignal);
                 item_file.changeIscheck = new SignalChangeIscheck(CanChangeIscheck);
-                item_file.TargePath = item_file.Path.Replace(node.Path, node.TargePath);
+                item_file.TargetPath = item_file.Path.Replace(node.Path, node.TargetPath);
                 if (node.isAllCheck)
                 {
                     item_file.SetIsCheckedByParent(true);
@@ -1176,7 +1176,7 @@ namespace PCMigration.OldPCManager
 
         public void SetTargetNameByParent(string path, string targetPath, PropertyNodeItem node)
         {
-            node.TargePath = node.TargePath.Replace(path, targetPath);
+            node.TargetPath = node.TargetPath.Replace(path, targetPath);
 
             foreach (PropertyNodeItem child in node.Children)
             {
@@ -1192,9 +1192,9 @@ namespace PCMigration.OldPCManager
         public void ChangeTargetDisk(string newDisk, PropertyNodeItem node)
         {
             // Substring(3) drops the first three characters, which are the old root. Example:
-            // "C:\Users\a" with "D:\" becomes "D:\Users\a". TargePath must be at least three
+            // "C:\Users\a" with "D:\" becomes "D:\Users\a". TargetPath must be at least three
             // characters long.
-            node.TargePath = newDisk + node.TargePath.Substring(3);
+            node.TargetPath = newDisk + node.TargetPath.Substring(3);
 
             // A node with no drive list of its own gets the new target, and its children are
             // walked all the same.
@@ -1362,7 +1362,7 @@ namespace PCMigration.OldPCManager
             // Picks the default drive for rows with no target yet. That is the new-PC drive with
             // the same root as the folder's target, or failing that the drive with the most free
             // space at connect. With no drives, the index stays −1.
-            string root = Path.GetPathRoot(node.TargePath);
+            string root = Path.GetPathRoot(node.TargetPath);
             int newDiskIndex = drives.FindIndex(d => d.DisplayName == root);
             if (newDiskIndex == -1)
             {
@@ -1405,7 +1405,7 @@ namespace PCMigration.OldPCManager
                     item.NewDrives = drives.ConvertAll(d => d.Clone());
                     item.SelectedIndex = newDiskIndex;
                     // Tells the native tree the default target; item.Path[0] is the drive letter.
-                    CommonData.SetTargetPathChange(objFileFolder, item.Path[0].ToString(), item.Path, item.TargePath);
+                    CommonData.SetTargetPathChange(objFileFolder, item.Path[0].ToString(), item.Path, item.TargetPath);
                 }
             }
         }

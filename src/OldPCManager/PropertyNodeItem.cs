@@ -76,7 +76,7 @@ namespace PCMigration.OldPCManager
             : this()
         {
             this.Path = mapKey;
-            this.TargePath = mapKey;
+            this.TargetPath = mapKey;
             this.Caption = pariKey;
             this.name = pariKey;
             this.Size = size;
@@ -96,7 +96,7 @@ namespace PCMigration.OldPCManager
         /// <summary>
         /// Where the node goes on the new PC.
         /// </summary>
-        public string TargePath { get; set; }
+        public string TargetPath { get; set; }
 
         public bool IsFolders { get; set; }
 
